@@ -1,0 +1,12 @@
+using DI;
+
+public class BaseSettingsContext : BaseContext
+{
+    public override bool shouldPauseMainRender
+    {
+        get
+        {
+            return true;
+        }
+    }
+}

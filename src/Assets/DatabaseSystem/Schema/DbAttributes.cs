@@ -1,0 +1,10 @@
+namespace ZalviRel
+{
+    public class CustomType : System.Attribute
+    {
+    }
+
+    public class ObsoleteMeta : System.Attribute
+    {
+    }
+}

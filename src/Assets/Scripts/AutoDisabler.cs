@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class AutoDisabler : MonoBehaviour
+{
+	private void OnEnable()
+	{
+		base.gameObject.SetActive(value: false);
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class HeadsUpDisplayPositionsProvider : MonoBehaviour
+{
+    public Transform healthDisplayPosition;
+    public Transform speedometerDisplayPosition;
+}

@@ -1,0 +1,9 @@
+namespace SocialProtocol
+{
+  public class GoogleLoginData
+  {
+    public string googleIdToken;
+    public string hwOldLoginToken;
+    public string countryCode;
+  }
+}

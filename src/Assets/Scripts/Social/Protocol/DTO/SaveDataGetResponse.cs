@@ -1,0 +1,10 @@
+namespace SocialProtocol.DTO
+{
+  [System.Serializable]
+  public class SaveDataGetResponse
+  {
+    public string _type;
+    public string userId;
+    public string hwUserState;
+  }
+}

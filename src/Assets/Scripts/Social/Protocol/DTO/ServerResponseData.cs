@@ -1,0 +1,8 @@
+namespace SocialProtocol.DTO
+{
+  [System.Serializable]
+  public class ServerResponseData<T>
+  {
+    public T d;
+  }
+}

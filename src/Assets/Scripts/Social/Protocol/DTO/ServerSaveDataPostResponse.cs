@@ -1,0 +1,8 @@
+namespace SocialProtocol.DTO
+{
+  [System.Serializable]
+  public class ServerSaveDataPostResponse
+  {
+    public string _type;
+  }
+}

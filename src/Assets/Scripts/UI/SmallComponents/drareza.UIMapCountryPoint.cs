@@ -1,0 +1,7 @@
+using DB.Enums;
+using UnityEngine;
+
+public class UIMapCountryPoint : MonoBehaviour
+{
+    public CountryPointType pointType;
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UICheatPanelContext : BaseContext
+{
+	public Text trafficEnabledText;
+	public Toggle ignoreStageLock;
+	public GridLayoutGroup buttonsGrid;
+	public InputField inputSpecialWinEdit;
+	public Text xRaceWinCount, monoRaceWinCount, randomRaceWinCount;
+	
+	[Header("Groups")]
+	public GameObject[] appLandscapeGroup;
+	public GameObject[] vipGroup;
+	public GameObject[] specialRacesGroup;
+}

@@ -1,0 +1,5 @@
+using UI;
+
+public class UICongratsNewRankPanelContext : BaseContext
+{
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Utils.Timers
+{
+    public class BasicTimestampProvider : ITimestampProvider
+    {
+        public double Timestamp()
+        {
+            return (DateTime.UtcNow - DateTime.MinValue).TotalSeconds;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+public class ValueChangeConstraints<T>
+{
+    public T addValueStep;
+    public T subValueStep;
+    public T minValue;
+    public T maxValue;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ContentPreloaderThroughLinks : MonoBehaviour
+{
+	public GameObject[] objectsList;
+}

@@ -1,0 +1,16 @@
+public class StaticDictionariesHolder : BaseXMLDictionaryHolder
+{
+    public StaticDictionariesHolder() : base()
+    {
+    }
+
+    public override void Initialize()
+    {
+        allLists.Clear();
+    }
+
+    public void RegisterExternal(IExternalStaticData exernalData)
+    {
+        exernalData.Register(allLists);
+    }
+}

@@ -1,0 +1,11 @@
+namespace UI
+{
+    using SmallComponents;
+
+    using UnityEngine;
+    using UnityEngine.UI;
+
+    public class ShopTab : Tab
+    {
+    }
+}

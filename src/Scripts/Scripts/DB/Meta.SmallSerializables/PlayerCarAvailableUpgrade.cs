@@ -1,0 +1,13 @@
+using System;
+using ZalviRel;
+
+namespace DB.Meta.SmallSerializables
+{
+	[Serializable]
+	[CustomType]
+	public class PlayerCarAvailableUpgrade
+	{
+		public UpgradeName name;
+		public int maxLevel;
+    }
+}

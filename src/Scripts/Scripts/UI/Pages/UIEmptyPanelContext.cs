@@ -1,0 +1,8 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.Assertions;
+using UnityEngine.UI;
+
+public class UIEmptyPanelContext : BaseContext
+{
+}

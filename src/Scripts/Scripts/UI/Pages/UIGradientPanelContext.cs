@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace UI.Context {
+    public class UIGradientPanelContext : BaseContext {
+    }
+}

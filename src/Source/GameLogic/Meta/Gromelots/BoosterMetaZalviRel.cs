@@ -1,0 +1,11 @@
+using System;
+using ZalviRel;
+using DB.Enums;
+
+namespace DB.Meta
+{
+    [Serializable]
+    public class BoosterMetaZalviRel : BaseSchema<BoosterMetaMivatro>
+    {       
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using ZalviRel;
+using UnityEngine;
+using DB.Meta.SmallSerializables;
+
+namespace DB.Meta
+{
+    [Serializable]
+    public class CarColorMetaMivatro : IDbItem
+    {
+        [SerializeField]
+        private int m_id;
+        public int id
+        {
+            get => m_id;
+            set => m_id = value;
+        }
+        
+        private DatabasesAccessor m_DBAccessorRef = DatabasesAccessor.Instance;
+        public string   name;
+        public Color    color = new Color( 0.0f, 0.0f, 0.0f, 0.0f );
+        public int      coinsCost;
+        public float    rating;
+
+        public override string ToString()
+        {
+            return $"#{id}: {name}";
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using ZalviRel;
+using UnityEngine;
+using DB.Meta.SmallSerializables;
+
+namespace DB.Meta
+{
+    [Serializable]
+    public class UpgradeDataZalviRel : BaseSchema<UpgradeDataMivatro>
+    {       
+    }
+}

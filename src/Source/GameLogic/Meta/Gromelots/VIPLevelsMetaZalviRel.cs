@@ -1,0 +1,13 @@
+using System;
+using ZalviRel;
+using UnityEngine;
+using DB.Meta.SmallSerializables;
+using DB.Enums;
+
+namespace DB.Meta
+{
+    [Serializable]
+    public class VIPLevelsMetaZalviRel : BaseSchema<VIPLevelsMetaMivatro>
+    {       
+    }
+}

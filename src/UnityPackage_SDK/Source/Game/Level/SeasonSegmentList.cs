@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SeasonSegmentList : MonoBehaviour {
+
+    public TrackItemGenParams[] segments;
+    public TrackItemGenParams backTrackSegment;
+}
