@@ -1,0 +1,108 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Example
+{
+    // The start: registers the scenes, loads the first one, runs the frame loop and reads the user's input from standard input.
+    public static class Launch
+    {
+        public static int Main(string[] args)
+        {
+            Scenes.Register();
+            Engine.LoadFirstScene(Scenes.First);
+            for (int i = 0; i < 300 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Start"; i++)
+                Engine.Frame();
+            Engine.RunFrames(2);
+            Console.WriteLine("> ready: scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+            string line;
+            while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0 || words[0].StartsWith("#")) continue;
+                try
+                {
+                    switch (words[0])
+                    {
+                        case "click": Click(words.Skip(1).ToArray()); break;
+                        case "frames": Engine.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1); break;
+                        case "key": Engine.PressKey(words.Length > 1 ? words[1] : ""); Engine.Frame(); break;
+                        case "screen": Screen(); break;
+                        case "quit": Application.Quit(); break;
+                        default: Console.WriteLine("> unknown command: " + words[0]); break;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("> " + e.Message);
+                }
+            }
+            Application.Quit();
+            return 0;
+        }
+
+        static void Click(string[] words)
+        {
+            if (words.Length == 0) { Console.WriteLine("> click what?"); return; }
+            string target = words[0];
+            GameObject go = Engine.ActiveObjects().FirstOrDefault(g => g.name == target && (g.GetComponent<Button>() != null || g.GetComponent<Toggle>() != null));
+            if (go != null)
+            {
+                var handler = (IPointerClickHandler)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
+                handler.OnPointerClick(new PointerEventData(EventSystem.current));
+                Console.WriteLine("> clicked " + target);
+                return;
+            }
+            int dot = target.LastIndexOf('.');
+            if (dot > 0)
+            {
+                string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
+                MonoBehaviour component = Engine.ActiveObjects().SelectMany(g => g.GetComponents<MonoBehaviour>())
+                    .FirstOrDefault(c => c.isActiveAndEnabled && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
+                MethodInfo method = component?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                    .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (words.Length > 1 ? 1 : 0));
+                if (method != null)
+                {
+                    object[] arguments = words.Length > 1 ? new[] { Convert(words[1], method.GetParameters()[0].ParameterType) } : null;
+                    method.Invoke(component, arguments);
+                    Console.WriteLine("> called " + target);
+                    return;
+                }
+            }
+            Console.WriteLine("> nothing to click: " + target);
+        }
+
+        static object Convert(string text, Type type)
+        {
+            if (type.IsEnum) return Enum.Parse(type, text, true);
+            return System.Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        // The renderer's stand-in: the active screens, and each active text with its path.
+        static void Screen()
+        {
+            Console.WriteLine("> scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            foreach (GameObject go in Engine.ActiveObjects())
+            {
+                foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+                    if (mb.isActiveAndEnabled && IsScreen(mb.GetType())) Console.WriteLine("> screen " + mb.GetType().Name + " " + Path(go.transform));
+                Text text = go.GetComponent<Text>();
+                if (text != null && text.isActiveAndEnabled) Console.WriteLine("> text " + Path(go.transform) + ": " + text.text);
+                TMPro.TMP_Text tmp = go.GetComponent<TMPro.TMP_Text>();
+                if (tmp != null && tmp.isActiveAndEnabled) Console.WriteLine("> text " + Path(go.transform) + ": " + tmp.text);
+            }
+        }
+
+        static bool IsScreen(Type type)
+        {
+            for (Type t = type; t != null; t = t.BaseType) if (t.Name == "BaseContext") return true;
+            return false;
+        }
+
+        static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Utils.CustomEvents
+{
+	public struct CarPurchasedChangeEvent
+	{
+		public int id;
+
+		public bool isPurchased;
+	}
+}

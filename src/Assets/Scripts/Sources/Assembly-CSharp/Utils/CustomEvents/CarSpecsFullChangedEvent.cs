@@ -1,0 +1,11 @@
+using DynamicModels.Details;
+
+namespace Utils.CustomEvents
+{
+	public struct CarSpecsFullChangedEvent
+	{
+		public CarSpecs specs;
+
+		public bool isPreview;
+	}
+}

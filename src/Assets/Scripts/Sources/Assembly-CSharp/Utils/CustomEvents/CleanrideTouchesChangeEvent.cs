@@ -1,0 +1,7 @@
+namespace Utils.CustomEvents
+{
+	public struct CleanrideTouchesChangeEvent
+	{
+		public int touchesLeft;
+	}
+}

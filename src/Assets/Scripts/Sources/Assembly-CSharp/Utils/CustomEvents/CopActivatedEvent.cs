@@ -1,0 +1,9 @@
+namespace Utils.CustomEvents
+{
+	public struct CopActivatedEvent
+	{
+		public bool isActivated;
+
+		public CopCar copCar;
+	}
+}

@@ -1,0 +1,9 @@
+namespace Utils.CustomEvents
+{
+	public struct CustomizationCarColorChangedEvent
+	{
+		public int carId;
+
+		public string color;
+	}
+}

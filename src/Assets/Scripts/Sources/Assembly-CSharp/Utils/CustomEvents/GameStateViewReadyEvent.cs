@@ -1,0 +1,9 @@
+using System;
+
+namespace Utils.CustomEvents
+{
+	public struct GameStateViewReadyEvent
+	{
+		public Type stateType;
+	}
+}

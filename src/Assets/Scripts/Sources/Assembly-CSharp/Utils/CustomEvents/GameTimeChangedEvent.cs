@@ -1,0 +1,11 @@
+using DynamicModels;
+
+namespace Utils.CustomEvents
+{
+	public struct GameTimeChangedEvent
+	{
+		public float amountSec;
+
+		public RaceTimer.TimeChangeReason reason;
+	}
+}

@@ -1,0 +1,11 @@
+using DynamicModels;
+
+namespace Utils.CustomEvents
+{
+	public struct GameTimeSpeedChangedEvent
+	{
+		public float newTimeScale;
+
+		public RaceTimer.TimeSpeedReason reason;
+	}
+}

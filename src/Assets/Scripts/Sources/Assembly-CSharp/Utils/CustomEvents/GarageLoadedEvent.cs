@@ -1,0 +1,6 @@
+namespace Utils.CustomEvents
+{
+	public struct GarageLoadedEvent
+	{
+	}
+}

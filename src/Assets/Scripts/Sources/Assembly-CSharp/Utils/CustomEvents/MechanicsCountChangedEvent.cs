@@ -1,0 +1,9 @@
+namespace Utils.CustomEvents
+{
+	public struct MechanicsCountChangedEvent
+	{
+		public int freeCount;
+
+		public int maxCount;
+	}
+}

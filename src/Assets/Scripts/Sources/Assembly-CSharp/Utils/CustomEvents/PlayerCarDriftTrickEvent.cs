@@ -1,0 +1,9 @@
+namespace Utils.CustomEvents
+{
+	public struct PlayerCarDriftTrickEvent
+	{
+		public TrickDetector.TrickInfo trickInfo;
+
+		public DriftController.DriftData data;
+	}
+}

@@ -1,0 +1,7 @@
+namespace Utils.CustomEvents
+{
+	public struct PlayerCarTrickComboEvent
+	{
+		public TrickDetector.TrickInfo info;
+	}
+}

@@ -1,0 +1,7 @@
+namespace Utils.CustomEvents
+{
+	public struct PlayerCarTrickCompletedEvent
+	{
+		public TrickDetector.TrickInfo info;
+	}
+}

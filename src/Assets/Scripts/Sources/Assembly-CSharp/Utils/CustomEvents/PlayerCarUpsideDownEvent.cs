@@ -1,0 +1,9 @@
+namespace Utils.CustomEvents
+{
+	public struct PlayerCarUpsideDownEvent
+	{
+		public bool upsideDown;
+
+		public float resetProgress;
+	}
+}

@@ -1,0 +1,7 @@
+namespace Utils.CustomEvents
+{
+	public struct PurchaseSuccessfulEvent
+	{
+		public PurchaseInfo info;
+	}
+}

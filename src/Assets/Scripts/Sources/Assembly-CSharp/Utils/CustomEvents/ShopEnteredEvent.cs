@@ -1,0 +1,7 @@
+namespace Utils.CustomEvents
+{
+	public struct ShopEnteredEvent
+	{
+		public UIShopContext.ShopEnteredReasonType reason;
+	}
+}

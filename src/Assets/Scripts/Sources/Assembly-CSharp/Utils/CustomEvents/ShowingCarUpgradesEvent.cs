@@ -1,0 +1,7 @@
+namespace Utils.CustomEvents
+{
+	public struct ShowingCarUpgradesEvent
+	{
+		public int carId;
+	}
+}

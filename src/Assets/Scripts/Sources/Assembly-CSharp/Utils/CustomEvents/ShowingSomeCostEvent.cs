@@ -1,0 +1,13 @@
+using DB.Meta;
+
+namespace Utils.CustomEvents
+{
+	public struct ShowingSomeCostEvent
+	{
+		public StoreItemType storeItemType;
+
+		public int costValue;
+
+		public bool availableForSale;
+	}
+}

@@ -1,0 +1,9 @@
+using Tutors;
+
+namespace Utils.CustomEvents
+{
+	public struct SkipTutorialsEvent
+	{
+		public TutorialsSkipType when;
+	}
+}

@@ -1,0 +1,9 @@
+using UI.Helpers.Wrappers;
+
+namespace Utils.CustomEvents
+{
+	public struct StageSelectedEvent
+	{
+		public IRaceMetaWrapper stageMeta;
+	}
+}

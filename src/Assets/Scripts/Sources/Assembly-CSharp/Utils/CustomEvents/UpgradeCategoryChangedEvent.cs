@@ -1,0 +1,9 @@
+using DB.Meta;
+
+namespace Utils.CustomEvents
+{
+	public struct UpgradeCategoryChangedEvent
+	{
+		public UpgradeName upgradeName;
+	}
+}

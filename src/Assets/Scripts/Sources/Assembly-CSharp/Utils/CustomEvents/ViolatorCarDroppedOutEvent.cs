@@ -1,0 +1,11 @@
+using Races;
+
+namespace Utils.CustomEvents
+{
+	public struct ViolatorCarDroppedOutEvent
+	{
+		public RacerCar racerCar;
+
+		public CarDroppedOutType carDroppedOutType;
+	}
+}

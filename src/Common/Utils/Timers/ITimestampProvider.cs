@@ -1,0 +1,7 @@
+namespace Utils.Timers
+{
+    public interface ITimestampProvider
+    {
+        double Timestamp();
+    }
+}
