@@ -41,9 +41,8 @@ namespace UnityEngine
         internal static Scene ActiveScene = new Scene("Untitled", 0);
         internal static Scene ActiveSceneForNew { get { return s_creatingAsset ? default : ActiveScene; } }
 
-        // Raised once a frame after the Update calls (tween runners hook here) and after each fixed step (physics).
+        // Raised once a frame after the Update calls (tween runners and web requests hook here).
         internal static event Action FrameUpdate;
-        internal static event Action PhysicsStep;
 
         public static bool quitRequested { get; private set; }
         public static int loggedExceptions { get; internal set; }
@@ -72,7 +71,7 @@ namespace UnityEngine
                 s_fixedAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedStep = true;
                 foreach (MonoBehaviour mb in Running()) CallMessage(mb, "FixedUpdate", null);
-                PhysicsStep?.Invoke();
+                PhysicsWorld.Step();
                 Time.inFixedStep = false;
             }
             foreach (MonoBehaviour mb in Running()) CallMessage(mb, "Update", null);
@@ -93,6 +92,7 @@ namespace UnityEngine
             quitRequested = false;
             Time.Reset();
             DG.Tweening.TweenManager.Reset();
+            PhysicsWorld.Reset();
         }
 
         // The user's key press (the name of a KeyCode, e.g. "escape"): Input reports it down during the next frame.
