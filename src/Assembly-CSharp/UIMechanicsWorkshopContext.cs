@@ -145,7 +145,7 @@ public class UIMechanicsWorkshopContext : BaseContext
 		UIMechanicPanel uIMechanicPanel = FindPanel(carId, upgradeName, upgradeLevel);
 		if (uIMechanicPanel != null)
 		{
-			uIMechanicPanel.UpdateState();
+			uIMechanicPanel.UpdateState(false);
 		}
 	}
 

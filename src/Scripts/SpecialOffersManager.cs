@@ -328,7 +328,7 @@ public class SpecialOffersManager : MonoBehaviour
         return !HasMoreActualSameCategoryOffers(offerMeta, actualOffersIds);
     }
 
-    public bool CheckOfferAvailabilityInitialConditions(StoreItemMetaMivatro shopItem, List<int> actualOffersIds, bool enableLog = false)
+    public bool CheckOfferAvailabilityInitialConditions(StoreItemMetaMivatro shopItem, List<int> actualOffersIds = null, bool enableLog = false)
     {
         if (!CheckOfferIsAlreadyOwned(shopItem, enableLog)) return false;
 
@@ -559,7 +559,7 @@ public class SpecialOffersManager : MonoBehaviour
     private void OnStageCompleted(StageCompletedEvent ev)
     {
 		// player can win within race competition then it will be disabled on race restart by RefreshOffers
-		if(ev.result == StageResult.DefeatByFinish)
+		if(ev.result == Statistics.StageResultType.Lose)
 		{
 			RefreshOffers();
 		}

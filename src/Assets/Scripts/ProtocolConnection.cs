@@ -72,7 +72,7 @@ public class ProtocolConnection : MonoBehaviour {
 		protocol.SendGet(connectionToConfigPath,
 			onNext: (www) => { this.OnConnectToServerSuccess(configIndex, www, serverName); },
 			onError: (exception) => { this.OnConnectToServerFail(configIndex, exception, serverName); },
-			headers: null
+			form: null
 		);
 	}
 

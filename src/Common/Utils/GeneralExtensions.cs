@@ -309,6 +309,11 @@ public static class GeneralExtensions
         return value.ToString("#,0", CultureInfo.InvariantCulture);
     }
 
+    public static string FormatVIPScores(this int value)
+    {
+        return value.ToString("#,0", CultureInfo.InvariantCulture);
+    }
+
     public static string FormatLocalizedNumberWithK(this float value, string format = "")
     {
         if (Mathf.Abs(value) >= 1000f)

@@ -151,6 +151,20 @@ public static class UnityExtensions
         return rectTransform.rect.height;
     }
 
+    public static string GetFullPath(this GameObject gameObject)
+    {
+        if (gameObject == null)
+        {
+            return "null";
+        }
+        string path = gameObject.name;
+        for (Transform parent = gameObject.transform.parent; parent != null; parent = parent.parent)
+        {
+            path = parent.name + "/" + path;
+        }
+        return path;
+    }
+
     public static Vector2 GetFirstTouchOrMousePosition()
     {
         if (Input.touchCount > 0)

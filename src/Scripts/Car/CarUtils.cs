@@ -150,13 +150,14 @@ public static class CarUtils
         }
     }
 
-    public static AudioSource AddAudioSource(string namePrefix, Transform parent, AudioSource prefab, AudioClip clip, bool loop)
+    public static AudioSource AddAudioSource(string namePrefix, Transform parent, AudioSource prefab, AudioClip clip, bool loop = false, bool playOnAwake = true)
     {
         var audioSource = prefab ? UnityEngine.Object.Instantiate(prefab) : new GameObject().AddComponent<AudioSource>();
         audioSource.name = namePrefix + "AudioSource";
 
         audioSource.loop = loop;
         audioSource.clip = clip;
+        audioSource.playOnAwake = playOnAwake;
         parent.AddChildResetPRS(audioSource);
 
         return audioSource;

@@ -4,7 +4,7 @@ using System.Linq;
 
 using UnityEngine;
 
-using LevelData = DB.Meta.LevelData;
+
 
 public class LevelBuilderCtx
 {

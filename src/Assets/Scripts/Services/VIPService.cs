@@ -492,7 +492,7 @@ public class VIPService : MonoBehaviour
 		var storeItem = e.info.storeItem;
 		if (storeItem == null) return;
 
-		if (storeItem.costType == DB.Enums.PaymentType.REAL)
+		if (storeItem.costType == DB.Meta.CostType.RealMoney)
 		{
 			var iapStoreData = m_saveDataProxy.Get<SaveData.IapStoreSaveData>();
 

@@ -51,7 +51,7 @@ public class SyncManager : MonoBehaviour
         OnSyncStateChanged.Call(syncState);
     }
 
-    public void StartSyncProcess(ContextOwner owner, bool forceResolve)
+    public void StartSyncProcess(ContextOwner owner, bool forceResolve = false)
     {
         ShowWorkingMessageWindow(owner);
         

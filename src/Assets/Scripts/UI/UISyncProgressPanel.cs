@@ -29,7 +29,7 @@ public class UISyncProgressPanel : MonoBehaviour
         carsCount.text = GetKeyValueString("#ui_sync_compare_cars", progress.cars);
         carsRaiting.text = GetKeyValueString("#ui_sync_compare_ratings", progress.carsRaiting);
         VIPLevelsMetaMivatro vip = VIPService.GetVIPLevelFromDB(progress.vipLevel);
-        vipLevel.text = vip != null ? VIPService.GetVIPLevelName(vip, defaultName: "VIP") : string.Empty;
+        vipLevel.text = vip != null ? VIPService.GetVIPLevelName(vip, postfix: "VIP") : string.Empty;
     }
 
     private string GetKeyValueString(string key, int value)

@@ -11,7 +11,7 @@ using Ton.Utils;
 using static Response.BugResponse;
 using UI;
 using Ton.Utils.Specialized.Dispatchers;
-using Meta;
+using DB.Meta;
 using SaveData;
 using DI;
 

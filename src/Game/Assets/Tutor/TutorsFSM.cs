@@ -462,7 +462,7 @@ namespace Tutors
             tutor.OnCloseEvent += () =>
             {
                 DependencyInjector.Resolve<GameManager>().SetGamePause(false);
-                if (inputControl.GetSelectedProfile().steering == SteeringScheme.Stick)
+                if (inputControl.GetSelectedProfile().steering == SteeringType.DeviceTilt)
                 {
                     m_inputSchemeSelectionCoroutine = TimeController.RunCoroutine(InputSchemeSelectionCoroutine(owner));
                 }
@@ -507,7 +507,7 @@ namespace Tutors
                 ShowSkipOrContinueTutorDialog(owner);
             };
 
-            if(inputControl.GetSelectedProfile().steering == SteeringScheme.Stick)
+            if(inputControl.GetSelectedProfile().steering == SteeringType.DeviceTilt)
             {
                 tutor.inputTutorScreens.ShowTiltSteeringTipTutor();
             }

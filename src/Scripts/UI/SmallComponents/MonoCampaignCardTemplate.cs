@@ -46,7 +46,7 @@ public class MonoCampaignCardTemplate : MonoBehaviour
 		}
 		else if(m_car.id >= -1)
 		{
-            UIModalWindowContext.ShowLocalized(currentOwner, string.Empty, string.Format(DB.LocDB.Get("#ui_suggest_buying_car"), m_car.name), DB.LocDB.Get("#ui_ok"), DB.LocDB.Get("#ui_cancel"), () =>
+            UIModalWindowContext.ShowLocalized(currentOwner, string.Empty, string.Format(LocDB.Get("#ui_suggest_buying_car"), m_car.name), LocDB.Get("#ui_ok"), LocDB.Get("#ui_cancel"), () =>
             {
                 DynamicModels.CarSelection.PreferStartWithCar(m_car.id);
                 States.Change<GarageGUIState>();

@@ -74,7 +74,7 @@ namespace Tutors.Utils {
         /// <summary>
         /// Just searches a child with some certain name.
         /// </summary>
-        public static GameObject GetGUIComponent(Transform transform, string name) {
+        public static GameObject GetGUIComponent(this Transform transform, string name) {
             GameObject[] components = transform.FindChildrenWithName(name, true);
             for (int i = 0; i < components.Length; ++i) {
                 if (components[i].activeSelf) {

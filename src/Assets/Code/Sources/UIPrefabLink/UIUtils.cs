@@ -393,15 +393,15 @@ public static class UIUtils
         return GetBoosterImageSprite(boosterMeta.type);
     }
   
-    public static Sprite GetBoosterImageSprite(Enums.BoosterType boosterType)
+    public static Sprite GetBoosterImageSprite(DB.Enums.BoosterType boosterType)
     {
         switch (boosterType)
         {
-            case Enums.BoosterType.NitroRecovery:
-            case Enums.BoosterType.NitroRecovery2:
+            case DB.Enums.BoosterType.NitroRecovery:
+            case DB.Enums.BoosterType.NitroRecovery2:
                 return Resources.Load<Sprite>(ResourcesBoosterIcons + "booster_nitro");
             
-            case Enums.BoosterType.RPM:
+            case DB.Enums.BoosterType.RPM:
                 return Resources.Load<Sprite>(ResourcesBoosterIcons + "booster_power");
             
             default:
@@ -540,7 +540,7 @@ public static class UIUtils
         }
     }
     
-    public static void SetTextWithContentSizeFitter(TMPro.TextMeshProUGUI textMesh, string value, bool onNextFrame = false, bool logWarning = true)
+    public static void SetTextWithContentSizeFitter(this TMPro.TextMeshProUGUI textMesh, string value, bool onNextFrame = false, bool logWarning = true)
     {
         SetText(textMesh, value, logWarning);
 
@@ -564,7 +564,7 @@ public static class UIUtils
     /// <summary>
     /// Save tag to LocalizedTextMeshPro component.
     /// </summary>
-    public static void SetTextLocTag(TMPro.TextMeshProUGUI textMesh, string tag)
+    public static void SetTextLocTag(this TMPro.TextMeshProUGUI textMesh, string tag)
     {
         if (textMesh != null)
         {
@@ -573,14 +573,14 @@ public static class UIUtils
         }
     }
 
-    public static void SetTextLocTagFormat(TMPro.TextMeshProUGUI textMesh, string format, object arg0)
+    public static void SetTextLocTagFormat(this TMPro.TextMeshProUGUI textMesh, string format, object arg0)
     {
         var localized = LocDB.Get(format);
         var formatted = string.Format(localized, arg0);
         SetText(textMesh, formatted);
     }
 
-    public static void SetTextLocTagFormat(TMPro.TextMeshProUGUI textMesh, string format, object arg0, object arg1)
+    public static void SetTextLocTagFormat(this TMPro.TextMeshProUGUI textMesh, string format, object arg0, object arg1)
     {
         var localized = LocDB.Get(format);
         var formatted = string.Format(localized, arg0, arg1);
@@ -674,7 +674,7 @@ public static class UIUtils
         return string.Format("{0}:{1:D2},{2}", h, m, ms);
     }
 
-    public static void SetActive(MonoBehaviour monoBehaviour, bool value)
+    public static void SetActive(this MonoBehaviour monoBehaviour, bool value)
     {
         if (monoBehaviour != null)
         {
@@ -690,7 +690,7 @@ public static class UIUtils
         }
     }
 
-    public static void SetActive(Transform transform, bool value)
+    public static void SetActive(this Transform transform, bool value)
     {
         if (transform != null)
         {
@@ -715,7 +715,7 @@ public static class UIUtils
         return sb.ToString();
     }
     
-    public static string IntToStringAvoidAlloc(int value)
+    public static string IntToStringAvoidAlloc(this int value)
     {
         if (value >= 0 && value < INTEGERS)
         {
@@ -725,7 +725,7 @@ public static class UIUtils
         return value.ToString();
     }
     
-    public static string IntToStringNonAlloc(int value)
+    public static string IntToStringNonAlloc(this int value)
     {
         if (value >= 0 && value < INTEGERS)
         {

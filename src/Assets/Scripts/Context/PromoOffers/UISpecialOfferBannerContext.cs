@@ -34,7 +34,7 @@ public class UISpecialOfferBannerContext : BaseContext
 		}
 
 		card.SetActive(true);
-		card.Init(storeItem);
+		card.Init(storeItem, -1);
 		card.Link(owner);
 		card.AboutToCloseEvent += OnCardAboutToClose;
 

@@ -47,7 +47,7 @@ namespace UI.Skips.Impl
 		public void ProcessSkipWithGold(int goldCost, MoneyManager moneyMgr)
 		{
 			moneyMgr.SubGold(goldCost);
-			m_carUpgradeService.ForceDeliveryUpgrade(m_carId, m_upgradeType, m_upgradeLevel);
+			m_carUpgradeService.SkipAllTimeForUpgradeInProcess(m_carId, m_upgradeType, m_upgradeLevel);
 		}
 	}
 }

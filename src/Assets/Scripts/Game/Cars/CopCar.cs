@@ -25,7 +25,7 @@ public sealed class CopCar : MonoBehaviour {
         get { return racerCar.perks.GetPerkActive(CarPerks.Perk.CopPowerUp); }
         set {
             racerCar.perks.SetPerkActive(CarPerks.Perk.CopPowerUp, value);
-            racerCar.perks.Apply(force: false);
+            racerCar.perks.Apply(false);
         }
     }
 

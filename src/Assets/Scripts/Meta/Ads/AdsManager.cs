@@ -223,7 +223,7 @@ namespace Ads
 
         private void OnPurchaseSuccessful(PurchaseSuccessfulEvent e)
         {
-            if (e.info.storeItem != null && e.info.storeItem.costType == DB.Meta.StoreItemCostType.RealMoney)
+            if (e.info.storeItem != null && e.info.storeItem.costType == DB.Meta.CostType.RealMoney)
             {
                 StartNoAdsTimer();
             }
@@ -272,7 +272,7 @@ namespace Ads
 
         private void OnRewardedVideoAdShown(CustomShowAdResult result)
         {
-            RewardedAdResultEvent.Call(CustomShowAdResult.Shown);
+            RewardedAdResultEvent.Call(result);
             isRewardedAdActive = false;
         }
 

@@ -75,7 +75,7 @@ public class GameEvent_VIPEnd : GameNotifyEvent
             CurrentContextOwner(), 
             LocDB.Get("#ui_warning"), 
             messageBody,
-            LocDB.Get("#ui_ok")
+            LocDB.Get("#ui_ok"), null, null
             );
 
         SetDoneShowTargetGameObject(modalWindowContext.gameObject);

@@ -20,7 +20,7 @@ namespace SocialPlatforms.IapVerification
 
     private void OnVerificationResponse(WWW www)
     {
-      var response = JsonUtility.FromJson<ServerResponseData<SocialProtocol.DTO.PurchaseVerificationData>>(www.text);
+      var response = JsonUtility.FromJson<SocialProtocol.DTO.ServerResponseData<SocialProtocol.DTO.PurchaseVerificationData>>(www.text);
       if (response.d != null)
       {
         Debug.Log("[IAPV] Response: " + response.d.result);

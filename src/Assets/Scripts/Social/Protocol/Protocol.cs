@@ -27,7 +27,7 @@ namespace SocialProtocol
       "https://config-2.racing-backend.example",
     };
 
-    private const string CHECK_CONNECTION_PATH = "http://google.com";
+    public static string CHECK_CONNECTION_PATH = "http://google.com";
 
     private const string GOOGLE_AUTHENTICATION_SUBPATH = "/authenticate/google";
     private const string IOS_AUTHENTICATION_SUBPATH = "/authenticate/ios";

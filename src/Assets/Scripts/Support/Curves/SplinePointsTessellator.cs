@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 
-using LevelData = DB.Meta.LevelData;
+
 using S = DB.Meta.SmallSerializables;
 
 namespace Curves

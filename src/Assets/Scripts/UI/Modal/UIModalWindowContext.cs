@@ -46,7 +46,7 @@ public class UIModalWindowContext : BaseContext
 
 	public static UIModalWindowContext ShowFormat(ContextOwner owner, string windowTitleLocKey,
 					string messageFormatLocKey, string okButtonContentsLocKey, string cancelButtonContentsLocKey,
-					object formatArgument, Action okCallbackAction, Action cancelCallbackAction = null)
+					object formatArgument, Action okCallbackAction = null, Action cancelCallbackAction = null)
 	{
 		if(owner == null) {
 			UIUtils.LogNullReference("UIModalWindowContext.Show", "owner");
@@ -83,7 +83,7 @@ public class UIModalWindowContext : BaseContext
 	}
 
 	public static UIModalWindowContext ShowLocalized(ContextOwner owner, string windowTitle, string message,
-		string okButtonContents, string cancelButtonContents, Action okCallbackAction, Action cancelCallbackAction = null) {
+		string okButtonContents, string cancelButtonContents = null, Action okCallbackAction = null, Action cancelCallbackAction = null) {
 		if(owner == null) {
 			UIUtils.LogNullReference("UIModalWindowContext.Show", "owner");
 			return null;
@@ -91,7 +91,7 @@ public class UIModalWindowContext : BaseContext
 		return PushAndInitialize(owner, windowTitle, message, okButtonContents, cancelButtonContents, okCallbackAction, cancelCallbackAction);
 	}
 
-	public static UIModalWindowContext Show(ContextOwner owner, string windowTitleLocKey, string messageLocKey, string okButtonContentsLocKey, Action okCallbackAction) {
+	public static UIModalWindowContext Show(ContextOwner owner, string windowTitleLocKey, string messageLocKey, string okButtonContentsLocKey, Action okCallbackAction = null) {
 		return Show(owner, windowTitleLocKey, messageLocKey, okButtonContentsLocKey, null, okCallbackAction, null);
 	}
 

@@ -320,7 +320,7 @@ public class UIRacePreviewPanelContext : BaseContext
                 : m_reward.vipScore;
 
             rewardPanel.Link(owner, m_reward.actualCoins, m_reward.actualGold, m_reward.actualExperience,
-                m_reward.GetInventoryItems(needSpecial: true), vipScore);
+                m_reward.GetInventoryItems(isPreview: true), vipScore);
         }
     }
 
@@ -329,7 +329,7 @@ public class UIRacePreviewPanelContext : BaseContext
         var isStoryCampaign = CampaignsIds.IsStoryCampaign(m_campaignId);
 
         UIUtils.SetTextFromLocDB(rewardTitleText,
-            m_isFreeRace ? "#ui_reward_next" : "#ui_reward", hardMode: true);
+            m_isFreeRace ? "#ui_reward_next" : "#ui_reward", logWarning: true);
         UIUtils.SetActive(boostersFrame, !isStoryCampaign && !m_isFreeRace);
         UIUtils.SetActive(storyText, isStoryCampaign);
         UIUtils.SetActive(checkPointsPanel, m_isFreeRace);
@@ -371,7 +371,7 @@ public class UIRacePreviewPanelContext : BaseContext
 
         if (m_reward == null)
         {
-            m_reward = RewardManager.GetRewardByResult(isSuccess: true, raceType: raceType, isFirstTimeStageLaunched: isFreezedReward, campaignId: m_campaignId);
+            m_reward = RewardManager.GetRewardByResult(isWin: true, raceType: raceType, isFirstSuccessfulTry: isFreezedReward, campaignId: m_campaignId);
         }
 
         if (m_reward.specialRaceVIPReward != null && !m_reward.specialRaceVIPReward.IsCanBeGrantedNext())

@@ -161,7 +161,7 @@ namespace Assets.Scripts.UI.SmallComponents
 						{
 							UIShopContext.Show(
 								m_owner, StoreItemType.Fuel, UIShopContext.ShopEnteredReasonType.None, true);
-						}, showSpendMessage: false);
+						}, showDialogIsFull: false);
 				
 				if (fuelRestored)
 				{

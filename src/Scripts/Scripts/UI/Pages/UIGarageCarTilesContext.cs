@@ -96,7 +96,7 @@ public class UIGarageCarTilesContext : BaseContext
     public void FillCarTilesList()
     {
 		m_carList = m_carList ?? new CarList(carChoiceTemplate);
-        m_carList.Fill(scrollViewContents, owner, false, null, (card) => card.CarClickEvent += OnCarClick , null);
+        m_carList.Fill(scrollViewContents, owner, false, null, (card) => ((CarTileCard)card).CarClickEvent += OnCarClick , null);
     }
 
     void Awake()

@@ -197,7 +197,7 @@ namespace SaveData
             int value = (purchasesSuccessful.ContainsKey(storeItem.storeItemId) ? purchasesSuccessful[storeItem.storeItemId] : 0);
             purchasesSuccessful[storeItem.storeItemId] = value + 1;
 
-            if (storeItem.costType == DB.Meta.CostTypeMivatro.ForRealMoney)
+            if (storeItem.costType == DB.Meta.CostType.RealMoney)
             {
                 AddOneForRealMoney(storeItem);
             }

@@ -61,7 +61,7 @@ namespace UI.Context.Finish.Animations
 			var monologueCharacterMeta = db.GetById<DB.Meta.MonologueCharacterMetaMivatro>(characterId);
 			if (monologueCharacterMeta != null)
 			{
-				this.bossAnimation.bossIcon.SetSprite(monologueCharacterMeta.avatar.LoadCharacterSprite());
+				this.bossAnimation.bossIcon.SetSprite(UIUtils.LoadCharacterSprite(monologueCharacterMeta.avatar));
 				this.bossAnimation.gameObject.SetActive(true);
 			}
 

@@ -48,7 +48,7 @@ public class VIPDescCard : MonoBehaviour
         if (delivery != null)
         {
             price.text = delivery.price.ToString();
-            UIUtils.ForceHorizontalLayoutForContentSizeFitterGroup(price, updateLayout: false);
+            UIUtils.ForceHorizontalLayoutForContentSizeFitterGroup(price);
 
             price.color = delivery.price <= vipSerice.vipScore ? m_goodPriceColor : notEnoughPriceColor;
             UIUtils.SetText(hardPrice, delivery.hardPrice.FormatCash(), true);

@@ -79,7 +79,7 @@ public class UIVIPSelectWindowContext : BaseContext
 		m_vipService.VIPScoreChangedEvent += OnScoreChanged;
 		m_vipService.VIPLevelChangedEvent += OnVIPLevelChanged;
 		m_vipService.VIPDurationChangedEvent += OnVIPDurationUpdate;
-		PurchasesNowAvailable.EventHappened += OnPurchasesAvaliable;
+		GlobalEventSystem<PurchasesNowAvailable>.EventHappened += OnPurchasesAvaliable;
 
 		if(m_selectedVipLevel != null)
 			UpdateAll();
@@ -90,7 +90,7 @@ public class UIVIPSelectWindowContext : BaseContext
 		m_vipService.VIPScoreChangedEvent -= OnScoreChanged;
 		m_vipService.VIPLevelChangedEvent -= OnVIPLevelChanged;
 		m_vipService.VIPDurationChangedEvent -= OnVIPDurationUpdate;
-		PurchasesNowAvailable.EventHappened -= OnPurchasesAvaliable;
+		GlobalEventSystem<PurchasesNowAvailable>.EventHappened -= OnPurchasesAvaliable;
 	}
 
 	private void Link(VIPLevelsMetaMivatro vipLevel)

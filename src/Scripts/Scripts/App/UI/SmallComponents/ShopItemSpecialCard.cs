@@ -6,7 +6,7 @@ namespace UI.SmallComponents
     using DI;
     using TMPro;
     using UnityEngine;
-    using Utils.Timers;
+    using global::Utils.Timers;
 
     public class ShopItemSpecialCard : ShopItemCard
     {

@@ -523,7 +523,7 @@ public class PelvaLixAnalyticsEventHandler : MonoBehaviour
 
     public void OnSteeringTypeSelected(SteeringType steeringType)
     {
-        string eventId = steeringType == SteeringType.Tilt ? "Tutorial_Input_Steer_Tilt" : "Tutorial_Input_Steer_Arrows";
+        string eventId = steeringType == SteeringType.DeviceTilt ? "Tutorial_Input_Steer_Tilt" : "Tutorial_Input_Steer_Arrows";
         PelvaLixAnalytics.LogEvent("Tutorial", "Tutorial_Steer_Type", GetParameters("ID", eventId));
     }
 
@@ -810,7 +810,7 @@ public class PelvaLixAnalyticsEventHandler : MonoBehaviour
         {
             parameters["Chapter"] = Statistics.currentStage.raceChainId.ToString();
         }
-        if (info.reason != UIShopContext.ShopEnteredReasonType.Default)
+        if (info.reason != UIShopContext.ShopEnteredReasonType.None)
         {
             parameters["Reason"] = info.reason.ToString();
         }

@@ -89,7 +89,7 @@ public class CarPartsPackCard : MonoBehaviour
     public void OnAccept()
     {
         SalesService.puchasingCarId = m_offer.carId;
-        ShopManager.Buy(m_offer.storeItem, OnBuySuccess, null, excludeItemImageFromBanner: true);
+        ShopManager.Buy(m_offer.storeItem, OnBuySuccess, null);
     }
 
     public void OnDecline()

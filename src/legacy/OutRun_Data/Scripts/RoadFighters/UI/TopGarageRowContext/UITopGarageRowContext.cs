@@ -11,6 +11,7 @@ using Utils.CustomEvents;
 using GlobalEventSystem;
 using Ads;
 using UnityEngine.Assertions;
+using UI.Context;
 
 public class UITopGarageRowContext : BaseContext
 {

@@ -171,7 +171,7 @@ namespace DB.Meta.SmallSerializables
             {
                 DropItem item = dropItems.items[idx];
 
-                if (item != null && !item.stringId.IsNullOrEmtpy() && stringIds.IndexOf(item.stringId) >= 0)
+                if (item != null && !item.stringId.IsNullOrEmtpy() && GeneralExtensions.IndexOf(stringIds, item.stringId) >= 0)
                 {
                     return true;
                 }

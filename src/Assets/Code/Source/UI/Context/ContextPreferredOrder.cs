@@ -1,0 +1,9 @@
+namespace UI.Context
+{
+	public enum ContextPreferredOrder
+	{
+		Default,
+		ModalWindow,
+		AlwaysOnTop
+	}
+}

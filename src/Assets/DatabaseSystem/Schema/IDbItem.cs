@@ -1,0 +1,7 @@
+namespace ZalviRel
+{
+    public interface IDbItem
+    {
+        int id { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+public enum CarPartsProgressType
+{
+    NotRequired,
+    LessThanHalf,
+    MoreThanHalf,
+    Full
+}

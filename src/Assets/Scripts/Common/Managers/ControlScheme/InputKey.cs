@@ -1,0 +1,14 @@
+namespace PelvaLix.InputControl
+{
+    public enum InputKey
+    {
+        Throttle,
+        Brake,
+        Handbrake,
+        Nitro,
+        SteerLeft,
+        SteerRight,
+        GearUp,
+        GearDown
+    }
+}

@@ -1,0 +1,8 @@
+namespace PelvaLix.InputControl.Enums
+{
+    public enum SteeringType
+    {
+        Buttons,
+        DeviceTilt
+    }
+}

@@ -1,0 +1,14 @@
+namespace UI.Skips
+{
+	public interface ISkipInfoProvider
+	{
+		string SkipWithAdCaptionLocKey { get; }
+		string SkipWithAdDescriptionLocKey { get; }
+
+		float GetSkipTimerValue();
+		int CalculateSkipCost();
+		int GetAdSkipTimeInMinutes();
+		void ProcessAdShow();
+		void ProcessSkipWithGold(int goldCost, MoneyManager moneyMgr);
+	}
+}

@@ -1,0 +1,5 @@
+public enum GarageNotifierUpdateStateMode
+{
+    UPDATE,
+    MANUAL
+}

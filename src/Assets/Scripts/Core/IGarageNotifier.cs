@@ -1,0 +1,6 @@
+public interface IGarageNotifier
+{
+    void SetUpdateStateMode(GarageNotifierUpdateStateMode mode);
+    void Hide();
+    bool UpdateState();
+}

@@ -1,0 +1,8 @@
+using System;
+using DB.Meta;
+
+[Serializable]
+public class PlayerCarAdvancedSpawnParams
+{
+    public TotalUpgradeLevel upgradesLevel;
+}

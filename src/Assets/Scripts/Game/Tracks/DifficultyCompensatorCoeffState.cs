@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct DifficultyCompensatorCoeffState
+{
+    public float value;
+    public int counter;
+}

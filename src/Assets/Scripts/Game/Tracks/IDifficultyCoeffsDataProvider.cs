@@ -1,0 +1,6 @@
+using DB.Meta;
+
+public interface IDifficultyCoeffsDataProvider
+{
+    CompensatorCoeffMetaMivatro GetConstraintsFor(StageType stageType);
+}

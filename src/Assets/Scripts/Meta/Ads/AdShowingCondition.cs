@@ -1,0 +1,9 @@
+namespace Ads
+{
+    public enum AdShowingCondition
+    {
+        AthWin,
+        BthWin,
+        EveryCthWin
+    }
+}

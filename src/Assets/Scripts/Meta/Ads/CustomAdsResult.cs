@@ -1,0 +1,8 @@
+namespace Ads
+{
+    public enum CustomAdsResult
+    {
+        OK,
+        NotReady
+    }
+}

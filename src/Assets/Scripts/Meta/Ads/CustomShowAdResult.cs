@@ -1,0 +1,10 @@
+namespace Ads
+{
+    public enum CustomShowAdResult
+    {
+        Failed,
+        Skipped,
+        Shown,
+        Finished = Shown
+    }
+}

@@ -1,0 +1,5 @@
+public interface IExternalTargetInputProvider
+{
+    bool HasTargetInput();
+    CarXAIApi.CarTargetInput GetTargetInput();
+}

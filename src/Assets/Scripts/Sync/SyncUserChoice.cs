@@ -1,0 +1,6 @@
+public enum SyncUserChoice
+{
+    Cancel,
+    Local,
+    Server
+}

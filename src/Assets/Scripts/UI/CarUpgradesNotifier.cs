@@ -1,0 +1,5 @@
+using UI.SmallComponents;
+
+public class CarUpgradesNotifier : GarageNotifier
+{
+}

@@ -1,0 +1,8 @@
+public enum SoundFxType
+{
+    Button,
+    ButtonBack,
+    Toogle,
+    Slider,
+    RaceButton
+}

@@ -1,0 +1,6 @@
+public interface IRaceChainScroller
+{
+    float defaultScrollDuration { get; }
+
+    bool ScrollTo(int index, float duration, bool fromBeginning);
+}

@@ -1,0 +1,6 @@
+namespace Response
+{
+    public static class BugResponse
+    {
+    }
+}

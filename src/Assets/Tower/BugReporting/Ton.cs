@@ -1,0 +1,7 @@
+namespace Ton.Common
+{
+}
+
+namespace Ton.Utils.Specialized.Dispatchers
+{
+}

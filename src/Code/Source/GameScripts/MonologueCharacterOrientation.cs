@@ -1,0 +1,5 @@
+public enum MonologueCharacterOrientation
+{
+    Left,
+    Right
+}

@@ -1,0 +1,5 @@
+public enum MonologuePushMethodType
+{
+    Push,
+    HideAllAndPush
+}

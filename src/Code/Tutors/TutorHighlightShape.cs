@@ -1,0 +1,10 @@
+namespace Tutors
+{
+	public enum TutorHighlightShape
+	{
+		Circle,
+		SmallBox,
+		LargeBox,
+		Custom
+	}
+}

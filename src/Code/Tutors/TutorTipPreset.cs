@@ -1,0 +1,9 @@
+namespace Tutors
+{
+	public enum TutorTipPreset
+	{
+		Bottom,
+		Top,
+		Custom1
+	}
+}

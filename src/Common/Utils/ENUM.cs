@@ -1,0 +1,6 @@
+using System;
+
+public static class ENUM<T> where T : struct
+{
+    public static readonly int COUNT = Enum.GetValues(typeof(T)).Length;
+}

@@ -1,0 +1,9 @@
+namespace DB.Enums
+{
+    public enum CopBehaviourType
+    {
+        Passive,
+        Normal,
+        Agressive
+    }
+}

@@ -1,0 +1,7 @@
+namespace DB.Enums
+{
+    public enum CountryPointType
+    {
+        None = 0
+    }
+}

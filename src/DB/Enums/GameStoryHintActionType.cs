@@ -1,0 +1,11 @@
+namespace DB.Enums
+{
+    public enum GameStoryHintActionType
+    {
+        GrantSoft,
+        OpenGarage,
+        OpenGarageWithHiddenCar,
+        OpenWorldMap,
+        EnqueueNextStoryHint
+    }
+}

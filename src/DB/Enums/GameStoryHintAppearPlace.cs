@@ -1,0 +1,14 @@
+namespace DB.Enums
+{
+    public enum GameStoryHintAppearPlace
+    {
+        None,
+        InPlace,
+        WorldMap,
+        WorldMapWithContext,
+        Garage,
+        GarageWithContext,
+        ChapterScreen,
+        RaceResults
+    }
+}

@@ -1,0 +1,8 @@
+namespace DB.Enums
+{
+    public enum RubberBandingType
+    {
+        CurveBased,
+        TableBased
+    }
+}

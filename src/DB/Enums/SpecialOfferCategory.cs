@@ -1,0 +1,9 @@
+namespace DB.Enums
+{
+    public enum SpecialOfferCategory
+    {
+        None,
+        GroupA,
+        GroupB
+    }
+}

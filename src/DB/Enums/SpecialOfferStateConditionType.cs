@@ -1,0 +1,9 @@
+namespace DB.Enums
+{
+    public enum SpecialOfferStateConditionType
+    {
+        StagePassed,
+        ExpLevelReached,
+        NoSuccessfulPurchases
+    }
+}

@@ -1,0 +1,15 @@
+namespace DB.Enums
+{
+    public enum VIPReasonForAdding
+    {
+        Buy,
+        BuyForHard,
+        BuyForReal,
+        BuyForScores,
+        ChaptersComplete,
+        FirstRealBuy,
+        WinsSpecRaces,
+        WinsSpecRacesFirstAttempt,
+        WinsSpecRacesNoBoosters
+    }
+}

@@ -1,0 +1,7 @@
+namespace DB.Meta
+{
+    public enum CarBodyType
+    {
+        None
+    }
+}

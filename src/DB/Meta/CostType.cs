@@ -1,0 +1,18 @@
+namespace DB.Meta
+{
+    public enum CostType
+    {
+        None,
+        Free,
+        Soft,
+        Gold,
+        RealMoney,
+        Ads,
+        VIP,
+        Card,
+        Coin = Soft,
+        Hard = Gold,
+        Crystals = Gold,
+        Real = RealMoney
+    }
+}

@@ -1,0 +1,10 @@
+namespace DB.Meta
+{
+    public enum FuelBonusType
+    {
+        AddFuel,
+        AddFuelToMax,
+        RefuelToMax,
+        UpgradeMax
+    }
+}

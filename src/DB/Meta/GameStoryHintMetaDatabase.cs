@@ -1,0 +1,7 @@
+namespace DB.Meta
+{
+    [System.Serializable]
+    public class GameStoryHintMetaDatabase : ZalviRel.BaseSchema<GameStoryHintMeta>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DB.Meta
+{
+    [System.Serializable]
+    public class GameStoryHintMetaTableRef : ZalviRel.TableRecordRefBase
+    {
+    }
+}

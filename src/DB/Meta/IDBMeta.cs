@@ -1,0 +1,6 @@
+namespace DB.Meta
+{
+    public interface IDBMeta : ZalviRel.IDbItem
+    {
+    }
+}

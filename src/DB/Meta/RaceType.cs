@@ -1,0 +1,16 @@
+namespace DB.Meta
+{
+    public enum RaceType
+    {
+        None,
+        Race,
+        FreeRace,
+        RandomRace,
+        MonoRace,
+        XRace,
+        Tournament,
+        Campaign = Race,
+        MainCampaign = Race,
+        Ladder = Tournament
+    }
+}

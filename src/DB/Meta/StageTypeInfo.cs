@@ -1,0 +1,8 @@
+namespace DB.Meta
+{
+    public enum StageTypeInfo
+    {
+        Caption,
+        Description
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZalviRel
+{
+    [Serializable]
+    public class SchemaNodeData
+    {
+        public NodeType key;
+        public string extType;
+    }
+}

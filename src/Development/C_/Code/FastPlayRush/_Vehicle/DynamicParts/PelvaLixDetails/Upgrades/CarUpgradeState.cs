@@ -1,0 +1,9 @@
+public enum CarUpgradeState
+{
+    Locked,
+    Unlocked,
+    InProcess,
+    Processed,
+    Collected,
+    Installed
+}

@@ -1,0 +1,8 @@
+namespace Tutors
+{
+    public enum IntroStageResult
+    {
+        None,
+        Exit
+    }
+}

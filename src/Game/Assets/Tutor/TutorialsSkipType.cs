@@ -1,0 +1,9 @@
+namespace Tutors
+{
+    public enum TutorialsSkipType
+    {
+        None,
+        First,
+        Second
+    }
+}

@@ -1,0 +1,6 @@
+public enum BackButtonDisplayMode
+{
+	DontCare,
+	Show,
+	Hide
+}

@@ -1,0 +1,4 @@
+public interface IViewableItemBase
+{
+    IViewableItemCard GetCard();
+}

@@ -1,0 +1,8 @@
+namespace Races
+{
+    public enum CarDroppedOutType
+    {
+        Neutralized,
+        Damaged
+    }
+}

@@ -1,0 +1,9 @@
+public enum RaceCarControlType
+{
+    BrakeAndTurnOffControl,
+    AsPlayer,
+    AsRival,
+    AsTraffic,
+    AsCop,
+    ForCutScene
+}

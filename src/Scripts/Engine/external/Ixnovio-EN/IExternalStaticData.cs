@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public interface IExternalStaticData
+{
+    void Register(List<IListToDictionary> allLists);
+}

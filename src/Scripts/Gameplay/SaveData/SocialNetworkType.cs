@@ -1,0 +1,10 @@
+namespace SaveData
+{
+    public enum SocialNetworkType
+    {
+        None,
+        Dummy,
+        GooglePlayServices,
+        Facebook
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using ZalviRel;
+
+namespace DB.Meta
+{
+    [Serializable]
+    public class InventoryMetaZalviRel : BaseSchema<InventoryMetaMivatro>
+    {
+    }
+}

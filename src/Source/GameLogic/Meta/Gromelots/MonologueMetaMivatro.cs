@@ -1,0 +1,28 @@
+using System;
+using ZalviRel;
+using UnityEngine;
+
+namespace DB.Meta
+{
+    [Serializable]
+    public class MonologueMetaMivatro : IDbItem
+    {
+        [SerializeField]
+        private int m_id;
+        public int id
+        {
+            get => m_id;
+            set => m_id = value;
+        }
+
+        private DatabasesAccessor m_DBAccessorRef = DatabasesAccessor.Instance;
+        public MonologueType type;
+        public int characterId;
+        public string message;
+
+        public override string ToString()
+        {
+            return $"#{id}: {message}";
+        }
+    }
+}

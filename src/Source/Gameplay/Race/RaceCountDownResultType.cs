@@ -1,0 +1,10 @@
+namespace Gameplay.Race
+{
+    public enum RaceCountDownResultType
+    {
+        Slow,
+        False,
+        Success,
+        Normal
+    }
+}

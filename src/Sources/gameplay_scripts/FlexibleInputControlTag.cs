@@ -1,0 +1,12 @@
+public enum FlexibleInputControlTag
+{
+    None,
+    Throttle,
+    Brake,
+    Handbrake,
+    Nitro,
+    SteeringLeft,
+    SteeringRight,
+    GearUp,
+    GearDown
+}

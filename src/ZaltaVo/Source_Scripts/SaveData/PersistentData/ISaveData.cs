@@ -1,0 +1,9 @@
+using System;
+
+namespace SaveData
+{
+    public interface ISaveData
+    {
+        event Action<ISaveData> DataInvalidatedEvent;
+    }
+}

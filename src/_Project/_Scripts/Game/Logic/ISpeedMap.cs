@@ -1,0 +1,4 @@
+public interface ISpeedMap
+{
+    float GetMaxSpeedAt(float distance);
+}

@@ -1,0 +1,4 @@
+// Stand-in for the "LINQ to GameObject" asset (namespace Unity.Linq): the project names the namespace and calls none of its members.
+namespace Unity.Linq
+{
+}
