@@ -158,11 +158,11 @@ public class RandomRace : MonoBehaviour {
 	private ChapterManager m_chapterManager;
 
 	private Dictionary<int, List<StageMetaMivatro>> m_stages;
-	private Utils.Timers.RareUpdate m_rareUpdate = new Utils.Timers.RareUpdate(expiryInterval: 0.3f); // once in 300ms
+	private Utils.Timers.RareUpdate m_rareUpdate = new Utils.Timers.RareUpdate(periodSec: 0.3f); // once in 300ms
 	private bool m_timersEnabled = false;
 	private bool m_hasGeneratedStages = false;
 
-	private Utils.Timers.RareUpdate m_fixRareUpdate = new Utils.Timers.RareUpdate(expiryInterval: 3f); // once in 3s
+	private Utils.Timers.RareUpdate m_fixRareUpdate = new Utils.Timers.RareUpdate(periodSec: 3f); // once in 3s
 
 	private int[] m_sections;
 	private string[] m_timerNames;
@@ -281,7 +281,7 @@ public class RandomRace : MonoBehaviour {
 		StageMetaMivatro sourceStageMeta = m_model.GetById<StageMetaMivatro>(stageId);
 		StageMetaMivatro cloneStageMeta = null;
 		if (sourceStageMeta != null) {
-			cloneStageMeta = sourceStageMeta.MemberwiseClone() as StageMetaMivatro;
+			cloneStageMeta = GeneralExtensions.MemberwiseClone(sourceStageMeta) as StageMetaMivatro;
 		}
 		return cloneStageMeta;
 	}
@@ -314,7 +314,7 @@ public class RandomRace : MonoBehaviour {
 	}
 
 	public void ProcessEnterWorldMap() {
-		m_rareUpdate.Reset(expiredValue: -1f);
+		m_rareUpdate.Reset(delay: -1f);
 		m_timersEnabled = true;
 	}
 

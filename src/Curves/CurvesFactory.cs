@@ -4,8 +4,8 @@ namespace Curves
 {
 	public static class CurvesFactory
 	{
-		public static bool IsFixedTurnCurve(LevelData.SegmentType type) => type >= LevelData.SegmentType.C && type < LevelData.SegmentType.U;
-		public static bool IsAdvancedCurve(LevelData.SegmentType type) => type >= LevelData.SegmentType.C && type < LevelData.SegmentType.CL0;
+		public static bool IsFixedTurnCurve(LevelData.SegmentType type) => type >= LevelData.SegmentType.CL1 && type < LevelData.SegmentType.UL1;
+		public static bool IsAdvancedCurve(LevelData.SegmentType type) => type >= LevelData.SegmentType.CL1 && type < LevelData.SegmentType.ComplexSegment;
 
 		private static float ChooseBanking(LevelData.SegmentType type, DB.Meta.SmallSerializables.AdvancedTrackSegmentsParams advParams)
 		{
@@ -46,13 +46,13 @@ namespace Curves
 		public static ICurveFn CreateCurve(LevelData.SegmentType type, TrackSegmentMetrics metrics, DB.Meta.SmallSerializables.AdvancedTrackSegmentsParams advParams, float angle = 1f, float raise = 1f)
 		{
 			//UL
-			if (type >= LevelData.SegmentType.UL && type <= LevelData.SegmentType.UR_)
+			if (type >= LevelData.SegmentType.UL1 && type <= LevelData.SegmentType.UR3)
 			{
 				var curve = new ULCurve(metrics.length, angle, raise);
 				return curve;
 			}
 			//C
-			else if (type >= LevelData.SegmentType.C && type <= LevelData.SegmentType.CR2)
+			else if (type >= LevelData.SegmentType.CL1 && type <= LevelData.SegmentType.CR2)
 			{
 				var curve = new CCurveFn(metrics.length, angle);
 

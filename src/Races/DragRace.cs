@@ -1,5 +1,4 @@
 using System;
-using Car.States;
 using DB.Enums;
 using Gameplay.Race;
 using DB.Globals;

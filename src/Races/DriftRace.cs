@@ -1,4 +1,3 @@
-using Car.States;
 using DB.Enums;
 using Gameplay.Race;
 using DA.AssetTracker;

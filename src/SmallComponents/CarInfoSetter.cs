@@ -16,7 +16,7 @@ namespace UI.SmallComponents
         public TextMeshProUGUI carNameText;
         public TextMeshProUGUI carClassText;
         
-        private CarSelection m_carSelection;
+        private DynamicModels.CarSelection m_carSelection;
 
         void OnEnable()
         {
@@ -85,9 +85,9 @@ namespace UI.SmallComponents
             UIUtils.SetText(maxRatingText, UpgradeService.instance.GetMaxCarRating(carId).ToString(), false);
         }
         
-        private CarSelection GetCarSelection()
+        private DynamicModels.CarSelection GetCarSelection()
         {
-            return m_carSelection ?? (m_carSelection = DynamicModelManager.Get<CarSelection>());
+            return m_carSelection ?? (m_carSelection = DynamicModelManager.Get<DynamicModels.CarSelection>());
         }
     }
 }

@@ -21,15 +21,48 @@ namespace PelvaLix
             public Transform transform;
             public Vector3 position;
             public float radius = 0.33f;
+            public float width = 0.225f;
+            public float w0;
+            public float sr;
+            public float sa;
             public float saVol;
             public float srVol;
             public Vector3 vertForce = new Vector3(0f, 3200f, 0f);
             public int userData = -1;
+            public Vector3 smokeVelocity;
 
             public bool GetUserData(out int data)
             {
                 data = userData;
                 return userData >= 0;
+            }
+
+            internal Transform carTransform;
+
+            public bool GetSmoke()
+            {
+                return isGrounded && (saVol > 0.3f || srVol > 0.3f);
+            }
+
+            /// <summary>Corners of the contact patch: top0/top1 at its front edge, bottom0/bottom1 at its rear edge (left, right).</summary>
+            public bool GetPatch(ref Vector3 top0, ref Vector3 top1, ref Vector3 bottom0, ref Vector3 bottom1)
+            {
+                if (!isGrounded)
+                {
+                    return false;
+                }
+                Vector3 center = transform != null ? transform.position : (carTransform != null ? carTransform.TransformPoint(position) : position);
+                Vector3 up = carTransform != null ? carTransform.up : Vector3.up;
+                Vector3 forward = carTransform != null ? carTransform.forward : Vector3.forward;
+                Vector3 right = carTransform != null ? carTransform.right : Vector3.right;
+                Vector3 contact = center - up * radius;
+                Vector3 halfLength = forward * (radius * 0.25f);
+                Vector3 halfWidth = right * (width * 0.5f);
+                top0 = contact + halfLength - halfWidth;
+                top1 = contact + halfLength + halfWidth;
+                bottom0 = contact - halfLength - halfWidth;
+                bottom1 = contact - halfLength + halfWidth;
+                return true;
             }
         }
 
@@ -69,11 +102,12 @@ namespace PelvaLix
         public event Action<Car> OnGearChangedEvent;
 
         public Transform getTransform { get { return m_transform != null ? m_transform : transform; } }
+        public Rigidbody getRigidbody { get { return m_rigidbody != null ? m_rigidbody : (m_rigidbody = GetComponent<Rigidbody>()); } }
         public Vector3 velocity { get { return m_velocity; } }
         public float speedMPS { get { return m_speed; } }
         public float speedKMH { get { return m_speed * 3.6f; } }
         public float speedMPH { get { return m_speed * 2.2369363f; } }
-        public float rpm { get { return m_rpm; } }
+        public float rpm { get { return m_rpm; } set { m_rpm = value; } }
         public bool isShifting { get { return m_shiftTimer > 0f; } }
         public bool engineIsOn { get { return m_engineOn; } }
         public int gearsCount { get { return m_desc.gearBox.gears != null ? m_desc.gearBox.gears.Length : 0; } }
@@ -178,7 +212,9 @@ namespace PelvaLix
 
         public Wheel GetWheel(WheelIndex index)
         {
-            return m_wheels[(int)index] ?? (m_wheels[(int)index] = new Wheel());
+            Wheel wheel = m_wheels[(int)index] ?? (m_wheels[(int)index] = new Wheel());
+            wheel.carTransform = getTransform;
+            return wheel;
         }
 
         public Transform GetWheelTransform(WheelIndex index)
@@ -224,6 +260,14 @@ namespace PelvaLix
             maxTorque = m_desc.engine.maxTorque;
         }
 
+        /// <summary>Max power, W, and max torque, N*m, with the engine rpm each is reached at (flat torque up to rpmAtMaxTorque, constant power above).</summary>
+        public void CalcMaxPowerMaxTorque(out float maxPower, out float maxTorque, out float maxPowerRPM, out float maxTorqueRPM)
+        {
+            CalcMaxPowerMaxTorque(out maxPower, out maxTorque);
+            maxPowerRPM = m_desc.engine.rpmAtMaxTorque;
+            maxTorqueRPM = m_desc.engine.rpmAtMaxTorque;
+        }
+
         /// <summary>Max forward acceleration at a speed, m/s^2.</summary>
         public float CalcMaxAccel(float speedMPS = 0f)
         {
@@ -236,6 +280,90 @@ namespace PelvaLix
             float top = CalcTopSpeed();
             float fade = Mathf.Clamp01(1f - speedMPS / top);
             return Mathf.Min(grip, Mathf.Min(byTorque, byPower)) * Mathf.Sqrt(fade);
+        }
+
+        /// <summary>Engine-limited forward acceleration, m/s^2, in a gear (1-based) at a speed; 0 past the rev limiter.</summary>
+        private float CalcGearAccel(int gearIndex, float speedMPS)
+        {
+            float[] gears = m_desc.gearBox.gears;
+            if (gears == null || gears.Length == 0)
+            {
+                return CalcMaxAccel(speedMPS);
+            }
+            float ratio = gears[Mathf.Clamp(gearIndex, 1, gears.Length) - 1] * m_desc.gearBox.finalDrive;
+            float radius = Mathf.Max(0.1f, m_desc.rearTyre.radius);
+            float engineRPM = Mathf.Max(m_desc.engine.idleRPM, Mathf.Abs(speedMPS) / radius * ratio * 60f / (Mathf.PI * 2f));
+            if (engineRPM > m_desc.engine.revLimiter)
+            {
+                return 0f;
+            }
+            // flat torque up to the max torque rpm, constant power above it
+            float torque = m_desc.engine.maxTorque * Mathf.Min(1f, m_desc.engine.rpmAtMaxTorque / engineRPM);
+            float loss = 1f - Mathf.Clamp01(m_desc.transmission.transmissionLossCoef);
+            return torque * ratio * loss / radius / Mathf.Max(100f, m_desc.weight.mass);
+        }
+
+        /// <summary>The gear (1-based) that gives the most acceleration at a speed, keeping the engine rpmReserve under the rev limiter.</summary>
+        public int GetOptimalGear(float speedMPS, float rpmReserve, int currentGear = 0)
+        {
+            int count = gearsCount;
+            if (count == 0)
+            {
+                return 1;
+            }
+            float radius = Mathf.Max(0.1f, m_desc.rearTyre.radius);
+            float wheelRPM = Mathf.Abs(speedMPS) / radius * 60f / (Mathf.PI * 2f);
+            float maxRPM = m_desc.engine.revLimiter - rpmReserve;
+            int best = count;
+            float bestAccel = -1f;
+            for (int i = 1; i <= count; i++)
+            {
+                if (wheelRPM * m_desc.gearBox.gears[i - 1] * m_desc.gearBox.finalDrive > maxRPM)
+                {
+                    continue;
+                }
+                float accel = CalcGearAccel(i, speedMPS);
+                if (accel > bestAccel || (accel == bestAccel && i == currentGear))
+                {
+                    bestAccel = accel;
+                    best = i;
+                }
+            }
+            return best;
+        }
+
+        /// <summary>
+        /// Accelerations, m/s^2, on a track point where the car runs along front with right to its side and the path bends
+        /// by curvature (a vector 1/R long toward the bend's centre):
+        /// gearAccel - by the engine in that gear, powerCapacity - the driven tyres' grip, brakeCapacity - the brakes' grip,
+        /// ax - the tyres' longitudinal grip, ay - the lateral acceleration the bend needs, az - the tyres' total grip,
+        /// resistance - rolling and air drag (negative); maxSpeed - the fastest the bend can be taken, m/s.
+        /// </summary>
+        public void CalcMaxAccel(int gearIndex, float speedMPS, Vector3 front, Vector3 right, Vector3 curvature,
+            out float gearAccel, out float powerCapacity, out float brakeCapacity, out float ax, out float ay, out float az,
+            out float resistance, out float maxSpeed)
+        {
+            const float g = 9.81f;
+            float m = Mathf.Max(100f, m_desc.weight.mass);
+            float v2 = speedMPS * speedMPS;
+            Vector3 up = Vector3.Cross(front, right);
+            float kLat = Mathf.Abs(Vector3.Dot(curvature, right));
+            float kVert = Vector3.Dot(curvature, up);
+            float downforce = (m_desc.aero.frontDownforce + m_desc.aero.rearDownforce) / m;
+            float mu = 1.1f * 0.5f * (m_desc.frontTyre.frictionMultiplier + m_desc.rearTyre.frictionMultiplier);
+
+            float normal = Mathf.Max(0f, g + v2 * (kVert + downforce));
+
+            gearAccel = CalcGearAccel(gearIndex, speedMPS);
+            powerCapacity = 1.1f * m_desc.rearTyre.frictionMultiplier * normal;
+            brakeCapacity = Mathf.Min(CalcBrakeAccel() * normal / g, mu * normal);
+            ax = mu * normal;
+            ay = v2 * kLat;
+            az = mu * normal;
+            resistance = -(0.15f + m_desc.aero.drag * 0.0006f * v2);
+
+            float grip = kLat - mu * (kVert + downforce);
+            maxSpeed = grip > 1e-6f ? Mathf.Sqrt(mu * g / grip) : float.MaxValue;
         }
 
         /// <summary>Time, s, to accelerate between two speeds, m/s.</summary>
@@ -359,13 +487,18 @@ namespace PelvaLix
             for (int i = 0; i < maxNumberOfWheels; i++)
             {
                 Wheel wheel = GetWheel((WheelIndex)i);
+                wheel.w0 = wheel.w;
                 wheel.w = w;
                 wheel.longSlip = 0f;
                 wheel.sideSlip = Mathf.Abs(sideAccel) / 9.81f;
                 wheel.slip = wheel.sideSlip;
+                wheel.sr = wheel.longSlip * 100f;
+                wheel.sa = Mathf.Atan(wheel.sideSlip) * Mathf.Rad2Deg;
+                wheel.width = (i < 2 ? m_desc.frontTyre : m_desc.rearTyre).width * 0.001f;
                 wheel.saVol = Mathf.Clamp01(wheel.sideSlip);
                 wheel.srVol = Mathf.Clamp01(Mathf.Abs(longAccel) / 9.81f - 0.8f);
                 wheel.vertForce = new Vector3(0f, mass * 9.81f * 0.25f, 0f);
+                wheel.smokeVelocity = getTransform.forward * (m_speed - wheel.w * radius) - getTransform.right * (sideAccel * 0.1f);
             }
         }
     }

@@ -45,6 +45,14 @@ public class PELVALIXWheelAccessor : MonoBehaviour
     public Car car { get { return m_car; } }
     public WheelIndex index { get { return m_index; } }
     public Car.Wheel wheel { get { return m_car != null ? m_car.GetWheel(m_index) : null; } }
+    public Transform getTransform
+    {
+        get
+        {
+            Transform wheelTransform = m_car != null ? m_car.GetWheelTransform(m_index) : null;
+            return wheelTransform != null ? wheelTransform : transform;
+        }
+    }
 
     public void Init(Car car, WheelIndex index)
     {

@@ -22,6 +22,7 @@ namespace PelvaLix
         Solid = 1,
         Grass = 2,
         Sand = 3,
-        Offroad = 4
+        Offroad = 4,
+        Asphalt = Road
     }
 }

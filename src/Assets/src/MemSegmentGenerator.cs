@@ -45,7 +45,7 @@ public class MemSegmentGenerator : MonoBehaviour, ITrackItemProvider
 
 	static bool IsNeedCopyMeshes(TrackItem.TurnAngle angle, TrackItem.RaiseAngle raise, int tiltAngle, LevelData.SegmentType segmentType)
 	{
-		return angle != TrackItem.TurnAngle.None || raise != TrackItem.RaiseAngle.None || tiltAngle != 0 || !(segmentType < LevelData.SegmentType.T1_r_end);
+		return angle != TrackItem.TurnAngle.None || raise != TrackItem.RaiseAngle.None || tiltAngle != 0 || !(segmentType < LevelData.SegmentType.Advanced);
 	}
 
 	public TrackItem FindPrefab(String name, LevelData.SegmentType type, LevelData.MirrorType mirror, int tiltAngle)

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CarXAIApi;
+using static CarXAIApi;
 using DB.Globals;
 using GlobalEventSystem;
 using UnityEngine;

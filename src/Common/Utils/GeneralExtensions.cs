@@ -96,6 +96,16 @@ public static class GeneralExtensions
         return collection == null || collection.Count == 0;
     }
 
+    public static object MemberwiseClone(this object obj)
+    {
+        if (obj == null)
+        {
+            return null;
+        }
+        var method = typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        return method.Invoke(obj, null);
+    }
+
     public static T InitInstance<T>(this T self, T instance) where T : UnityEngine.Object
     {
         if (instance != null && instance != self)
@@ -138,7 +148,7 @@ public static class GeneralExtensions
         return count;
     }
 
-    public static int IndexOf<T>(T[] array, T item)
+    public static int IndexOf<T>(this T[] array, T item)
     {
         if (array == null)
         {

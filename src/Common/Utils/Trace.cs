@@ -9,6 +9,11 @@ public static class Trace
         Debug.LogError(message);
     }
 
+    public static void LogError(string message, UnityEngine.Object context)
+    {
+        Debug.LogError(message, context);
+    }
+
     public static void LogErrorFormat(string format, params object[] args)
     {
         Debug.LogErrorFormat(format, args);

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public static class Optimizations
 {
-    public static void FastNormalize(ref Vector3 v)
+    public static void FastNormalize(this ref Vector3 v)
     {
         float lengthSq = v.x * v.x + v.y * v.y + v.z * v.z;
         float length = (float)Math.Sqrt(lengthSq);
@@ -13,7 +13,7 @@ public static class Optimizations
         v.z *= length;
     }
 
-    public static void FastNormalizeSafe(ref Vector3 v)
+    public static void FastNormalizeSafe(this ref Vector3 v)
     {
         float lengthSq = v.x * v.x + v.y * v.y + v.z * v.z;
         float length = (float)Math.Sqrt(lengthSq);

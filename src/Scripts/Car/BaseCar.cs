@@ -58,6 +58,8 @@ public class BaseCar : MonoBehaviour
     private Transform m_cachedTransform;
     private Rigidbody m_cachedRigidbody;
     private RacerCar m_cachedRacerCar;
+    private CopCar m_cachedCopCar;
+    private RivalCar m_cachedRivalCar;
     private BoxCollider m_collider;
     private readonly State m_state = new State();
     private DynoParams m_dynoParams;
@@ -74,6 +76,7 @@ public class BaseCar : MonoBehaviour
     public event Action<Collision> CollisionEnterEvent;
     public event Action<Collision> CollisionStayEvent;
     public event Action<Collision> CollisionExitEvent;
+    public event Action<BaseCar> DespawnEvent;
 
     public PelvaLix.Car pelvaLix { get { Init(); return m_pelvaLix; } }
     public Transform cachedTransform { get { Init(); return m_cachedTransform; } }
@@ -89,6 +92,28 @@ public class BaseCar : MonoBehaviour
             return m_cachedRacerCar;
         }
     }
+    public CopCar cachedCopCar
+    {
+        get
+        {
+            if (m_cachedCopCar == null)
+            {
+                m_cachedCopCar = GetComponent<CopCar>();
+            }
+            return m_cachedCopCar;
+        }
+    }
+    public RivalCar cachedRivalCar
+    {
+        get
+        {
+            if (m_cachedRivalCar == null)
+            {
+                m_cachedRivalCar = GetComponent<RivalCar>();
+            }
+            return m_cachedRivalCar;
+        }
+    }
     public State state { get { return m_state; } }
     public PositionOnTrack positionOnTrack { get { Init(); return m_positionOnTrack; } }
     public CarXAICarAgent aiAgent { get { Init(); return m_aiAgent; } }
@@ -97,6 +122,7 @@ public class BaseCar : MonoBehaviour
     public float curSpeedKPH { get { return m_state.speedMPS * 3.6f; } }
     public bool simpleRayTracer { get { return m_simpleRayTracer; } }
     public bool isGhost { get; private set; }
+    public CarXAIApi.CarType carType { get { return aiAgent.aiType; } }
 
     public DynoParams dynoParams
     {
@@ -128,6 +154,11 @@ public class BaseCar : MonoBehaviour
     public float lengthRear { get { return -bounds.min.z; } }
     public float width { get { return bounds.size.x; } }
     public float widthHalf { get { return bounds.size.x * 0.5f; } }
+
+    public void GetWheelBase(WheelIndex index, out float width, out float z, out float radius)
+    {
+        pelvaLix.GetWheelBase(index, out width, out z, out radius);
+    }
 
     public BaseDesc GetBaseDesc()
     {
@@ -337,6 +368,14 @@ public class BaseCar : MonoBehaviour
         if (PostUpdateEvent != null)
         {
             PostUpdateEvent();
+        }
+    }
+
+    void OnDespawn()
+    {
+        if (DespawnEvent != null)
+        {
+            DespawnEvent(this);
         }
     }
 

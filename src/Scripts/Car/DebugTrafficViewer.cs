@@ -1,5 +1,4 @@
 using UnityEngine;
-using Car;
 
 [RequireComponent(typeof (CarsManager))]
 public class DebugTrafficViewer : MonoBehaviour

@@ -13,7 +13,7 @@ namespace Custom
     using DB;
     using DynamicModels;
     using SaveData;
-    using Statistics;
+    using static Statistics;
     using DB.Meta;
 
     public class ChapterManager : MonoBehaviour

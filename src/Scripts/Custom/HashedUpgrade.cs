@@ -16,7 +16,12 @@ public struct HashedUpgrade : IEquatable<HashedUpgrade>
 
     public int hash
     {
-        get { return (carId * 100 + (int)upgradeName) * 10 + upgradeLevel; }
+        get { return MakeUpgradeHash(carId, upgradeName, upgradeLevel); }
+    }
+
+    public static int MakeUpgradeHash(int carId, UpgradeName upgradeName, int upgradeLevel)
+    {
+        return (carId * 100 + (int)upgradeName) * 10 + upgradeLevel;
     }
 
     public bool Equals(HashedUpgrade other)

@@ -70,7 +70,7 @@ public class PlayerCarSplineLinker : MonoBehaviour
     private bool CheckPoint(TrackLane lane, Vector3 point, float pointRadius, ref TrackSpline.SampleCache sampleCache)
     {
         float dist, floatIndex;
-        if (lane.spline.ProjectPoint(point, out dist, out floatIndex) == EProjectCode.Success)
+        if (lane.spline.ProjectPoint(point, out dist, out floatIndex) == TrackSpline.Projection.Inside)
         {
             Vector3 projectedPoint;
             lane.spline.SamplePoint(dist, ref sampleCache, out projectedPoint);

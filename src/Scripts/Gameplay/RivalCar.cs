@@ -36,6 +36,22 @@ public sealed class RivalCar : MonoBehaviour
         }
     }
 
+    public void BuildDebugString(System.Text.StringBuilder sb)
+    {
+        sb.Append(name);
+        sb.AppendFormat(" speed: {0:0} kph", baseCar != null ? baseCar.curSpeedKPH : 0f);
+        if (m_behaviourModel != null)
+        {
+            sb.AppendFormat(" model: {0} skill: {1:0.00}", m_behaviourModel.name, m_behaviourModel.baseSkill);
+        }
+        sb.AppendFormat(" rubber: {0}", m_rubberBanding != null && m_rubberBanding.active ? "on" : "off");
+        if (baseCar != null && baseCar.aiAgent != null)
+        {
+            sb.AppendFormat(" throttle: {0:0.00}", baseCar.aiAgent.maxThrottle);
+        }
+        sb.AppendFormat(" copy: {0:0.00}", aiCopyRatioMultiplier);
+    }
+
     void Awake()
     {
         baseCar = GetComponent<BaseCar>();

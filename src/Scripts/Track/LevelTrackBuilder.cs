@@ -125,7 +125,7 @@ public class LevelBuilderCtx
 				TrackItem.TurnAngle turnAngle;
 				TrackItem.TurnDirection turnDirection;
 				TrackItem.RaiseAngle raiseAngle;
-				DB.Meta.LevelData.SegmentTypeToValues(item.type, out turnAngle, out turnDirection, out raiseAngle);
+				LevelData.SegmentTypeToValues(item.type, out turnAngle, out turnDirection, out raiseAngle);
 				m_allItems.Add(item);
 
 				if (item.normalizedProb > 0)

@@ -46,7 +46,7 @@ namespace Tutors
 		{
 			var saveDataProxy = DI.DependencyInjector.Resolve<SaveDataProxy>();
 			var saveData = saveDataProxy.Get<InputControlSaveData>();
-			saveData.ResetToDefaults(syncFlexControls: false);
+			saveData.ResetToDefaults(invalidate: false);
 			saveData.SelectControlProfile(steering);
 
 			UIInputControl.instance.LoadFromProfile(saveData.GetSelectedProfile());

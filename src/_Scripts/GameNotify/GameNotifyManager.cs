@@ -46,7 +46,7 @@ public class GameNotifyManager : MonoBehaviour
 
 		DependencyInjector.MakeDependenciesInjected(this);
 
-		CustomEvents.PlayerDataHasAppliedFromServerEvent.EventHappened += OnPlayerDataDownloaded;
+		Utils.CustomEvents.PlayerDataHasAppliedFromServerEvent.EventHappened += OnPlayerDataDownloaded;
 	}
 
 	private void Start()
@@ -74,7 +74,7 @@ public class GameNotifyManager : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		CustomEvents.PlayerDataHasAppliedFromServerEvent.EventHappened -= OnPlayerDataDownloaded;
+		Utils.CustomEvents.PlayerDataHasAppliedFromServerEvent.EventHappened -= OnPlayerDataDownloaded;
 		instance = this.ReleaseInstance(instance);
 	}
 
@@ -233,7 +233,7 @@ public class GameNotifyManager : MonoBehaviour
 
 	#region Coroutine
 
-	private void OnPlayerDataDownloaded(CustomEvents.PlayerDataHasAppliedFromServerEvent eventData)
+	private void OnPlayerDataDownloaded(Utils.CustomEvents.PlayerDataHasAppliedFromServerEvent eventData)
 	{
 		Load();
 	}

@@ -14,7 +14,8 @@ public class TrafficData : ScriptableObject
         FastCars = 2,
         LightTrucks = 4,
         HeavyTrucks = 8,
-        PoliceCars = 16
+        PoliceCars = 16,
+        Any = SmallCars | FastCars | LightTrucks | HeavyTrucks
     }
 
     [Serializable]

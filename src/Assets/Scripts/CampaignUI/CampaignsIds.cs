@@ -42,12 +42,12 @@ public static class CampaignsIds
         return monoId - MONO_ID_MIN;
     }
 
-    public static bool IsValidXId(int id)
+    public static bool IsValidXId(this int id)
     {
         return id >= X_ID_MIN && id <= X_ID_MAX;
     }
 
-    public static bool IsValidMonoId(int id)
+    public static bool IsValidMonoId(this int id)
     {
         return id >= MONO_ID_MIN && id <= MONO_ID_MAX;
     }
@@ -105,7 +105,7 @@ public static class CampaignsIds
         return SURVIVAL_ID;
     }
 
-    public static int ChapterIdToCampaignId(int chapterId)
+    public static int ChapterIdToCampaignId(this int chapterId)
     {
         var model = DI.DependencyInjector.Resolve<BaseModel>();
         var chain = model != null ? model.FindById<RaceChainMetaMivatro>(chapterId) : null;
@@ -114,6 +114,17 @@ public static class CampaignsIds
             return chain.campaignId;
         }
         return ChapterIdToCampaignIdFast(chapterId);
+    }
+
+    public static bool IsRandomRaceChainId(this int chainId)
+    {
+        return IsRandomCampaign(chainId);
+    }
+
+    // номер цепочки внутри кампании, с нуля
+    public static int GetRelativeChainId(this int chainId)
+    {
+        return chainId - ChapterIdToCampaignIdFast(chainId);
     }
 
     public static int ChapterIdToOrderInCampaign(int chapterId)

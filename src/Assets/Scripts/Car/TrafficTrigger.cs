@@ -7,7 +7,7 @@ public sealed class TrafficTrigger: MonoBehaviour
     [Flags]
 	public enum CarSide
     {
-        None = 0,
+        NoSide = 0,
         AtLeftSide = 1 << 0,
         AtRightSide = 1 << 1,
         AtFront = 1 << 2,

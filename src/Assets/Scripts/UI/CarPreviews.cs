@@ -26,7 +26,7 @@ namespace UI.Previews
 
         private const string MARKER_TAG = "PreviewsCameraPoint";
 
-        private CarSelection m_carSelection;
+        private DynamicModels.CarSelection m_carSelection;
 
         private Dictionary<int, ResourceImagePreviewProvider> m_resProviders = new Dictionary<int, ResourceImagePreviewProvider>();
         private Dictionary<int, PersistentImagePreviewProvider> m_persProviders = new Dictionary<int, PersistentImagePreviewProvider>();
@@ -145,7 +145,7 @@ namespace UI.Previews
 
             var cameraTransform = MainRender.sceneCameraTransform;
             var memento = new TransformMemento(cameraTransform);
-            Utils.Math.LinearTransformUtils.CopyFrom(cameraTransform, previewsMarker);
+            global::Utils.Math.LinearTransformUtils.CopyFrom(cameraTransform, previewsMarker);
 
             var isPoliceMode = GetCarSelection().isPoliceMode;
 
@@ -179,9 +179,9 @@ namespace UI.Previews
             }
         }
 
-        CarSelection GetCarSelection()
+        DynamicModels.CarSelection GetCarSelection()
         {
-            return m_carSelection ?? (m_carSelection = DynamicModelManager.Get<CarSelection>());
+            return m_carSelection ?? (m_carSelection = DynamicModelManager.Get<DynamicModels.CarSelection>());
         }
 
         static void HideGUI()
@@ -194,7 +194,7 @@ namespace UI.Previews
             RootCanvas.instance.gameObject.SetActive(true);
         }
 
-        public static IEnumerator MakePreviews(BaseModel model, CarSelection carSelection)
+        public static IEnumerator MakePreviews(BaseModel model, DynamicModels.CarSelection carSelection)
         {
             HideGUI();
 

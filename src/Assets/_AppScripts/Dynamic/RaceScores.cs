@@ -175,8 +175,8 @@ namespace DynamicModels
 			bool raceIsSuccessful = raceSummary.isCompletionSuccessful;
 			bool forceExit = raceSummary.forceExit;
 
-			Statistics.StageResultType raceResultType = forceExit ? Statistics.StageResultType.ForceExit :
-				raceIsSuccessful ? Statistics.StageResultType.Success : Statistics.StageResultType.Fail;
+			Statistics.StageResultType raceResultType = forceExit ? Statistics.StageResultType.Left :
+				raceIsSuccessful ? Statistics.StageResultType.Win : Statistics.StageResultType.Lose;
 			Statistics.CommitRaceResult(raceId, raceResultType);
 
 			if (forceExit)

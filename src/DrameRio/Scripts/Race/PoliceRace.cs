@@ -4,6 +4,7 @@ using DB.Enums;
 using DB.Globals;
 using DB.Meta;
 using DB.Meta.SmallSerializables;
+using DynamicModels;
 using GlobalEventSystem;
 using Utils;
 using Utils.CustomEvents;

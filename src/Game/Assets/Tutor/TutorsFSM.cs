@@ -924,8 +924,8 @@ namespace Tutors
                 }
             }
 
-            bool isStageUnlock = !StagesAvailability.IsLocked(5000, RaceType.Tournament);
-            bool isTournamentStageUnlock = !StagesAvailability.IsLocked(5000, RaceType.Ladder);
+            bool isStageUnlock = !StagesAvailability.IsLocked(5000, (int)RaceType.Tournament);
+            bool isTournamentStageUnlock = !StagesAvailability.IsLocked(5000, (int)RaceType.Ladder);
             
             return (isTournamentStageUnlock || (isStageUnlock && hasRating));
         }

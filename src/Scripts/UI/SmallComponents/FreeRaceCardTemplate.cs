@@ -55,7 +55,7 @@ public class FreeCampaignCardTemplate : MonoBehaviour
 			lockedCostPanel.Set(m_costType, m_costValue, storeItemId);
 			if (m_costType == CostType.Crystals)
 			{
-				m_storeItem = DependencyInjector.Resolve<BaseModel>().QueryAll<StoreItemMetaMivatro>()
+				m_storeItem = DependencyInjector.Resolve<DB.BaseModel>().QueryAll<StoreItemMetaMivatro>()
 					.Find(target => target.itemType == StoreItemType.FreeRaceStages && target.storeItemId == storeItemId);
 			}
 		}

@@ -48,19 +48,19 @@ namespace UI.Templates
             if (reward.money > 0)
             {
                 rewardCoins.SetActive(true);
-                rewardCoins.SetText(reward.money.FormatCash(), appendToView:true);
+                rewardCoins.SetText(reward.money.FormatCash(), syncTextInputBox:true);
             }
 
             if (reward.gold > 0)
             {
                 rewardGold.SetActive(true);
-                rewardGold.SetText(reward.gold.FormatCash(), appendToView:true);
+                rewardGold.SetText(reward.gold.FormatCash(), syncTextInputBox:true);
             }
 
             if (reward.experience > 0)
             {
                 rewardExp.SetActive(true);
-                rewardExp.SetText(reward.experience.FormatExp(), appendToView:true);
+                rewardExp.SetText(reward.experience.FormatExp(), syncTextInputBox:true);
             }
 
             // vip score
@@ -68,7 +68,7 @@ namespace UI.Templates
             if (vipScore > 0)
             {
                 rewardVIPScore.SetActive(true);
-                rewardVIPScore.SetText(string.Format("+{0}", vipScore), appendToView:true);
+                rewardVIPScore.SetText(string.Format("+{0}", vipScore), syncTextInputBox:true);
             }
 
             // gacha

@@ -30,7 +30,7 @@ public class RivalStateBar : MonoBehaviour
         m_carResetToTrack.StandEvent += OnStandEvent;
 
         SetStandProgress(0f);
-        positionText.SetText(m_position.IntToStringNonAlloc(), appendToView:true);
+        positionText.SetText(m_position.IntToStringNonAlloc(), syncTextInputBox:true);
     }
 
     public void UpdateState()

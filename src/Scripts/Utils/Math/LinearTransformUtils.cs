@@ -35,6 +35,11 @@ namespace Utils.Math
 			dst.rotation = src.rotation;
 		}
 
+		public static void CopyFrom(this Transform dst, GameObject src)
+		{
+			dst.CopyFrom(src.transform);
+		}
+
 		public static void CopyRectTransformFrom(this Transform dst, Transform src, bool withRotationAndScale = false)
 		{
 			RectTransform dstRt = dst as RectTransform;

@@ -218,7 +218,7 @@ public static class UIUtils
     private const string FUEL_TAG = "<sprite name=\"fuel\">";
     private const string EXP_TAG = "<sprite name=\"exp\">";
 
-    public static string ConvertTagsToTextIcons(string str)
+    public static string ConvertTagsToTextIcons(this string str)
     {
         LocalReplace(ref str, "$gold", GOLD_TAG);
         LocalReplace(ref str, "{gold}", GOLD_TAG);

@@ -1,4 +1,4 @@
-namespace UI.Skips
+namespace UI.Skips.Impl
 {
 	public interface ISkipInfoProvider
 	{

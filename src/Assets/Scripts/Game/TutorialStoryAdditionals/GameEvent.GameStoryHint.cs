@@ -167,7 +167,7 @@ public class GameEvent_GameStoryHint : GameNotifyEvent
     {
         // Stories must не пересекаться друг с другом,
         // поэтому добавляем в очередь только, если там нет других сторей
-        this.NeedOnlyMe(currentQueue, out listToRemove);
+        this.NeedOnlyMe<GameEvent_GameStoryHint>(currentQueue, out listToRemove);
 
 
         // Если отображается хинт, спрятанный под лупой кампании - нужно удалить всплывающее окно ЛюБаЧЕЙ

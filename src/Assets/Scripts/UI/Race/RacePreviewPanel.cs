@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.UI.SmallComponents;
 using DB;
+using DB.Meta;
 using DG.Tweening;
 using DI;
 using JetBrains.Annotations;
@@ -305,7 +306,7 @@ public class UIRacePreviewPanelContext : BaseContext
             var raceChainStagesCount = StagesAvailability.GetChainStageList(m_model, m_stageMeta.raceChainId).Count;
             UIUtils.SetText(raceNumberText,
                 string.Format("{0} {1}/{2}", LocDB.Get("#ui_raceOf"), m_stageMeta.orderInView, raceChainStagesCount),
-                isLoc: false);
+                logWarning: false);
         }
     }
 
@@ -338,7 +339,7 @@ public class UIRacePreviewPanelContext : BaseContext
         {
             var locKey = string.Format("#common_stage_description_CH{0}_{1}", m_stageMeta.raceChainId,
                 m_stageMeta.orderInView);
-            UIUtils.SetText(storyText, LocDB.Get(locKey), hasChineseFontFallback: true);
+            UIUtils.SetText(storyText, LocDB.Get(locKey), logWarning: true);
         }
         else if (m_isFreeRace)
             checkPointsPanel.Link(m_stageMeta.orderInView);
@@ -392,7 +393,7 @@ public class UIRacePreviewPanelContext : BaseContext
         }
         else
         {
-            UIUtils.SetText(rating, string.Format("{0}/{1}", carRating, stageRating), isLoc: false);
+            UIUtils.SetText(rating, string.Format("{0}/{1}", carRating, stageRating), logWarning: false);
 
             if (difficultyStar != null)
             {

@@ -94,7 +94,7 @@ public class UIRaceCountDown : BaseContext
 
 		if(playSFx)
 		{
-			SoundFxManager.PlayWorld(isStart && !m_isFalseStart ? trafficLightGoAudioClip : trafficLightBeepAudioClip);
+			SoundFxManager.PlayWorld(isStart && !m_isFalseStart ? trafficLightGoAudioClip : trafficLightBeepAudioClip, Vector3.zero);
 		}
 	}
 

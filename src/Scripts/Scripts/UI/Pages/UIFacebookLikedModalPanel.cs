@@ -35,7 +35,7 @@ public class UIFacebookLikedModalPanel : BaseContext
 
     public static void Show(ContextOwner owner, string storeItemId)
     {
-        BaseModel model = DependencyInjector.Resolve<BaseModel>();
+        DB.BaseModel model = DependencyInjector.Resolve<DB.BaseModel>();
 
         StoreItemMetaMivatro storeItem = model.QueryAll<StoreItemMetaMivatro>().Find(target => target.storeItemId == storeItemId);
 

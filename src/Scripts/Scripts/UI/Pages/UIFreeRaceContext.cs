@@ -137,7 +137,7 @@ public class UIFreeRaceContext : BaseContext
                 }
 
                 InitBuyAddSecondsButton();
-                m_counterCoroutine = StartCoroutine(CountdownCoroutine((int)(Globals.GlobalParams.instance.freeRaceParams.endRaceDelay)));
+                m_counterCoroutine = StartCoroutine(CountdownCoroutine((int)(DB.Globals.GlobalParams.instance.freeRaceParams.endRaceDelay)));
             }
         }
         else if (value > 0f)

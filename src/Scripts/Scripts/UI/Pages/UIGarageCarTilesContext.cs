@@ -166,7 +166,7 @@ public class UIGarageCarTilesContext : BaseContext
 
     private void ShowCarInGarage (int carId)
     {
-        CarSelection selection = DynamicModels.DynamicModelManager.Get<CarSelection> ();
+        DynamicModels.CarSelection selection = DynamicModels.DynamicModelManager.Get<DynamicModels.CarSelection> ();
         selection.SetCurrentCar (carId);
 
         AnimatedBack ();

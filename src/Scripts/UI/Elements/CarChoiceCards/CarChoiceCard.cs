@@ -44,7 +44,7 @@ namespace UI.Templates
         private BaseModel m_baseModel;
         private UpgradeService m_upgradeService;
         private MoneyManager m_moneyManager;
-        private CarSelection m_carSelection;
+        private DynamicModels.CarSelection m_carSelection;
         
         private IPreviewImageProvider m_carPreview;
 
@@ -77,7 +77,7 @@ namespace UI.Templates
             
             int carId = m_linkedCarMeta.id;
             
-            m_carSelection = m_carSelection ?? DynamicModels.DynamicModelManager.Get<CarSelection>();
+            m_carSelection = m_carSelection ?? DynamicModels.DynamicModelManager.Get<DynamicModels.CarSelection>();
 
             m_carPreview = UIUtils.LoadCarPreviewImage(m_linkedCarMeta, carPreview);
 

@@ -3,7 +3,7 @@ using DI;
 using DG.Tweening;
 using UI;
 using UI.Templates.Animations;
-using UI.Utils.Timers;
+using Utils.Timers;
 using UnityEngine;
 using Meta = DB.Meta;
 

@@ -293,14 +293,14 @@ public class CarFactory : MonoBehaviour {
     }
   }
 
-  void ApplyVinyl(PlayerCar car, SmallSerializables.VisualVinylData vinylData) {
+  void ApplyVinyl(PlayerCar car, DB.Meta.SmallSerializables.VisualVinylData vinylData) {
     CustomizeCar carCustomizer = car.GetComponent<CustomizeCar>();
     if (carCustomizer != null) {
       carCustomizer.SetVinyl(vinylData);
     }
   }
 
-  void ApplyFlashingLight(PlayerCar car, SmallSerializables.VisualFlashingLightData flashingLightData) {
+  void ApplyFlashingLight(PlayerCar car, DB.Meta.SmallSerializables.VisualFlashingLightData flashingLightData) {
     CustomizeCar carCustomizer = car.GetComponent<CustomizeCar>();
     if (carCustomizer != null) {
       carCustomizer.SetFlashingLight(flashingLightData);

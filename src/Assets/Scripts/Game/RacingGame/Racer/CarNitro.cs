@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DB.Meta;
 using UnityEngine;
 
 [AddComponentMenu("Scripts/Car/CarNitro")]

@@ -122,7 +122,7 @@ public class UISettingsMenuSoundAndDisplayContext : BaseSettingsContext
 
         yield return null;
 
-        QualityManager.SetQualitySettingsLevel(level);
+        QualityManager.SetQualitySettingsLevel(level, false);
 
         yield return null;
 

@@ -36,7 +36,7 @@ public class UIStartCountdownPanelContext : BaseContext
         {
             m_isOneTimeActivated = true;
 
-            controllSettingsBanner.Show(immediately: true, delay: 0.5f);
+            controllSettingsBanner.Show(showFlag: true, delay: 0.5f);
             raceTypeBadgeAnimator.Animate();
 
             Invoke("PlaySFx", 0.1f);

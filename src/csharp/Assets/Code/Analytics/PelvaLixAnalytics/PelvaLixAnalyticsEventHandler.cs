@@ -569,7 +569,7 @@ public class PelvaLixAnalyticsEventHandler : MonoBehaviour
         {
             parameters = GetStageChapterAndType();
             int stageId = Statistics.currentStage.id;
-            if (Statistics.lastRaceResult == RaceResult.Win)
+            if (Statistics.lastRaceResult == Statistics.StageResultType.Win)
             {
                 if (Statistics.GetNumberOfStageSuccessfullTries(stageId) == 1)
                 {

@@ -19,7 +19,7 @@ namespace UI.SmallComponents.RacePoints
         protected float m_oneLaneWidth;
         protected float m_twoLaneWidth;
         private CanvasGroup m_canvasGroup;
-        private readonly Utils.Timers.RareUpdate m_rareUpdate = new Utils.Timers.RareUpdate(0.1f);
+        private readonly global::Utils.Timers.RareUpdate m_rareUpdate = new global::Utils.Timers.RareUpdate(0.1f);
         protected Vector2 m_distance = Vector2.zero;
 
         protected enum RadarArrow

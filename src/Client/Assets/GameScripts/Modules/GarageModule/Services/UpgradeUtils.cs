@@ -3,7 +3,7 @@ using DI;
 
 public static class UpgradeUtils
 {
-    public static string GetUpgradeNameTag(UpgradeName upgradeName)
+    public static string GetUpgradeNameTag(this UpgradeName upgradeName)
     {
         return "#" + InventoryUtils.GetCarPartCategoryName(upgradeName) + "_name";
     }

@@ -72,10 +72,10 @@ namespace Rendering
             CryptoPlayerPrefs.Save();
         }
 
-        public static void Subscribe(Action<QualitySettings> action, bool immediateCall)
+        public static void Subscribe(Action<QualitySettings> action, bool invokeImmediately = true)
         {
             m_onQualityChange += action;
-            if (immediateCall && m_qualitySettings != null)
+            if (invokeImmediately && m_qualitySettings != null)
             {
                 action(m_qualitySettings);
             }

@@ -1,0 +1,3 @@
+namespace Garage.UI.Common.BottomGarageRow
+{
+}

@@ -1,0 +1,4 @@
+public static class RaceChainCategory
+{
+    public const int Story = CampaignsIds.STORY_ID;
+}

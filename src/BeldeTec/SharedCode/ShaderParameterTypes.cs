@@ -1,0 +1,10 @@
+namespace CarTuning
+{
+    public enum ShaderParameterTypes
+    {
+        Float,
+        Color,
+        Texture,
+        Vector
+    }
+}

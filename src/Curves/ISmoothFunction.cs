@@ -1,0 +1,7 @@
+namespace Finite
+{
+	public interface ISmoothFunction
+	{
+		float ExactValueAt(float t);
+	}
+}

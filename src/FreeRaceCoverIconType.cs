@@ -1,0 +1,5 @@
+public enum FreeRaceCoverIconType
+{
+    First = 0,
+    Second = 1
+}

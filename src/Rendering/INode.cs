@@ -1,0 +1,6 @@
+namespace Rendering
+{
+    public interface INode
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace UI
+{
+    public static class Constants
+    {
+    }
+}

@@ -1,0 +1,3 @@
+namespace Gameplay.GameModes
+{
+}

@@ -1,0 +1,9 @@
+namespace Rendering
+{
+    public enum ReflectionsUpdateMode
+    {
+        OnlyOnce,
+        HalfUpdate,
+        FullUpdate
+    }
+}
