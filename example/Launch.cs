@@ -12,6 +12,11 @@ namespace Example
     {
         public static int Main(string[] args)
         {
+            // The game's server: its stand-in on this machine, where the config hosts and the connection check point.
+            string server = GameServer.Server.Start();
+            SocialProtocol.Protocol.CONFIG_PATHES = new[] { server };
+            SocialProtocol.Protocol.CHECK_CONNECTION_PATH = server + "/";
+
             Scenes.Register();
             Engine.LoadFirstScene(Scenes.First);
             for (int i = 0; i < 300 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Start"; i++)
@@ -42,6 +47,7 @@ namespace Example
                 }
             }
             Application.Quit();
+            GameServer.Server.Stop();
             return 0;
         }
 

@@ -11,6 +11,10 @@ namespace UnityEngine
 
         internal virtual void Attach(GameObject go) { m_gameObject = go; }
 
+        // A component's name is its GameObject's.
+        internal override string GetName() { return m_gameObject != null ? m_gameObject.name : base.GetName(); }
+        internal override void SetName(string value) { if (m_gameObject != null) m_gameObject.name = value; else base.SetName(value); }
+
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject?.transform; } }
         public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }

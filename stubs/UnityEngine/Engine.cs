@@ -62,6 +62,7 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            HttpTransport.WaitPending();
             ProcessSceneLoads();
             Time.BeginFrame(FrameTime);
             RunPendingStarts();

@@ -17,7 +17,9 @@ namespace UnityEngine
         private string m_name = "";
         internal bool m_destroyed;
 
-        public string name { get { return m_name; } set { m_name = value ?? ""; } }
+        public string name { get { return GetName(); } set { SetName(value ?? ""); } }
+        internal virtual string GetName() { return m_name; }
+        internal virtual void SetName(string value) { m_name = value; }
         public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() { return m_instanceId; }
