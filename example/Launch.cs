@@ -12,16 +12,7 @@ namespace Example
     {
         public static int Main(string[] args)
         {
-            // The game's server: its stand-in on this machine, where the config hosts and the connection check point.
-            string server = GameServer.Server.Start();
-            SocialProtocol.Protocol.CONFIG_PATHES = new[] { server };
-            SocialProtocol.Protocol.CHECK_CONNECTION_PATH = server + "/";
-
-            Scenes.Register();
-            Engine.LoadFirstScene(Scenes.First);
-            for (int i = 0; i < 300 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Start"; i++)
-                Engine.Frame();
-            Engine.RunFrames(2);
+            StartGame();
             Console.WriteLine("> ready: scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 
             string line;
@@ -51,7 +42,22 @@ namespace Example
             return 0;
         }
 
-        static void Click(string[] words)
+        // What the player does at launch: the server is reached, the first scene loads and hands on to "Start".
+        public static void StartGame()
+        {
+            // The game's server: its stand-in on this machine, where the config hosts and the connection check point.
+            string server = GameServer.Server.Start();
+            SocialProtocol.Protocol.CONFIG_PATHES = new[] { server };
+            SocialProtocol.Protocol.CHECK_CONNECTION_PATH = server + "/";
+
+            Scenes.Register();
+            Engine.LoadFirstScene(Scenes.First);
+            for (int i = 0; i < 300 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Start"; i++)
+                Engine.Frame();
+            Engine.RunFrames(2);
+        }
+
+        public static void Click(params string[] words)
         {
             if (words.Length == 0) { Console.WriteLine("> click what?"); return; }
             string target = words[0];

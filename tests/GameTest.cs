@@ -1,0 +1,49 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+namespace Tests
+{
+    // Starts the game as a player does (the start in example/, in its own process: one launch, one player) and feeds it
+    // the user's input lines; returns what it printed (the log and the `screen` output).
+    public abstract class GameTest : IDisposable
+    {
+        private readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
+
+        protected string Play(params string[] input)
+        {
+            string dll = Path.Combine(AppContext.BaseDirectory, "Example.dll");
+            var info = new ProcessStartInfo("dotnet", "\"" + dll + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            info.Environment["UNITY_PERSISTENT_DATA_PATH"] = m_dataPath;
+            using (Process process = Process.Start(info))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                foreach (string line in input.Concat(new[] { "quit" })) process.StandardInput.WriteLine(line);
+                process.StandardInput.Close();
+                string output = process.StandardOutput.ReadToEnd();
+                if (!process.WaitForExit(120000)) process.Kill();
+                return output + error.Result;
+            }
+        }
+
+        // The lines that `screen` printed last.
+        protected static string[] LastScreen(string output)
+        {
+            string[] lines = output.Split('\n');
+            int start = Array.FindLastIndex(lines, l => l.StartsWith("> scene "));
+            return lines.Skip(start).TakeWhile(l => l.StartsWith("> ")).Select(l => l.TrimEnd('\r')).ToArray();
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+        }
+    }
+}
