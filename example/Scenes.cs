@@ -74,6 +74,7 @@ namespace Example
             Add<AdsManager>(keepAlive);
             Add<IAPManager>(keepAlive, m => m.gameObject.AddComponent<PurchaseService>());
             Add<PelvaLixAnalyticsEventHandler>(keepAlive);
+            Add<Rendering.QualityManager>(keepAlive);
             Add<SocialManager>(keepAlive);
             Add<SyncManager>(keepAlive);
             Add<ResetAllController>(keepAlive);

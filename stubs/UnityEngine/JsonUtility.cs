@@ -110,7 +110,14 @@ namespace UnityEngine
             if (json == null) return target;
             foreach (FieldInfo f in Fields(target.GetType()))
             {
-                if (!json.TryGetPropertyValue(f.Name, out JsonNode node) || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                if (!json.TryGetPropertyValue(f.Name, out JsonNode node)) continue;
+                if (typeof(Object).IsAssignableFrom(f.FieldType))
+                {
+                    // a ScriptableObject written in place (its asset's fields) instead of a reference
+                    if (typeof(ScriptableObject).IsAssignableFrom(f.FieldType) && node is JsonObject inner && !inner.ContainsKey("instanceID"))
+                        f.SetValue(target, ReadObject(inner, ScriptableObject.CreateInstance(f.FieldType)));
+                    continue;
+                }
                 f.SetValue(target, ReadValue(node, f.FieldType, f.GetValue(target)));
             }
             return target;

@@ -181,7 +181,7 @@ public class UITopGarageRowContext : BaseContext
 
     public void OnCheatPanel()
     {
-        
+        owner.HideStackAndPush<UICheatPanelContext>();
     }
 
     private void OnBackingValuesChanged(int dummyValue)
