@@ -21,6 +21,16 @@ namespace Example
         {
             Engine.RegisterScene(First, BuildFirst);
             Engine.RegisterScene("Start", BuildStart);
+            Engine.RegisterScene("Race", BuildRace);
+            Engine.RegisterPrefab(TrackSegmentList.g_prefabDirectory + "Road", BuildRoadSeason);
+            Engine.RegisterPrefab("TrackRender", () =>
+            {
+                var render = new GameObject("TrackRender", typeof(Rendering.CullingSystem), typeof(Rendering.ImposterSystem), typeof(Rendering.ShadowmapSystem), typeof(Rendering.TrackRender));
+                Field(render.GetComponent<Rendering.ShadowmapSystem>(), "m_preferredTextureFormats", new[] { RenderTextureFormat.ARGB32 });
+                return render;
+            });
+            Engine.RegisterPrefab("Race/Checkpoint", () => Triggered<Checkpoint, BoxCollider>("Checkpoint", "m_boxCollider", c => c.size = new Vector3(1f, 5f, 16f)));
+            Engine.RegisterPrefab("Race/RacePoint", () => Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { }));
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
@@ -98,6 +108,87 @@ namespace Example
             AddState<RaceRestartState>(states, "RaceRestart");
             states.AddComponent<States>();
             keepAlive.SetActive(true);
+        }
+
+        // The race scene: the track (segments from the level data), the cars, their AI, the race and its checkpoints and cutscenes.
+        static void BuildRace()
+        {
+            var race = new GameObject("Race");
+            race.SetActive(false);
+            Add<Camera>(race, c => c.gameObject.AddComponent<TexturePreloader>()).gameObject.name = "TexturePreloader";
+            Add<TrackSegmentList>(race, l => l.seasons = new[] { new TrackSegmentList.SeasonInfo { listPrefabName = "Road", segmentNames = new[] { "road_straight" } } });
+            GameObject track = Add<MemSegmentGenerator>(race).gameObject;
+            track.SetActive(false);
+            track.AddComponent<TrackBuilderData>();
+            track.AddComponent<TrackBuilder>();
+            track.SetActive(true);
+            Add<CarXAIManager>(race);
+            Add<CarsManager>(race);
+            Add<CheckpointManager>(race, m => Prefab(m, "m_checkpointPrefab", "Race/Checkpoint"));
+            Add<RacePointsManager>(race, m => Prefab(m, "m_racePointPrefab", "Race/RacePoint"));
+            Add<RaceManager>(race);
+            Add<CutsceneManager>(race);
+            race.SetActive(true);
+        }
+
+        // The road's segment list (a prefab): one straight 50 m segment, two lanes each way, with its splines and connect point.
+        static GameObject BuildRoadSeason()
+        {
+            var season = new GameObject("Road");
+            var segment = new GameObject("road_straight");
+            segment.transform.SetParent(season.transform, false);
+            TrackItemGenParams genParams = segment.AddComponent<TrackItemGenParams>();
+            genParams.laneCountIn = genParams.laneCountOut = 2;
+            new GameObject("connect_point").transform.SetParent(segment.transform, false);
+            segment.transform.Find("connect_point").localPosition = new Vector3(0f, 0f, 50f);
+            Spline(segment, "trackspline", 0f);
+            Spline(segment, "fwd_left_border", 0.5f);
+            Spline(segment, "fwd_right_border", 8f);
+            Spline(segment, "inv_left_border", -8f);
+            Spline(segment, "inv_right_border", -0.5f);
+            foreach (var lane in new[] { ("lane_f_1", 2.25f), ("lane_f_2", 5.75f), ("lane_b_1", -2.25f), ("lane_b_2", -5.75f) })
+                Spline(segment, lane.Item1, lane.Item2).gameObject.AddComponent<TrackLane>();
+            SeasonSegmentList list = season.AddComponent<SeasonSegmentList>();
+            list.segments = new[] { genParams };
+            list.backTrackSegment = genParams;
+            return season;
+        }
+
+        // A prefab whose trigger collider (on a child, with TriggerRedirect) reports the cars that enter it.
+        static GameObject Triggered<T, TCollider>(string name, string colliderField, Action<TCollider> setup) where T : Component where TCollider : Collider
+        {
+            var go = new GameObject(name);
+            var trigger = new GameObject("trigger");
+            trigger.transform.SetParent(go.transform, false);
+            TCollider collider = trigger.AddComponent<TCollider>();
+            collider.isTrigger = true;
+            setup(collider);
+            trigger.AddComponent<TriggerRedirect>();
+            Field(go.AddComponent<T>(), colliderField, collider);
+            return go;
+        }
+
+        // A prefab reference set in the scene: the field points at the prefab asset (not at a placeholder child).
+        static void Prefab(Component owner, string field, string path)
+        {
+            Transform placeholder = owner.transform.Find(field);
+            if (placeholder != null) UnityEngine.Object.DestroyImmediate(placeholder.gameObject);
+            System.Reflection.FieldInfo info = owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+            info.SetValue(owner, ((GameObject)Resources.Load(path)).GetComponent(info.FieldType));
+        }
+
+        static void Field(Component owner, string field, object value)
+        {
+            owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(owner, value);
+        }
+
+        static TrackSpline Spline(GameObject segment, string name, float x)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(segment.transform, false);
+            TrackSpline spline = go.AddComponent<TrackSpline>();
+            spline.SetLocalPoints(new[] { new Vector3(x, 0f, 0f), new Vector3(x, 0f, 25f), new Vector3(x, 0f, 50f) });
+            return spline;
         }
 
         // The game's tables: one ScriptableObject asset per schema, named after its type (Resources/DB/Tables).

@@ -27,6 +27,8 @@ namespace UnityEngine
         private static readonly List<Object> s_destroyQueue = new List<Object>();
         private static readonly List<KeyValuePair<Object, float>> s_timedDestroys = new List<KeyValuePair<Object, float>>();
         private static readonly Dictionary<string, Action> s_sceneBuilders = new Dictionary<string, Action>();
+        private static readonly Dictionary<string, Func<GameObject>> s_prefabBuilders = new Dictionary<string, Func<GameObject>>();
+        private static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
         private static readonly List<Action> s_sceneLoads = new List<Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_messageCache = new Dictionary<(Type, string), MethodInfo>();
         private static readonly List<Component> s_fillPath = new List<Component>();
@@ -49,6 +51,18 @@ namespace UnityEngine
 
         public static void RegisterScene(string sceneName, Action builder) { s_sceneBuilders[sceneName] = builder; }
         public static bool HasScene(string sceneName) { return s_sceneBuilders.ContainsKey(sceneName); }
+
+        // A prefab of the build (prefab files are not written): Resources.Load(path) returns it, built once as an asset.
+        public static void RegisterPrefab(string path, Func<GameObject> builder) { s_prefabBuilders[path] = builder; s_prefabs.Remove(path); }
+        internal static GameObject Prefab(string path)
+        {
+            if (!s_prefabs.TryGetValue(path, out GameObject prefab) || prefab == null)
+            {
+                if (!s_prefabBuilders.TryGetValue(path, out Func<GameObject> builder)) return null;
+                s_prefabs[path] = prefab = CreateAsset(builder);
+            }
+            return prefab;
+        }
         internal static int SceneCount { get { return s_sceneBuilders.Count; } }
         internal static int SceneBuildIndex(string sceneName) { return s_sceneBuilders.Keys.ToList().IndexOf(sceneName); }
         internal static string SceneNameAt(int buildIndex) { return buildIndex >= 0 && buildIndex < s_sceneBuilders.Count ? s_sceneBuilders.Keys.ElementAt(buildIndex) : null; }
@@ -87,7 +101,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in s_gameObjects.ToArray()) if (go.transform.parent == null) go.DestroyNow();
             s_gameObjects.Clear(); s_behaviours.Clear(); s_pendingStart.Clear(); s_destroyQueue.Clear(); s_timedDestroys.Clear();
-            s_sceneLoads.Clear(); s_scenes.Clear();
+            s_sceneLoads.Clear(); s_scenes.Clear(); s_prefabs.Clear();
             ActiveScene = new Scene("Untitled", 0);
             s_fixedAccumulator = 0f;
             quitRequested = false;

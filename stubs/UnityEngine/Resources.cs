@@ -69,6 +69,8 @@ namespace UnityEngine
                 if (systemTypeInstance == typeof(TextAsset)) return null;
             }
             if (systemTypeInstance == typeof(Object)) systemTypeInstance = typeof(GameObject);
+            GameObject prefab = Engine.Prefab(path);
+            if (prefab != null) return systemTypeInstance == typeof(GameObject) ? prefab : prefab.GetComponent(systemTypeInstance);
             if (systemTypeInstance.IsAbstract) return null;
             return Engine.BlankAsset(systemTypeInstance, name);
         }
