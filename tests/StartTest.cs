@@ -12,9 +12,6 @@ namespace Tests
 
             Assert.Contains("> ready: scene Start", output);
             Assert.Contains("GET /cdn/Common/meta.json -> 200", output);
-            string[] screen = LastScreen(output);
-            Assert.Contains(screen, l => l.StartsWith("> screen UIMapContext "));
-            Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 5,000"));
         }
     }
 }

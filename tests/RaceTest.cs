@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    public class RaceStartTest : GameTest
+    {
+        // A new player's first launch: the intro movie, then the tutorial's stage loads its level and the Race scene builds its track.
+        [Fact]
+        public void FirstLaunchLoadsTheLevelAndBuildsTheRaceTrack()
+        {
+            string output = Play("frames 300", "screen");
+
+            Assert.DoesNotContain("cannot load level", output);
+            Assert.DoesNotContain("at TrackBuilder.", output);
+            Assert.Contains("> scene Race", LastScreen(output)[0]);
+        }
+    }
+
+    public class RaceLevelDataTest : EngineTest
+    {
+        [Fact]
+        public void StageLevelXmlParsesIntoItsSegments()
+        {
+            var asset = UnityEngine.Resources.Load<UnityEngine.TextAsset>("Levels/5000_1");
+            LevelData level = XMLHelpers.LoadXMLData<LevelData>(new MemoryStream(asset.bytes));
+
+            Assert.Equal(50001, level.seed);
+            Assert.Equal("road_straight", Assert.Single(level.prefabs).name);
+            Assert.Equal(100, level.prefabs[0].prob);
+        }
+
+        // A reversed track runs its segments backwards: turns swap sides, mirrors flip, the distances swap with their reversed values.
+        [Fact]
+        public void ReversedLevelSwapsTurnsMirrorsAndDistances()
+        {
+            var level = new LevelData();
+            level.segments.Add(new LevelData.SegmentData { name = "a", items = new List<LevelData.SegmentItem>
+            {
+                new LevelData.SegmentItem { name = "s1", type = LevelData.SegmentType.L2, mirror = LevelData.MirrorType.None },
+                new LevelData.SegmentItem { name = "s2", type = LevelData.SegmentType.U1, mirror = LevelData.MirrorType.Both },
+            } });
+            level.structure.Add(new LevelData.SegmentInstance { name = "a", distance = 100, reversedDistance = 900 });
+
+            level.Reverse();
+
+            List<LevelData.SegmentItem> items = level.segments[0].items;
+            Assert.Equal(new[] { "s2", "s1" }, new[] { items[0].name, items[1].name });
+            Assert.Equal(LevelData.SegmentType.D1, items[0].type);
+            Assert.Equal(LevelData.MirrorType.None, items[0].mirror);
+            Assert.Equal(LevelData.SegmentType.R2, items[1].type);
+            Assert.Equal(LevelData.MirrorType.Both, items[1].mirror);
+            Assert.Equal(900, level.structure[0].distance);
+            Assert.Equal(100, level.structure[0].reversedDistance);
+        }
+    }
+}
