@@ -93,6 +93,7 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in s_behaviours.ToArray()) RunInvokesAndCoroutines(mb);
             FrameUpdate?.Invoke();
             foreach (MonoBehaviour mb in Running()) CallMessage(mb, "LateUpdate", null);
+            Camera.RenderAll();
             ProcessDestroys();
         }
 
