@@ -9,10 +9,29 @@ namespace Example
         public static void Register()
         {
             Resources.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UISelectCarContext), p => ((UISelectCarContext)p).carSlotsParent.gameObject.AddComponent<ToggleGroup>());
+            Resources.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIBottomGarageRowContext), p =>
+            {
+                var row = (UIBottomGarageRowContext)p;
+                Cost(row.deliveryButton.costPanel);
+            });
             // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound).
             Car("car_01", 300f);
             Car("car_02", 380f);
             Car("car_03", 480f);
+        }
+
+        // A price panel nested deeper than the blank placeholders reach.
+        static void Cost(UICost cost)
+        {
+            cost.costText = Child<TMPro.TextMeshProUGUI>(cost, "costText");
+            cost.moneyIcon = Child<Image>(cost, "moneyIcon");
+        }
+
+        static T Child<T>(Component parent, string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
         }
 
         static void Car(string prefabName, float torque)
