@@ -14,6 +14,13 @@ namespace Example
                 var row = (UIBottomGarageRowContext)p;
                 Cost(row.deliveryButton.costPanel);
             });
+            Resources.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UICarUpgradeTypeListPanel), p =>
+            {
+                var panel = (UICarUpgradeTypeListPanel)p;
+                panel.upgradeTypeListToggle = panel.typesScrollViewContent.gameObject.AddComponent<ToggleGroup>();
+                panel.upgradeTypeListToggle.allowSwitchOff = true;
+                panel.itemUpgradeType.GetComponent<Toggle>().group = panel.upgradeTypeListToggle;
+            });
             // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound).
             Car("car_01", 300f);
             Car("car_02", 380f);
