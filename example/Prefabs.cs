@@ -44,9 +44,12 @@ namespace Example
         static void Car(string prefabName, float torque)
         {
             Resources.RegisterPrefab(CarFactory.PlayerCarsFolder + prefabName, p =>
+            {
+                ((Component)p).gameObject.AddComponent<CustomizeCar>();
                 JsonUtility.FromJsonOverwrite("{\"m_minUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque + ",\"rpmAtMaxTorque\":4500,\"revLimiter\":7000}}}},"
                     + "\"m_maxUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque * 1.6f + ",\"rpmAtMaxTorque\":5500,\"revLimiter\":8500}}}}}",
-                    ((Component)p).gameObject.AddComponent<CarUpgradeInfo>()));
+                    ((Component)p).gameObject.AddComponent<CarUpgradeInfo>());
+            });
         }
     }
 }
