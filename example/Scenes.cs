@@ -31,6 +31,7 @@ namespace Example
             });
             Engine.RegisterPrefab("Race/Checkpoint", () => Triggered<Checkpoint, BoxCollider>("Checkpoint", "m_boxCollider", c => c.size = new Vector3(1f, 5f, 16f)));
             Engine.RegisterPrefab("Race/RacePoint", () => Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { }));
+            Prefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
@@ -73,6 +74,7 @@ namespace Example
             Add<FreeRaceManager>(keepAlive);
             Add<DifficultyCompensatorProxy>(keepAlive);
             Add<CarFactory>(keepAlive);
+            Add<TexturePreloader>(keepAlive, p => p.gameObject.AddComponent<Camera>());
             Add<CarPreviews>(keepAlive);
             Add<RankManager>(keepAlive);
             Add<GameStoryManager>(keepAlive);

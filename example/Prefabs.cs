@@ -1,0 +1,66 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    // What the prefabs hold beyond their serialized fields (prefab files are not written): the components the code looks up.
+    public static class Prefabs
+    {
+        public static void Register()
+        {
+            Screen<UISelectCarContext>(p => p.carSlotsParent.gameObject.AddComponent<ToggleGroup>());
+            Screen<UIBottomGarageRowContext>(row => Cost(row.deliveryButton.costPanel));
+            Screen<UICarUpgradeTypeListPanel>(panel =>
+            {
+                panel.upgradeTypeListToggle = panel.typesScrollViewContent.gameObject.AddComponent<ToggleGroup>();
+                panel.upgradeTypeListToggle.allowSwitchOff = true;
+                panel.itemUpgradeType.GetComponent<Toggle>().group = panel.upgradeTypeListToggle;
+            });
+            // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound).
+            Car("car_01", 300f);
+            Car("car_02", 380f);
+            Car("car_03", 480f);
+        }
+
+        // A prefab: a blank GameObject carrying the component, set up as the prefab file would have it.
+        static void Prefab<T>(string path, System.Action<T> setup) where T : Component
+        {
+            Engine.RegisterPrefab(path, () =>
+            {
+                T component = new GameObject(System.IO.Path.GetFileName(path)).AddComponent<T>();
+                setup(component);
+                return component.gameObject;
+            });
+        }
+
+        static void Screen<T>(System.Action<T> setup) where T : Component
+        {
+            Prefab(UIUtils.ResourcesPathToGuiPrefabs + typeof(T).Name, setup);
+        }
+
+        // A price panel nested deeper than the blank placeholders reach.
+        static void Cost(UICost cost)
+        {
+            cost.costText = Child<TMPro.TextMeshProUGUI>(cost, "costText");
+            cost.moneyIcon = Child<Image>(cost, "moneyIcon");
+        }
+
+        static T Child<T>(Component parent, string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
+        static void Car(string prefabName, float torque)
+        {
+            Prefab<BaseCar>(CarFactory.PlayerCarsFolder + prefabName, p =>
+            {
+                p.gameObject.AddComponent<CustomizeCar>();
+                JsonUtility.FromJsonOverwrite("{\"m_minUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque + ",\"rpmAtMaxTorque\":4500,\"revLimiter\":7000}}}},"
+                    + "\"m_maxUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque * 1.6f + ",\"rpmAtMaxTorque\":5500,\"revLimiter\":8500}}}}}",
+                    p.gameObject.AddComponent<CarUpgradeInfo>());
+            });
+        }
+    }
+}
