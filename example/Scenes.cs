@@ -77,9 +77,9 @@ namespace Example
             Add<TexturePreloader>(keepAlive, p => p.gameObject.AddComponent<Camera>());
             Add<CarPreviews>(keepAlive);
             Add<RankManager>(keepAlive);
+            Add<GameNotifyManager>(keepAlive);
             Add<GameStoryManager>(keepAlive);
             Add<MonologueManager>(keepAlive);
-            Add<GameNotifyManager>(keepAlive);
             Add<SpecialOffersManager>(keepAlive);
             Add<SalesService>(keepAlive);
             Add<CarServiceManager>(keepAlive);
