@@ -34,7 +34,7 @@ namespace Example
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("> " + e.Message);
+                    Console.WriteLine("> " + (e.InnerException ?? e));
                 }
             }
             Application.Quit();

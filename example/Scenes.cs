@@ -21,6 +21,7 @@ namespace Example
         {
             Engine.RegisterScene(First, BuildFirst);
             Engine.RegisterScene("Start", BuildStart);
+            Prefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
@@ -63,6 +64,7 @@ namespace Example
             Add<FreeRaceManager>(keepAlive);
             Add<DifficultyCompensatorProxy>(keepAlive);
             Add<CarFactory>(keepAlive);
+            Add<TexturePreloader>(keepAlive, p => p.gameObject.AddComponent<Camera>());
             Add<CarPreviews>(keepAlive);
             Add<RankManager>(keepAlive);
             Add<GameStoryManager>(keepAlive);

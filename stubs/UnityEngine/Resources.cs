@@ -41,6 +41,11 @@ namespace UnityEngine
     {
         private static readonly string[] s_textExtensions = { ".txt", ".xml", ".json", ".bytes", ".csv", ".html", ".htm", ".yaml", ".fnt" };
 
+        private static readonly System.Collections.Generic.Dictionary<string, Action<Object>> s_prefabSetups = new System.Collections.Generic.Dictionary<string, Action<Object>>();
+
+        // Prefab data that the start sets in code (prefab files are not written): run on the blank prefab when it is loaded.
+        public static void RegisterPrefab(string path, Action<Object> setup) { s_prefabSetups[path] = setup; }
+
         public static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
         private static string FindFile(string path, string[] extensions)
@@ -70,7 +75,9 @@ namespace UnityEngine
             }
             if (systemTypeInstance == typeof(Object)) systemTypeInstance = typeof(GameObject);
             if (systemTypeInstance.IsAbstract) return null;
-            return Engine.BlankAsset(systemTypeInstance, name);
+            Object asset = Engine.BlankAsset(systemTypeInstance, name);
+            if (s_prefabSetups.TryGetValue(path, out Action<Object> setup)) Engine.CreateAsset(() => { setup(asset); return asset; });
+            return asset;
         }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
         public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
