@@ -22,6 +22,7 @@ namespace Example
             Engine.RegisterScene(First, BuildFirst);
             Engine.RegisterScene("Start", BuildStart);
             Prefabs.Register();
+            CampaignPrefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
