@@ -1,3 +1,4 @@
+using System.Reflection;
 using Assets.Scripts.UI.SmallComponents;
 using UI.SmallComponents;
 using UnityEngine;
@@ -12,6 +13,9 @@ namespace Example
         public static void Register()
         {
             Resources.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UICampaignMapContext), p => CampaignMap(((Component)p).gameObject));
+            foreach (string list in new[] { nameof(UIFreeCampaignsContext), nameof(UIMonoCampaignsContext), nameof(UIXCampaignsContext), nameof(UIRandomRaceSectionsContext),
+                nameof(UIMonoRaceChainContext), nameof(UIXRaceChainContext), nameof(UIRandomRaceChainContext), nameof(UIRaceChainContext) })
+                Resources.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + list, p => Deep(((Component)p).gameObject));
             Resources.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIRacePreviewPanelContext), p => RacePreview((UIRacePreviewPanelContext)p));
         }
 
@@ -39,7 +43,7 @@ namespace Example
             details.detailsText = text;
         }
 
-        // The start button that spends the stage's fuel; the reward's item card, nested deeper than the blank placeholders reach.
+        // The start button that spends the stage's fuel; the three boosters' choices; the reward's item card, nested deeper than the blank placeholders reach.
         static void RacePreview(UIRacePreviewPanelContext preview)
         {
             DropRewardPanel reward = preview.rewardPanel;
@@ -52,9 +56,36 @@ namespace Example
             ItemsViewer items = reward.itemsViewer;
             items.container = Child(items.gameObject, "container").transform;
             items.itemTemplate = Child(items.container.gameObject, "itemTemplate").AddComponent<InventoryItemCard>();
+            for (int i = 0; i < 3; i++)
+            {
+                BoosterChoiceItem booster = Child(preview.boostersFrame.gameObject, "booster" + i).AddComponent<BoosterChoiceItem>();
+                preview.boostersFrame.items.Add(booster);
+                Deep(booster.gameObject);
+                booster.notInstalledState.AddComponent<CanvasGroup>();
+                booster.notInstalledFreeState.AddComponent<CanvasGroup>();
+            }
             GameObject button = Child(preview.gameObject, "startRaceButton");
             button.AddComponent<Button>();
             button.AddComponent<StageFuelButton>();
+        }
+
+        // The special races' lists: their cards' parts lie deeper than the blank placeholders reach.
+        static void Deep(GameObject root)
+        {
+            for (int pass = 0; pass < 2; pass++)
+                foreach (MonoBehaviour mb in root.GetComponentsInChildren<MonoBehaviour>(true))
+                    for (System.Type t = mb.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
+                        foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        {
+                            bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+                            if (!serialized || f.IsInitOnly || f.GetValue(mb) as Object != null) continue;
+                            if (f.FieldType == typeof(GameObject)) f.SetValue(mb, Child(mb.gameObject, f.Name));
+                            else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.FieldType != typeof(Component))
+                            {
+                                GameObject go = Child(mb.gameObject, f.Name);
+                                f.SetValue(mb, typeof(Transform).IsAssignableFrom(f.FieldType) ? go.transform : go.GetComponent(f.FieldType) ?? go.AddComponent(f.FieldType));
+                            }
+                        }
         }
 
         static GameObject Child(GameObject parent, string path)
