@@ -1,0 +1,113 @@
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    // The campaign and special-race screens, reached from the world map as a player reaches them. A fresh player's car is
+    // set up by the garage (its first visit starts the car selection), so the races that need a car pass through it first.
+    public class CampaignTest : GameTest
+    {
+        private static readonly string[] s_throughGarage =
+        {
+            "frames 30", "click UIMapContext.OnGarageButton", "frames 30", "click UITopGarageRowContext.OnBackButtonClick", "frames 10",
+        };
+
+        private string PlayFromMap(params string[] input)
+        {
+            return Play(s_throughGarage.Concat(input).ToArray());
+        }
+
+        private static string[] Screen(string output, int index)
+        {
+            string[] lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+            int start = lines.Select((l, i) => (l, i)).Where(x => x.l.StartsWith("> scene ")).ElementAt(index).i;
+            return lines.Skip(start).TakeWhile(l => l.StartsWith("> ")).ToArray();
+        }
+
+        [Fact]
+        public void AStoryStageLeadsThroughTheCarChoiceToItsPreviewAndTheStartSpendsItsFuel()
+        {
+            string output = PlayFromMap("click UIMapContext.OnCampaignButton", "frames 10", "screen",
+                "click UI.SmallComponents.UIRacePoint.OnClick", "frames 10", "screen",
+                "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "screen",
+                "click startRaceButton", "frames 30", "screen");
+
+            string[] map = Screen(output, 0);
+            Assert.Contains(map, l => l.StartsWith("> screen UICampaignMapContext "));
+            Assert.Contains(map, l => l.EndsWith("/Chapter:5000/chapterName: #chapter_1_name"));
+            Assert.Equal(6, map.Count(l => l.Contains("/pointsRoot/") && l.Contains("/titleLabel: ")));
+            Assert.Contains(map, l => l.EndsWith("/m_bossPointTemplate(Clone)/titleLabel: #monologue_character_1_name"));
+
+            string[] cars = Screen(output, 1);
+            Assert.Contains(cars, l => l.StartsWith("> screen UIRaceCarSelectionPanelContext "));
+            Assert.Contains(cars, l => l.EndsWith("carNameText: Hatch GT"));
+
+            string[] preview = Screen(output, 2);
+            Assert.Contains(preview, l => l.StartsWith("> screen UIRacePreviewPanelContext "));
+            Assert.DoesNotContain(preview, l => l.StartsWith("> screen UIRaceCarSelectionPanelContext "));
+            Assert.Contains(preview, l => l.EndsWith("/rewardCoinsBadge/countText: 500"));
+            Assert.Contains(preview, l => l.EndsWith("/rewardExperienceBadge/countText: 25"));
+            Assert.DoesNotContain(preview, l => l.Contains("/rewardGoldBadge/"));
+            Assert.Contains(preview, l => l.EndsWith("/raceNumberText: Race of 1/6"));
+            Assert.Contains(preview, l => l.EndsWith("/startRaceButton/stageFuelText: x1"));
+            Assert.Contains(preview, l => l.EndsWith("/currentFuelText: 10/10"));
+
+            Assert.Contains(Screen(output, 3), l => l.EndsWith("/currentFuelText: 9/10"));
+        }
+
+        [Fact]
+        public void AnXRaceStageOpensItsPreviewWithTheBoostersForItsType()
+        {
+            string output = Play("frames 30", "click UIMapContext.OnXRaceButton", "frames 10", "screen",
+                "click XCampaignCardTemplate.OnClick", "frames 10", "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "screen");
+
+            Assert.Contains(Screen(output, 0), l => l.EndsWith("/UIXCampaignsContext/scrollViewContent/campaignCardTemplate(Clone)/carName: Hatch GT"));
+            string[] preview = Screen(output, 1);
+            Assert.Contains(preview, l => l.EndsWith("/campaignText: Xrace"));
+            Assert.Contains(preview, l => l.EndsWith("/boostersFrame/booster0/title: #ui_wm_rpm_booster"));
+            Assert.Contains(preview, l => l.EndsWith("/boostersFrame/booster0/сostText: 5"));
+            Assert.Contains(preview, l => l.EndsWith("/boostersFrame/booster2/title: #ui_wm_nitro_recovery2_booster"));
+        }
+
+        [Fact]
+        public void AMonoCampaignIsRefusedWithoutItsCarAndWithItLeadsToItsStagePreview()
+        {
+            string refused = Play("frames 30", "click UIMapContext.OnMonoRaceButton", "frames 10", "click MonoCampaignCardTemplate.OnClick", "frames 10", "screen");
+            Assert.Contains(LastScreen(refused), l => l.EndsWith("/UIModalWindowContext/messageLabel: Suggest buying car"));
+            Assert.DoesNotContain(LastScreen(refused), l => l.StartsWith("> screen UIMonoRaceChainContext "));
+
+            string output = PlayFromMap("click UIMapContext.OnMonoRaceButton", "frames 10", "click MonoCampaignCardTemplate.OnClick", "frames 10",
+                "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "screen");
+            string[] preview = LastScreen(output);
+            Assert.Contains(preview, l => l.StartsWith("> screen UIRacePreviewPanelContext "));
+            Assert.Contains(preview, l => l.EndsWith("/campaignText: Mono race"));
+            Assert.Contains(preview, l => l.EndsWith("/ratingComparision/stageRatingValue: 10"));
+        }
+
+        [Fact]
+        public void TheFreeRaceListLeadsToTheCarChoice()
+        {
+            string output = PlayFromMap("click UIMapContext.OnFreeRaceButton", "frames 10", "screen", "click FreeCampaignCardTemplate.OnClick", "frames 10", "screen");
+
+            Assert.Contains(Screen(output, 0), l => l.EndsWith("/cardPanel/nameText: #ui_free_race_name_free_race_1"));
+            string[] cars = Screen(output, 1);
+            Assert.Contains(cars, l => l.StartsWith("> screen UIRaceCarSelectionPanelContext "));
+            Assert.Contains(cars, l => l.EndsWith("carNameText: Hatch GT"));
+        }
+
+        [Fact]
+        public void TheRandomRaceSectionsShowTheirTimersAndOpenTheirChain()
+        {
+            string output = Play("frames 30", "click UIMapContext.OnRandomRaceButton", "frames 10", "screen",
+                "click UI.Templates.RandomRaceSectionCardTemplate.OnClick", "frames 10", "screen");
+
+            string[] sections = Screen(output, 0);
+            Assert.Contains(sections, l => l.EndsWith("/sectionInfo/sectionName: #random_race_section_1"));
+            Assert.Contains(sections, l => l.EndsWith("/sectionInfo/sectionName: #random_race_section_2"));
+            Assert.Contains(sections, l => l.EndsWith("/sectionInfo/timerValue: 24:00:00"));
+            string[] chain = Screen(output, 1);
+            Assert.Contains(chain, l => l.StartsWith("> screen UIRandomRaceChainContext "));
+            Assert.Contains(chain, l => l.EndsWith("/UIRandomRaceChainContext/resetSectionCost: 10"));
+        }
+    }
+}
