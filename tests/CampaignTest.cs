@@ -85,6 +85,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSurvivalChainOpensAfterItsWarningWithItsStagesAndReward()
+        {
+            string output = Play("frames 30", "click UIMapContext.OnSurvivalButton", "frames 5", "click UIModalWindowContext.OnOkButton", "frames 10", "screen");
+
+            string[] chain = LastScreen(output);
+            Assert.Contains(chain, l => l.StartsWith("> screen UIRaceChainContext "));
+            Assert.Contains(chain, l => l.EndsWith("/UIRaceChainContext/raceName: Survival race"));
+            Assert.Equal(new[] { "30", "45" }, chain.Where(l => l.Contains("/raceChainTemplate(Clone)/rating: ")).Select(l => l.Substring(l.LastIndexOf(' ') + 1)));
+            Assert.Contains(chain, l => l.EndsWith("/raceChainReward/rewardCoins: 3,000"));
+        }
+
+        [Fact]
         public void TheFreeRaceListLeadsToTheCarChoice()
         {
             string output = PlayFromMap("click UIMapContext.OnFreeRaceButton", "frames 10", "screen", "click FreeCampaignCardTemplate.OnClick", "frames 10", "screen");
