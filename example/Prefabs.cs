@@ -23,7 +23,7 @@ namespace Example
         }
 
         // A prefab: a blank GameObject carrying the component, set up as the prefab file would have it.
-        static void Prefab<T>(string path, System.Action<T> setup) where T : Component
+        internal static void Prefab<T>(string path, System.Action<T> setup) where T : Component
         {
             Engine.RegisterPrefab(path, () =>
             {
@@ -33,7 +33,7 @@ namespace Example
             });
         }
 
-        static void Screen<T>(System.Action<T> setup) where T : Component
+        internal static void Screen<T>(System.Action<T> setup) where T : Component
         {
             Prefab(UIUtils.ResourcesPathToGuiPrefabs + typeof(T).Name, setup);
         }

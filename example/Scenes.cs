@@ -32,6 +32,7 @@ namespace Example
             Engine.RegisterPrefab("Race/Checkpoint", () => Triggered<Checkpoint, BoxCollider>("Checkpoint", "m_boxCollider", c => c.size = new Vector3(1f, 5f, 16f)));
             Engine.RegisterPrefab("Race/RacePoint", () => Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { }));
             Prefabs.Register();
+            CampaignPrefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.

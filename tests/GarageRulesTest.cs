@@ -10,33 +10,13 @@ namespace Tests
 {
     // The garage's rules through the game's own services, on the persistent core that the Start scene holds (no screens);
     // the car owned at the start is id 1.
-    public class GarageRulesTest : EngineTest
+    public class GarageRulesTest : CoreTest
     {
         private const int StarterCar = 1;
 
-        private static UpgradeService StartCore()
+        private static UpgradeService StartGarage()
         {
-            Example.Prefabs.Register();
-            var keepAlive = new GameObject("KEEP ALIVE");
-            keepAlive.SetActive(false);
-            keepAlive.AddComponent<PlaceholderComponent>();
-            Example.Scenes.Add<XMLDictionariesManager>(keepAlive, m => { m.globalParamsPath = "DB/GlobalParams"; m.tuningPath = "DB/CarTuning"; });
-            Example.Scenes.Add<MivatroDictionariesManager>(keepAlive, m => m.mivatroDBContainer = Example.Scenes.Tables());
-            Example.Scenes.Add<SaveDataProxy>(keepAlive, p => p.gameObject.AddComponent<BatchedDataSerializer>());
-            Example.Scenes.Add<DB.BaseModel>(keepAlive);
-            Example.Scenes.Add<Statistics>(keepAlive);
-            Example.Scenes.Add<TimeTracker>(keepAlive);
-            Example.Scenes.Add<MoneyManager>(keepAlive);
-            Example.Scenes.Add<PlayerManager>(keepAlive);
-            Example.Scenes.Add<DynamicModelManager>(keepAlive);
-            Example.Scenes.Add<VIPService>(keepAlive);
-            Example.Scenes.Add<Inventory>(keepAlive);
-            Example.Scenes.Add<CarFactory>(keepAlive);
-            Example.Scenes.Add<TexturePreloader>(keepAlive, p => p.gameObject.AddComponent<Camera>());
-            Example.Scenes.Add<UpgradeService>(keepAlive);
-            Example.Scenes.Add<CarServiceManager>(keepAlive);
-            keepAlive.SetActive(true);
-            Engine.RunFrames(2);
+            StartCore();
             GlobalEventSystem.GlobalEventSystem<Utils.CustomEvents.GarageLoadedEvent>.Raise(default(Utils.CustomEvents.GarageLoadedEvent));
             DynamicModelManager.Get<CarSelection>().SetCurrentCar(StarterCar);
             // the player's data is applied (as after a sync): the service takes in the cars owned
@@ -48,7 +28,7 @@ namespace Tests
         [Fact]
         public void UpgradeGoesFromLockedToInstalledWithTheMechanicAndRaisesTheRating()
         {
-            UpgradeService upgrades = StartCore();
+            UpgradeService upgrades = StartGarage();
             var timeTracker = DependencyInjector.Resolve<TimeTracker>();
             var selection = DynamicModelManager.Get<CarSelection>();
             var specs = new CarSpecs();
@@ -84,7 +64,7 @@ namespace Tests
         [Fact]
         public void UpgradeCostFollowsTheLevelAndTheCarsMultiplier()
         {
-            UpgradeService upgrades = StartCore();
+            UpgradeService upgrades = StartGarage();
 
             Assert.Equal(1500, upgrades.GetUpgradeCost(UpgradeName.Turbo, 1, StarterCar));
             Assert.Equal(4000, upgrades.GetUpgradeCost(UpgradeName.Turbo, 2, StarterCar));

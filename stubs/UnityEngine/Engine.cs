@@ -19,7 +19,7 @@ namespace UnityEngine
         }
 
         public const float FrameTime = 1f / 30f;
-        private const int MaxPlaceholderDepth = 3;
+        private const int MaxPlaceholderDepth = 5;
         private static readonly Assembly s_stubAssembly = typeof(Engine).Assembly;
         private static readonly List<GameObject> s_gameObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
