@@ -159,9 +159,9 @@ namespace UnityEngine
             foreach (Transform child in transform.m_children.ToArray()) child.gameObject.DestroyNow();
             bool wasActive = activeInHierarchy;
             foreach (Component c in m_components.ToArray().Reverse()) Engine.ComponentDestroyed(c, wasActive);
-            transform.SetParent(null);
             m_destroyed = true;
             foreach (Component c in m_components) c.m_destroyed = true;
+            transform.SetParent(null);
             Engine.Unregister(this);
         }
 
