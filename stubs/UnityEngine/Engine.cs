@@ -19,7 +19,7 @@ namespace UnityEngine
         }
 
         public const float FrameTime = 1f / 30f;
-        private const int MaxPlaceholderDepth = 3;
+        private const int MaxPlaceholderDepth = 4;
         private static readonly Assembly s_stubAssembly = typeof(Engine).Assembly;
         private static readonly List<GameObject> s_gameObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
@@ -421,7 +421,7 @@ namespace UnityEngine
                 Component onPath = s_fillPath.LastOrDefault(p => ft.IsInstanceOfType(p));
                 if (onPath != null) return onPath;
                 if (ft.IsAbstract || ft == typeof(Component) || s_fillPath.Count >= MaxPlaceholderDepth) return null;
-                GameObject child = NewChild(owner, fieldName, ft == typeof(RectTransform));
+                GameObject child = NewChild(owner, fieldName, ft == typeof(RectTransform) || RequiresCanvasGroup(ft));
                 if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
                 return child.GetComponent(ft) ?? child.AddComponent(ft);
             }
@@ -435,6 +435,13 @@ namespace UnityEngine
                 return o;
             }
             return null;
+        }
+
+        // A component that needs a CanvasGroup is a piece of UI: its object has a RectTransform.
+        private static bool RequiresCanvasGroup(Type type)
+        {
+            return type.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>()
+                .Any(r => r.m_Type0 == typeof(CanvasGroup) || r.m_Type1 == typeof(CanvasGroup) || r.m_Type2 == typeof(CanvasGroup));
         }
 
         private static GameObject NewChild(Component owner, string fieldName, bool rect)
