@@ -30,6 +30,9 @@ namespace Example
                 return render;
             });
             Engine.RegisterPrefab("Race/Checkpoint", () => Triggered<Checkpoint, BoxCollider>("Checkpoint", "m_boxCollider", c => c.size = new Vector3(1f, 5f, 16f)));
+            foreach (string car in new[] { "car_01", "car_02", "car_03" }) Engine.RegisterPrefab(CarFactory.PlayerCarsFolder + car, () => BuildCar(car));
+            foreach (string car in new[] { "ai_car_01", "ai_car_02", "ai_car_03", "ai_car_04" }) Engine.RegisterPrefab(CarFactory.RivalCarsFolder + car, () => BuildCar(car));
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + "UITutorFadeContext", () => new GameObject("UITutorFadeContext", typeof(RectTransform), typeof(CanvasGroup), typeof(UITutorFadeContext)));
             Engine.RegisterPrefab("Race/RacePoint", () => Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { }));
         }
 
@@ -128,7 +131,9 @@ namespace Example
             Add<CheckpointManager>(race, m => Prefab(m, "m_checkpointPrefab", "Race/Checkpoint"));
             Add<RacePointsManager>(race, m => Prefab(m, "m_racePointPrefab", "Race/RacePoint"));
             Add<RaceManager>(race);
-            Add<CutsceneManager>(race);
+            Add<CameraSwitch>(race);
+            Add<UIInputControl>(race, InputViews);
+            Add<CutsceneManager>(race, m => Field(m, "m_intros", new[] { Intro(m.gameObject) }));
             race.SetActive(true);
         }
 
@@ -153,6 +158,46 @@ namespace Example
             list.segments = new[] { genParams };
             list.backTrackSegment = genParams;
             return season;
+        }
+
+        // The on-screen controls: a view per steering type (buttons, device tilt), each with its control scheme.
+        static void InputViews(UIInputControl control)
+        {
+            control.inputProfilesViews = new[] { PelvaLix.InputControl.Enums.SteeringType.Buttons, PelvaLix.InputControl.Enums.SteeringType.DeviceTilt }.Select(steering =>
+            {
+                var view = new GameObject(steering.ToString(), typeof(RectTransform));
+                view.transform.SetParent(control.transform, false);
+                view.SetActive(false);
+                view.AddComponent<OnScreenControlScheme>().inputProfileType = steering;
+                return (RectTransform)view.transform;
+            }).ToArray();
+        }
+
+        // The race's intro cutscene: a 5 s timeline that the cars wait through before the start.
+        static UnityEngine.Playables.PlayableDirector Intro(GameObject parent)
+        {
+            var director = new GameObject("intro").AddComponent<UnityEngine.Playables.PlayableDirector>();
+            director.transform.SetParent(parent.transform, false);
+            var timeline = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            timeline.CreateTrack<UnityEngine.Timeline.TrackAsset>(null, "Intro").CreateDefaultClip();
+            director.playableAsset = timeline;
+            return director;
+        }
+
+        // A car prefab: the physics (BaseCar brings PelvaLix.Car, Rigidbody, BoxCollider) and its upgrade range,
+        // from the stock description up to half again the engine's torque and rpm.
+        static GameObject BuildCar(string name)
+        {
+            var car = new GameObject(name);
+            BaseCar baseCar = car.AddComponent<BaseCar>();
+            CarUpgradeInfo upgrades = car.AddComponent<CarUpgradeInfo>();
+            CarUpgradeInfo.UpgradeDesc max = new CarUpgradeInfo.UpgradeDesc { baseDesc = baseCar.GetBaseDesc() };
+            max.baseDesc.pelvaLixDesc.engine.maxTorque *= 1.5f;
+            max.baseDesc.pelvaLixDesc.engine.rpmAtMaxTorque *= 1.2f;
+            max.baseDesc.pelvaLixDesc.engine.revLimiter *= 1.2f;
+            Field(upgrades, "m_minUpgrade", new CarUpgradeInfo.UpgradeDesc { baseDesc = baseCar.GetBaseDesc() });
+            Field(upgrades, "m_maxUpgrade", max);
+            return car;
         }
 
         // A prefab whose trigger collider (on a child, with TriggerRedirect) reports the cars that enter it.
