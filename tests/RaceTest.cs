@@ -16,6 +16,20 @@ namespace Tests
             Assert.DoesNotContain("at TrackBuilder.", output);
             Assert.Contains("> scene Race", LastScreen(output)[0]);
         }
+
+        // The intro cutscene counts down, the race starts, the tutorial asks for the steering type, then the player's car drives on.
+        [Fact]
+        public void IntroRaceStartsAndThePlayersCarDrivesAfterTheSteeringChoice()
+        {
+            string output = Play("frames 300", "click UIInputSchemeTutor.OnArrowsSteering", "frames 200",
+                "click UITutorFadeContext.OnCloseFader", "frames 300", "screen");
+
+            string[] screen = LastScreen(output);
+            Assert.Contains("> called UIInputSchemeTutor.OnArrowsSteering", output);
+            Assert.Contains(screen, l => l.StartsWith("> screen UIRaceWindowContext "));
+            string progress = System.Array.Find(screen, l => l.Contains("/UIRaceWindowContext/trackProgressTextPro: "));
+            Assert.True(int.Parse(progress.Substring(progress.LastIndexOf(' ') + 1)) > 10, progress);
+        }
     }
 
     public class RaceLevelDataTest : EngineTest
