@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -16,7 +17,17 @@ namespace Tests
         {
             System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
             Engine.Reset();
+            ForgetEventSubscribers();
             AudioListener.pause = false;
+        }
+
+        // The objects of the last test are gone; so are their subscriptions to the game's events, as in a new launch.
+        private static void ForgetEventSubscribers()
+        {
+            foreach (Type e in typeof(GameManager).Assembly.GetTypes())
+                if (e.IsValueType && e.Namespace == "Utils.CustomEvents")
+                    typeof(GlobalEventSystem.GlobalEventSystem<>).MakeGenericType(e)
+                        .GetField("EventHappened", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         public void Dispose()
