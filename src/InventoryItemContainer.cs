@@ -60,7 +60,7 @@ public class InventoryItemContainer : InventoryItem
 
     public void SilentOpenAll()
     {
-        while (count > 0)
+        while (Inventory.instance.Spend(this, 1))
         {
             Open(null);
         }
