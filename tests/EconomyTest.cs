@@ -177,6 +177,37 @@ namespace Tests
             });
         }
 
+        // VIP is sold for scores only to a player who has them; the level bought shortens the fuel restore and delivery times.
+        [Fact]
+        public void VipLevelIsBoughtForScoresAndShortensTimers()
+        {
+            Run(() =>
+            {
+                VIPService vip = DependencyInjector.Resolve<VIPService>();
+                FuelService fuel = DependencyInjector.Resolve<FuelService>();
+                VIPLevelsMetaMivatro level = VIPService.GetVIPLevelFromDB(1);
+                var delivery = new VIPDeliveryMetaMivatro { level = 1, durationDays = 30, reason = DB.Enums.VIPReasonForAdding.Buy, price = 100 };
+                fuel.SetFuelFull();
+                fuel.ChangeFuel(-1);
+                long period = fuel.remainingTimeToRestoreNextFuel;
+
+                vip.vipScore = 99;
+                Assert.False(vip.BuyVIPLevelForScore(level, delivery));
+                Assert.Equal(0, vip.currentVIPLevel);
+                Assert.Equal(1f, VIPService.GetUpgradeDeliveryTimeDurationFactor(VIPService.GetCurrentVIPLevelFromDB()));
+
+                vip.vipScore = 150;
+                Assert.True(vip.BuyVIPLevelForScore(level, delivery));
+                Assert.Equal(1, vip.currentVIPLevel);
+                Assert.Equal(50, vip.vipScore);
+                Assert.InRange(vip.remainingVIPTime, 30 * TimeTracker.TIME_DAY - 5, 30 * TimeTracker.TIME_DAY);
+                Assert.Equal(0.9f, VIPService.GetUpgradeDeliveryTimeDurationFactor(VIPService.GetCurrentVIPLevelFromDB()), 3);
+                fuel.SetFuelFull();
+                fuel.ChangeFuel(-1);
+                Assert.InRange(fuel.remainingTimeToRestoreNextFuel, (long)(period * 0.9f) - 2, (long)(period * 0.9f) + 2);
+            });
+        }
+
         // A container's loot comes from its cells: each cell gives one item by its chances, an empty cell gives nothing.
         [Fact]
         public void ContainerLootComesFromItsCells()
