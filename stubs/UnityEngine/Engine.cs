@@ -27,6 +27,7 @@ namespace UnityEngine
         private static readonly List<Object> s_destroyQueue = new List<Object>();
         private static readonly List<KeyValuePair<Object, float>> s_timedDestroys = new List<KeyValuePair<Object, float>>();
         private static readonly Dictionary<string, Action> s_sceneBuilders = new Dictionary<string, Action>();
+        private static readonly Dictionary<string, Action<GameObject>> s_prefabBuilders = new Dictionary<string, Action<GameObject>>();
         private static readonly List<Action> s_sceneLoads = new List<Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_messageCache = new Dictionary<(Type, string), MethodInfo>();
         private static readonly List<Component> s_fillPath = new List<Component>();
@@ -48,6 +49,13 @@ namespace UnityEngine
         public static int loggedExceptions { get; internal set; }
 
         public static void RegisterScene(string sceneName, Action builder) { s_sceneBuilders[sceneName] = builder; }
+        // The prefab data a prefab file would hold: the builder completes the blank prefab that Resources.Load makes for that path.
+        public static void RegisterPrefab(string path, Action<GameObject> builder) { s_prefabBuilders[path] = builder; }
+        internal static void BuildPrefab(string path, GameObject prefab)
+        {
+            Action<GameObject> builder;
+            if (prefab != null && s_prefabBuilders.TryGetValue(path, out builder)) CreateAsset(() => { builder(prefab); return prefab; });
+        }
         public static bool HasScene(string sceneName) { return s_sceneBuilders.ContainsKey(sceneName); }
         internal static int SceneCount { get { return s_sceneBuilders.Count; } }
         internal static int SceneBuildIndex(string sceneName) { return s_sceneBuilders.Keys.ToList().IndexOf(sceneName); }

@@ -70,7 +70,9 @@ namespace UnityEngine
             }
             if (systemTypeInstance == typeof(Object)) systemTypeInstance = typeof(GameObject);
             if (systemTypeInstance.IsAbstract) return null;
-            return Engine.BlankAsset(systemTypeInstance, name);
+            Object blank = Engine.BlankAsset(systemTypeInstance, name);
+            Engine.BuildPrefab(path, blank as GameObject ?? (blank as Component)?.gameObject);
+            return blank;
         }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
         public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
