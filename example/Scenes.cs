@@ -21,6 +21,7 @@ namespace Example
         {
             Engine.RegisterScene(First, BuildFirst);
             Engine.RegisterScene("Start", BuildStart);
+            Prefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
