@@ -1,17 +1,64 @@
+using System.Linq;
 using Xunit;
 
 namespace Tests
 {
+    // The economy's jobs from the start: the shop opened from the top row's gold button, a tab chosen, a card's buy pressed.
     public class EconomyStartTest : GameTest
     {
-        // The gold button of the top row opens the shop on its hard-currency tab.
-        [Fact]
-        public void GoldButtonOpensTheShop()
+        private const string Shop = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIShopContext/";
+        private const string TopRow = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UITopGarageRowContext/";
+        private const string Modal = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIModalWindowContext/";
+
+        private string BuyOnTab(string tab, string card)
         {
-            string output = Play("frames 30", "click UITopGarageRowContext.OnGoldButton", "frames 5", "screen");
+            return Play("frames 30", "click UITopGarageRowContext.OnGoldButton", "frames 5", "click UIShopContext.SelectContent " + tab,
+                "frames 2", "click " + card + ".OnBuy", "frames 10", "screen");
+        }
+
+        [Fact]
+        public void ShopOpensOnEachTabWithPrices()
+        {
+            string output = Play("frames 30", "click UITopGarageRowContext.OnGoldButton", "frames 5", "screen",
+                "click UIShopContext.SelectContent Soft", "frames 2", "screen");
 
             Assert.Contains("category=Shop action=Shop_Enter", output);
-            Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UIShopContext "));
+            Assert.Contains(output.Split('\n'), l => l.StartsWith(Shop + "HardContent/content/itemsContentainer/") && l.TrimEnd('\r').EndsWith("/realCostText: $0.99"));
+            string[] screen = LastScreen(output);
+            Assert.Contains(screen, l => l.StartsWith("> screen UIShopContext "));
+            Assert.Contains(screen, l => l.StartsWith(Shop + "SoftContent/content/itemsContentainer/") && l.EndsWith("/goldCostText: 10"));
+            Assert.DoesNotContain(screen, l => l.StartsWith(Shop + "HardContent/content/"));
+        }
+
+        [Fact]
+        public void GoldPurchaseWithTooLittleGoldIsRefused()
+        {
+            string[] screen = LastScreen(BuyOnTab("Soft", "ShopItemCard"));
+
+            Assert.Contains(Modal + "messageLabel: Not enough money", screen);
+            Assert.Contains(TopRow + "currentGoldText: 5", screen);
+            Assert.Contains(TopRow + "currentCoinsText: 5,000", screen);
+        }
+
+        [Fact]
+        public void RealMoneyPurchaseIsDeclinedByTheStore()
+        {
+            string output = BuyOnTab("Hard", "ShopItemCard");
+
+            Assert.Contains("[Billing] com.racing.gold_pack_1: payment declined", output);
+            Assert.Contains("Purchase failed: PaymentDeclined", output.Substring(output.LastIndexOf(Modal + "messageLabel")));
+            Assert.Contains(TopRow + "currentGoldText: 5", LastScreen(output));
+        }
+
+        [Fact]
+        public void RewardedAdGrantsFuel()
+        {
+            string output = BuyOnTab("Fuel", "ShopItemFuelCard");
+
+            Assert.Contains("[Unity Ads] showing rewardedVideo", output);
+            string[] screen = LastScreen(output);
+            Assert.Contains(TopRow + "currentFuelText: 12/10", screen);
+            Assert.Contains(Modal + "titleLabel: Done title", screen);
         }
     }
 }
