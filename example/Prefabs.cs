@@ -11,6 +11,45 @@ namespace Example
         public static void Register()
         {
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIShopContext), BuildShop);
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIContainersMenuContext), BuildContainersMenu);
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIContainerOpeningContext), BuildContainerOpening);
+        }
+
+        // The container opening screen: the loot's slot template is a UI element, the loot card is animated.
+        static void BuildContainerOpening(GameObject screen)
+        {
+            ContainerReceivingAnimator animator = screen.GetComponent<UIContainerOpeningContext>().containerAnimator;
+            Object.DestroyImmediate(animator.slotTemplate.gameObject);
+            var slot = new GameObject("slotTemplate", typeof(RectTransform));
+            slot.transform.SetParent(animator.transform, false);
+            animator.slotTemplate = slot.AddComponent<ItemSlot>();
+            animator.itemCard.gameObject.AddComponent<InventoryItemReceivingAnimator>();
+        }
+
+        // The containers menu: its panels in a vertical scroll list (each panel's timer text in a timer box), an item scroll
+        // in each side panel.
+        static void BuildContainersMenu(GameObject menu)
+        {
+            var context = menu.GetComponent<UIContainersMenuContext>();
+            var scroll = new GameObject("scroll", typeof(RectTransform)).AddComponent<UnityEngine.UI.ScrollRect>();
+            scroll.transform.SetParent(menu.transform, false);
+            scroll.transform.SetSiblingIndex(0);
+            scroll.content = (RectTransform)new GameObject("content", typeof(RectTransform)).transform;
+            scroll.content.SetParent(scroll.transform, false);
+            scroll.content.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            Object.DestroyImmediate(context.panelTemplate.gameObject);
+            var template = new GameObject("panelTemplate", typeof(RectTransform));
+            template.transform.SetParent(scroll.content, false);
+            context.panelTemplate = template.AddComponent<UIContainerShortPanel>();
+            var timer = new GameObject("timer", typeof(RectTransform));
+            timer.transform.SetParent(template.transform, false);
+            context.panelTemplate.timerText.transform.SetParent(timer.transform, false);
+            foreach (UIContainerAddPanel panel in new[] { context.descPanel, context.buyPanel })
+            {
+                var items = new GameObject("items", typeof(RectTransform));
+                items.transform.SetParent(panel.transform, false);
+                items.AddComponent<UnityEngine.UI.Extensions.UI_InfiniteScroll>();
+            }
         }
 
         // The shop: one content per tab, its cards and description inside it; the fuel tab's cards are fuel cards,

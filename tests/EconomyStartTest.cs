@@ -60,5 +60,15 @@ namespace Tests
             Assert.Contains(TopRow + "currentFuelText: 12/10", screen);
             Assert.Contains(Modal + "titleLabel: Done title", screen);
         }
+    
+        // The containers button of the world map lists the player's containers.
+        [Fact]
+        public void ContainersMenuListsTheContainers()
+        {
+            string[] screen = LastScreen(Play("frames 30", "click UIMapContext.OnContainerButtonClick", "frames 5", "screen"));
+
+            Assert.Contains(screen, l => l.StartsWith("> screen UIContainersMenuContext "));
+            Assert.Contains("> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIContainersMenuContext/scroll/content/Panel container_1/containerName: #ui_container_1", screen);
+        }
     }
 }
