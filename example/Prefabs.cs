@@ -13,6 +13,28 @@ namespace Example
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIShopContext), BuildShop);
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIContainersMenuContext), BuildContainersMenu);
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIContainerOpeningContext), BuildContainerOpening);
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIVIPInfoWindowContext), BuildVipInfo);
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIVIPSelectWindowContext), BuildVipSelect);
+        }
+
+        // The VIP level window: an icon per VIP level, the real-money buttons with their images.
+        static void BuildVipSelect(GameObject window)
+        {
+            var context = window.GetComponent<UIVIPSelectWindowContext>();
+            context.iconSprites = Enumerable.Range(1, 3)
+                .Select(level => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+            foreach (UnityEngine.UI.Button button in new[] { context.vip30RealButton, context.vipPermRealButton })
+            {
+                button.image = button.gameObject.AddComponent<UnityEngine.UI.Image>();
+            }
+        }
+
+        // The VIP window: the level time in its own box.
+        static void BuildVipInfo(GameObject window)
+        {
+            var timer = new GameObject("levelTimeBox", typeof(RectTransform));
+            timer.transform.SetParent(window.transform, false);
+            window.GetComponent<UIVIPInfoWindowContext>().levelTime.transform.SetParent(timer.transform, false);
         }
 
         // The container opening screen: the loot's slot template is a UI element, the loot card is animated.

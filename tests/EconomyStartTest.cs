@@ -70,5 +70,20 @@ namespace Tests
             Assert.Contains(screen, l => l.StartsWith("> screen UIContainersMenuContext "));
             Assert.Contains("> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIContainersMenuContext/scroll/content/Panel container_1/containerName: #ui_container_1", screen);
         }
+    
+        // The VIP button shows the player's scores; a level's window shows its bonuses and score price, and without the
+        // scores it is not sold.
+        [Fact]
+        public void VipLevelIsNotSoldWithoutScores()
+        {
+            const string Select = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIVIPSelectWindowContext/";
+            string[] screen = LastScreen(Play("frames 30", "click UITopGarageRowContext.OnVIPButton", "frames 5",
+                "click UIVIPInfoWindowContext.OnVIPCardClicked 0", "frames 5", "click UIVIPSelectWindowContext.TryBuyForScore", "frames 5", "screen"));
+
+            Assert.Contains("> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIVIPInfoWindowContext/vipScore: 0", screen);
+            Assert.Contains(Select + "upgradeBonus: 10%", screen);
+            Assert.Contains(Select + "vip30ScorePrice: 100", screen);
+            Assert.DoesNotContain(screen, l => l.StartsWith("> screen UIVIPGetWindowContext "));
+        }
     }
 }
