@@ -35,6 +35,7 @@ namespace Example
             Engine.RegisterPrefab("Race/RacePoint", () => Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { }));
             Prefabs.Register();
             CampaignPrefabs.Register();
+            EconomyPrefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.

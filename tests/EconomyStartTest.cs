@@ -1,0 +1,89 @@
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    // The economy's jobs from the start: the shop opened from the top row's gold button, a tab chosen, a card's buy pressed.
+    public class EconomyStartTest : GameTest
+    {
+        private const string Shop = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIShopContext/";
+        private const string TopRow = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UITopGarageRowContext/";
+        private const string Modal = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIModalWindowContext/";
+
+        private string BuyOnTab(string tab, string card)
+        {
+            return Play("frames 30", "click UITopGarageRowContext.OnGoldButton", "frames 5", "click UIShopContext.SelectContent " + tab,
+                "frames 2", "click " + card + ".OnBuy", "frames 10", "screen");
+        }
+
+        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        public void ShopOpensOnEachTabWithPrices()
+        {
+            string output = Play("frames 30", "click UITopGarageRowContext.OnGoldButton", "frames 5", "screen",
+                "click UIShopContext.SelectContent Soft", "frames 2", "screen");
+
+            Assert.Contains("category=Shop action=Shop_Enter", output);
+            Assert.Contains(output.Split('\n'), l => l.StartsWith(Shop + "HardContent/content/itemsContentainer/") && l.TrimEnd('\r').EndsWith("/realCostText: $0.99"));
+            string[] screen = LastScreen(output);
+            Assert.Contains(screen, l => l.StartsWith("> screen UIShopContext "));
+            Assert.Contains(screen, l => l.StartsWith(Shop + "SoftContent/content/itemsContentainer/") && l.EndsWith("/goldCostText: 10"));
+            Assert.DoesNotContain(screen, l => l.StartsWith(Shop + "HardContent/content/"));
+        }
+
+        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        public void GoldPurchaseWithTooLittleGoldIsRefused()
+        {
+            string[] screen = LastScreen(BuyOnTab("Soft", "ShopItemCard"));
+
+            Assert.Contains(Modal + "messageLabel: Not enough money", screen);
+            Assert.Contains(TopRow + "currentGoldText: 5", screen);
+            Assert.Contains(TopRow + "currentCoinsText: 5,000", screen);
+        }
+
+        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        public void RealMoneyPurchaseIsDeclinedByTheStore()
+        {
+            string output = BuyOnTab("Hard", "ShopItemCard");
+
+            Assert.Contains("[Billing] com.racing.gold_pack_1: payment declined", output);
+            Assert.Contains("Purchase failed: PaymentDeclined", output.Substring(output.LastIndexOf(Modal + "messageLabel")));
+            Assert.Contains(TopRow + "currentGoldText: 5", LastScreen(output));
+        }
+
+        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        public void RewardedAdGrantsFuel()
+        {
+            string output = BuyOnTab("Fuel", "ShopItemFuelCard");
+
+            Assert.Contains("[Unity Ads] showing rewardedVideo", output);
+            string[] screen = LastScreen(output);
+            Assert.Contains(TopRow + "currentFuelText: 12/10", screen);
+            Assert.Contains(Modal + "titleLabel: Done title", screen);
+        }
+    
+        // The containers button of the world map lists the player's containers.
+        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        public void ContainersMenuListsTheContainers()
+        {
+            string[] screen = LastScreen(Play("frames 30", "click UIMapContext.OnContainerButtonClick", "frames 5", "screen"));
+
+            Assert.Contains(screen, l => l.StartsWith("> screen UIContainersMenuContext "));
+            Assert.Contains("> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIContainersMenuContext/scroll/content/Panel container_1/containerName: #ui_container_1", screen);
+        }
+    
+        // The VIP button shows the player's scores; a level's window shows its bonuses and score price, and without the
+        // scores it is not sold.
+        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        public void VipLevelIsNotSoldWithoutScores()
+        {
+            const string Select = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIVIPSelectWindowContext/";
+            string[] screen = LastScreen(Play("frames 30", "click UITopGarageRowContext.OnVIPButton", "frames 5",
+                "click UIVIPInfoWindowContext.OnVIPCardClicked 0", "frames 5", "click UIVIPSelectWindowContext.TryBuyForScore", "frames 5", "screen"));
+
+            Assert.Contains("> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIVIPInfoWindowContext/vipScore: 0", screen);
+            Assert.Contains(Select + "upgradeBonus: 10%", screen);
+            Assert.Contains(Select + "vip30ScorePrice: 100", screen);
+            Assert.DoesNotContain(screen, l => l.StartsWith("> screen UIVIPGetWindowContext "));
+        }
+    }
+}
