@@ -16,5 +16,17 @@ namespace Tests
             Assert.Contains("POST /authenticate/google -> 200", output);
             Assert.Contains("[Sync] No state conflicts.", output);
         }
+
+        // A second launch keeps the downloaded content: the files whose checksums match are not fetched again.
+        [Fact]
+        public void SecondLaunchDownloadsOnlyTheMeta()
+        {
+            Play("frames 30");
+            string output = Play("frames 30");
+
+            Assert.Contains("GET /cdn/Common/meta.json -> 200", output);
+            Assert.DoesNotContain("GET /cdn/Common/files/GlobalParams.xml", output);
+            Assert.Contains("> ready: scene Start", output);
+        }
     }
 }
