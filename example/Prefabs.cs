@@ -16,6 +16,8 @@ namespace Example
                 panel.upgradeTypeListToggle.allowSwitchOff = true;
                 panel.itemUpgradeType.GetComponent<Toggle>().group = panel.upgradeTypeListToggle;
             });
+            // The monologue panel fades itself in through its CanvasGroup.
+            Screen<UITutorMonologuePanelContext>(m => m.gameObject.AddComponent<CanvasGroup>());
             // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound).
             Car("car_01", 300f);
             Car("car_02", 380f);
