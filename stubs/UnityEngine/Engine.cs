@@ -102,7 +102,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in s_gameObjects.ToArray()) if (go.transform.parent == null) go.DestroyNow();
             s_gameObjects.Clear(); s_behaviours.Clear(); s_pendingStart.Clear(); s_destroyQueue.Clear(); s_timedDestroys.Clear();
-            s_sceneLoads.Clear(); s_scenes.Clear(); s_prefabs.Clear();
+            s_sceneLoads.Clear(); s_scenes.Clear(); s_prefabs.Clear(); s_pressedKeyFrame = -1;
             ActiveScene = new Scene("Untitled", 0);
             s_fixedAccumulator = 0f;
             quitRequested = false;
