@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using DI;
+using SaveData;
+using SocialPlatforms;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // The progress between the device and the game's server: the persistent core with SocialManager and SyncManager signs the
+    // local player in to the server stand-in, sends the progress and meets a different server progress.
+    public class SyncTest : CoreTest
+    {
+        private const string PLAYER = GooglePlayGames.PlayGamesPlatform.LOCAL_PLAYER_ID;
+
+        public SyncTest()
+        {
+            string server = GameServer.Server.Start();
+            GameServer.Server.Reset();
+            SocialProtocol.Protocol.CONFIG_PATHES = new[] { server };
+            SocialProtocol.Protocol.CHECK_CONNECTION_PATH = server + "/";
+        }
+
+        // A launch on this device: the core, the protocol, the sign-in; returns when the sync manager has decided.
+        private static SyncManager Launch()
+        {
+            StartCore(k =>
+            {
+                Example.Scenes.Add<SocialManager>(k);
+                Example.Scenes.Add<SyncManager>(k);
+                Example.Scenes.Add<GameNotifyManager>(k);
+            });
+            var sync = DependencyInjector.Resolve<SyncManager>();
+            Until(() => sync.currentSyncState != SyncManager.SyncState.Offline);
+            return sync;
+        }
+
+        private static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 1000 && !done(); i++)
+            {
+                Engine.Frame();
+                Thread.Sleep(5);
+            }
+            Assert.True(done(), "timed out");
+        }
+
+        // Another device (a fresh local progress) signing in to the same account.
+        private void NewDevice()
+        {
+            Engine.Reset();
+            System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath + "-2");
+        }
+
+        private static int Experience(string userState)
+        {
+            return SyncManager.ExtractEssence(userState).xp;
+        }
+
+        [Fact]
+        public void ProgressIsSentToTheServerAndReadBack()
+        {
+            SyncManager sync = Launch();
+            Assert.Equal(SyncManager.SyncState.AutoSync, sync.currentSyncState);
+            DependencyInjector.Resolve<PlayerManager>().AddExperience(120);
+
+            bool? sent = null;
+            sync.SendLocalDataToServer(() => sent = true, () => sent = false);
+            Until(() => sent != null);
+
+            Assert.True(sent);
+            Assert.Equal(120, Experience(GameServer.Server.GetUserState("google", PLAYER)));
+            string token = DependencyInjector.Resolve<SaveDataProxy>().Get<UserProfileSaveData>().hwLoginToken;
+            string readBack = null;
+            SocialProtocol.Protocol.GetProtocol().GetSaveDataFromServer(token, www => readBack = www.text, e => readBack = e.Message);
+            Until(() => readBack != null);
+            Assert.Contains("SaveDataGetResponse", readBack);
+            Assert.Equal(120, sync.GetLocalProgress().xp);
+        }
+
+        // The daemon sends the progress on its own, once it has changed, at the end of its period (the server's, 60 s), not before.
+        [Fact]
+        public void DaemonSendsChangedProgressAfterItsPeriod()
+        {
+            SyncManager sync = Launch();
+            int posts = GameServer.Server.GetRequests().Count(r => r.path == "/userstate");
+
+            Engine.RunFrames(2000);
+            Thread.Sleep(200);
+            Assert.Equal(posts, GameServer.Server.GetRequests().Count(r => r.path == "/userstate"));
+
+            DependencyInjector.Resolve<PlayerManager>().AddExperience(75);
+            Engine.RunFrames(30);
+            Thread.Sleep(200);
+            Assert.Null(GameServer.Server.GetUserState("google", PLAYER));
+            Engine.RunFrames(2000);
+            Until(() => GameServer.Server.GetUserState("google", PLAYER) != null);
+            Assert.Equal(75, Experience(GameServer.Server.GetUserState("google", PLAYER)));
+        }
+
+        // A fresh device meets an account with more progress: a conflict, not an overwrite.
+        [Fact]
+        public void LessLocalProgressThanTheServersIsAConflict()
+        {
+            SyncManager sync = Launch();
+            DependencyInjector.Resolve<PlayerManager>().AddExperience(300);
+            bool? sent = null;
+            sync.SendLocalDataToServer(() => sent = true, () => sent = false);
+            Until(() => sent != null);
+
+            NewDevice();
+            sync = Launch();
+
+            Assert.Equal(SyncManager.SyncState.Conflict, sync.currentSyncState);
+            Assert.Equal(300, sync.GetConflictProgress().xp);
+            Assert.Equal(0, sync.GetLocalProgress().xp);
+            Assert.Equal(300, Experience(GameServer.Server.GetUserState("google", PLAYER)));
+        }
+    }
+}
