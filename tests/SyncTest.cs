@@ -18,10 +18,17 @@ namespace Tests
 
         public SyncTest()
         {
+            // a protocol configured by an earlier launch would name a server that has stopped
+            typeof(SocialProtocol.Protocol).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             string server = GameServer.Server.Start();
             GameServer.Server.Reset();
             SocialProtocol.Protocol.CONFIG_PATHES = new[] { server };
             SocialProtocol.Protocol.CHECK_CONNECTION_PATH = server + "/";
+        }
+
+        // A state whose screens' owner the navigation history knows, as the game's states have.
+        private class PlainState : BaseGameState
+        {
         }
 
         // A launch on this device: the core, the protocol, the sign-in; returns when the sync manager has decided.
@@ -32,6 +39,11 @@ namespace Tests
                 Example.Scenes.Add<SocialManager>(k);
                 Example.Scenes.Add<SyncManager>(k);
                 Example.Scenes.Add<GameNotifyManager>(k);
+                Example.Scenes.Add<NavigationHistoryManager>(k);
+                var states = new GameObject("States");
+                states.transform.SetParent(k.transform, false);
+                Example.Scenes.Add<PlainState>(states);
+                states.AddComponent<States>();
             });
             var sync = DependencyInjector.Resolve<SyncManager>();
             Until(() => sync.currentSyncState != SyncManager.SyncState.Offline);
@@ -116,6 +128,73 @@ namespace Tests
 
             Assert.Equal(SyncManager.SyncState.Conflict, sync.currentSyncState);
             Assert.Equal(300, sync.GetConflictProgress().xp);
+            Assert.Equal(0, sync.GetLocalProgress().xp);
+            Assert.Equal(300, Experience(GameServer.Server.GetUserState("google", PLAYER)));
+        }
+
+        // A device whose local progress meets more progress on the server; the choice modal opens in the state's screens.
+        private SyncManager ConflictOnNewDevice(int serverExperience, out ContextOwner owner)
+        {
+            SyncManager sync = Launch();
+            DependencyInjector.Resolve<PlayerManager>().AddExperience(serverExperience);
+            bool? sent = null;
+            sync.SendLocalDataToServer(() => sent = true, () => sent = false);
+            Until(() => sent != null);
+
+            NewDevice();
+            sync = Launch();
+            Assert.Equal(SyncManager.SyncState.Conflict, sync.currentSyncState);
+            owner = DependencyInjector.Resolve<NavigationHistoryManager>().contextOwner;
+            sync.StartSyncProcess(owner);
+            Engine.Frame();
+            return sync;
+        }
+
+        // Choosing the server's progress replaces the local one, which is then sent back (the same account: a plain userstate post).
+        [Fact]
+        public void ChoosingTheServerProgressTakesItAndResolves()
+        {
+            ContextOwner owner;
+            SyncManager sync = ConflictOnNewDevice(300, out owner);
+
+            owner.Get<UISyncSelectProgressModalPanel>().OnSelectServerProfile();
+            Until(() => sync.currentSyncState == SyncManager.SyncState.AutoSync);
+
+            Assert.Equal(300, sync.GetLocalProgress().xp);
+            Assert.Equal(300, DependencyInjector.Resolve<PlayerManager>().GetCurrentExperience());
+            Assert.Equal("POST /userstate -> 200", GameServer.Server.GetRequests().Last().ToString());
+            Assert.Equal(300, Experience(GameServer.Server.GetUserState("google", PLAYER)));
+        }
+
+        // Choosing the lesser local progress asks first; confirmed, the local progress overwrites the server's.
+        [Fact]
+        public void ChoosingTheLesserLocalProgressAsksThenOverwritesTheServer()
+        {
+            ContextOwner owner;
+            SyncManager sync = ConflictOnNewDevice(300, out owner);
+            owner.Get<UISyncSelectProgressModalPanel>().OnSelectLocalProfile();
+            Engine.Frame();
+            Assert.Equal(SyncManager.SyncState.Conflict, sync.currentSyncState);
+
+            UIModalWindowContext warning = owner.Get<UIModalWindowContext>();
+            Assert.Contains(warning.GetComponentsInChildren<TMPro.TMP_Text>(true), t => t.text == LocDB.Get("#ui_sync_bad_progress_selected"));
+            warning.OnOkButton();
+            Until(() => sync.currentSyncState == SyncManager.SyncState.AutoSync);
+
+            Assert.Equal(0, sync.GetLocalProgress().xp);
+            Assert.Equal(0, Experience(GameServer.Server.GetUserState("google", PLAYER)));
+        }
+
+        // Cancelling leaves both progresses as they are and the conflict standing.
+        [Fact]
+        public void CancellingLeavesTheConflict()
+        {
+            ContextOwner owner;
+            SyncManager sync = ConflictOnNewDevice(300, out owner);
+            owner.Get<UISyncSelectProgressModalPanel>().Back();
+            Engine.RunFrames(30);
+
+            Assert.Equal(SyncManager.SyncState.Conflict, sync.currentSyncState);
             Assert.Equal(0, sync.GetLocalProgress().xp);
             Assert.Equal(300, Experience(GameServer.Server.GetUserState("google", PLAYER)));
         }
