@@ -198,5 +198,63 @@ namespace Tests
             Assert.Equal(0, sync.GetLocalProgress().xp);
             Assert.Equal(300, Experience(GameServer.Server.GetUserState("google", PLAYER)));
         }
+
+        private static ContextOwner Owner()
+        {
+            return DependencyInjector.Resolve<NavigationHistoryManager>().contextOwner;
+        }
+
+        // The sync settings' Facebook button: the Facebook account joins the signed-in account, and the choice follows.
+        [Fact]
+        public void FacebookSignInJoinsTheAccount()
+        {
+            SyncManager sync = Launch();
+            var settings = Owner().Push<UISettingsMenuSyncContext>();
+            Engine.Frame();
+
+            settings.OnFacebookAuthClick();
+            Until(() => sync.IsFBLogged());
+            Engine.Frame();
+
+            Assert.Contains(GameServer.Server.GetRequests(), r => r.ToString() == "POST /authenticate/facebook -> 200");
+            Assert.Equal(SocialNetworkType.Facebook, DependencyInjector.Resolve<SocialManager>().loggedInWith);
+            Assert.Equal(SyncManager.SyncState.AutoSync, sync.currentSyncState);
+            GameServer.Server.SetUserState("google", PLAYER, "shared");
+            Assert.Equal("shared", GameServer.Server.GetUserState("facebook", Facebook.Unity.FB.LOCAL_USER_ID));
+        }
+
+        // Facebook signs in to another account with more progress than this device's: the conflict names the other
+        // account's progress, and taking it resolves the two accounts into one on the server.
+        [Fact]
+        public void FacebookAccountWithOtherProgressIsResolvedIntoOne()
+        {
+            SyncManager sync = Launch();
+            DependencyInjector.Resolve<PlayerManager>().AddExperience(300);
+            bool? sent = null;
+            sync.SendLocalDataToServer(() => sent = true, () => sent = false);
+            Until(() => sent != null);
+            string facebookProgress = GameServer.Server.GetUserState("google", PLAYER);
+            GameServer.Server.Reset();
+            GameServer.Server.SetUserState("facebook", Facebook.Unity.FB.LOCAL_USER_ID, facebookProgress);
+
+            NewDevice();
+            sync = Launch();
+            DependencyInjector.Resolve<PlayerManager>().AddExperience(50);
+            sent = null;
+            sync.SendLocalDataToServer(() => sent = true, () => sent = false);
+            Until(() => sent != null);
+            Owner().Push<UISettingsMenuSyncContext>().OnFacebookAuthClick();
+            Until(() => sync.IsFBLogged());
+            Engine.Frame();
+
+            Assert.Equal(SyncManager.SyncState.Conflict, sync.currentSyncState);
+            Assert.Equal(300, sync.GetConflictProgress().xp);
+            Owner().Get<UISyncSelectProgressModalPanel>().OnSelectServerProfile();
+            Until(() => sync.currentSyncState == SyncManager.SyncState.AutoSync);
+
+            Assert.Equal(300, sync.GetLocalProgress().xp);
+            Assert.Equal("POST /authenticate/resolve -> 200", GameServer.Server.GetRequests().Last().ToString());
+            Assert.Equal(300, Experience(GameServer.Server.GetUserState("google", PLAYER)));
+        }
     }
 }
