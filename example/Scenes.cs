@@ -89,6 +89,7 @@ namespace Example
             Add<CarServiceManager>(keepAlive);
             Add<AdsManager>(keepAlive);
             Add<IAPManager>(keepAlive, m => m.gameObject.AddComponent<PurchaseService>());
+            Add<PushNotificationsManager>(keepAlive);
             Add<PelvaLixAnalyticsEventHandler>(keepAlive);
             Add<Rendering.QualityManager>(keepAlive);
             Add<SocialManager>(keepAlive);
