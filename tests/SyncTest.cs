@@ -18,7 +18,9 @@ namespace Tests
 
         public SyncTest()
         {
-            // a protocol configured by an earlier launch would name a server that has stopped
+            // a race left by an earlier test would hold the sign-in back, and a protocol configured by an earlier launch
+            // would name a server that has stopped
+            RaceGameCtx.Destroy();
             typeof(SocialProtocol.Protocol).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             string server = GameServer.Server.Start();
             GameServer.Server.Reset();
@@ -255,6 +257,41 @@ namespace Tests
             Assert.Equal(300, sync.GetLocalProgress().xp);
             Assert.Equal("POST /authenticate/resolve -> 200", GameServer.Server.GetRequests().Last().ToString());
             Assert.Equal(300, Experience(GameServer.Server.GetUserState("google", PLAYER)));
+        }
+
+        // A sync that fails offers a bug report; the player fills it in and it is sent, with the sync as its source.
+        [Fact]
+        public void FailedSyncSendsABugReportFromItsModal()
+        {
+            SyncManager sync = Launch();
+            new GameObject("BugReporting").AddComponent<BugReportingManager>();
+            Engine.Frame();
+            int sent = Unity.Cloud.BugReporting.Plugin.UnityBugReportingClient.sentReports.Count;
+            GameServer.Server.Stop();
+            try
+            {
+                sync.ForceSaveProgressToServer(Owner());
+                Until(() => Owner().Get<UIModalWindowContext>() != null && Owner().Get<UIModalWindowContext>().GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text == LocDB.Get("#something_went_wrong_message")));
+            }
+            finally
+            {
+                GameServer.Server.Start();
+            }
+
+            Owner().Get<UIModalWindowContext>().OnBugReportClick();
+            Until(() => Owner().Get<UIBugReportContext>() != null);
+            var form = Owner().Get<UIBugReportContext>();
+            form.summary.text = "Sync fails";
+            form.email.text = "player@example.com";
+            form.description.text = "The progress does not upload.";
+            form.OnSubmit();
+            Engine.Frame();
+
+            var reports = Unity.Cloud.BugReporting.Plugin.UnityBugReportingClient.sentReports;
+            Assert.Equal(sent + 1, reports.Count);
+            Assert.Contains(reports.Last().Dimensions, d => d.Name == "ReportSource" && d.Value.EndsWith(".Sync"));
+            Assert.Contains(reports.Last().Fields, f => f.Name == "ProgressEssence");
+            Assert.Contains(reports.Last().Fields, f => f.Name == "Email" && f.Value == "player@example.com");
         }
     }
 }
