@@ -29,7 +29,12 @@ namespace Example
                 Field(render.GetComponent<Rendering.ShadowmapSystem>(), "m_preferredTextureFormats", new[] { RenderTextureFormat.ARGB32 });
                 return render;
             });
-            Engine.RegisterPrefab("Race/Checkpoint", () => Triggered<Checkpoint, BoxCollider>("Checkpoint", "m_boxCollider", c => c.size = new Vector3(1f, 5f, 16f)));
+            // The checkpoint's box spans the road along its z (Checkpoint.Setup sets it to the road's width): turned across the track.
+            Engine.RegisterPrefab("Race/Checkpoint", () => Triggered<Checkpoint, BoxCollider>("Checkpoint", "m_boxCollider", c =>
+            {
+                c.size = new Vector3(1f, 5f, 16f);
+                c.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
+            }));
             foreach (string car in new[] { "ai_car_01", "ai_car_02", "ai_car_03", "ai_car_04" }) Engine.RegisterPrefab(CarFactory.RivalCarsFolder + car, () => BuildCar(car));
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + "UITutorFadeContext", () => new GameObject("UITutorFadeContext", typeof(RectTransform), typeof(CanvasGroup), typeof(UITutorFadeContext)));
             Engine.RegisterPrefab("Race/RacePoint", () => Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { }));
