@@ -103,6 +103,7 @@ namespace Example
             Add<TutorialHelper>(keepAlive);
 
             Add<LoadingScreen>(keepAlive);
+            new GameObject("RootCanvas", typeof(RectTransform), typeof(Canvas), typeof(RootCanvas)).transform.SetParent(keepAlive.transform, false);
 
             var states = new GameObject("States");
             states.transform.SetParent(keepAlive.transform, false);

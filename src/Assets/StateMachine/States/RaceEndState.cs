@@ -1,6 +1,4 @@
 using System.Collections;
-using DynamicModels;
-using Tutors;
 using UnityEngine;
 
 public sealed class RaceEndState : BaseState
@@ -21,15 +19,6 @@ public sealed class RaceEndState : BaseState
 	private IEnumerator GoToResults()
 	{
 		yield return new WaitForSecondsRealtime(m_resultsDelay);
-
-		RaceScores scores = DynamicModelManager.Get<RaceScores>();
-		bool isWin = scores != null && scores.raceSummary != null && scores.raceSummary.isCompletionSuccessful;
-
-		// Туториал может сам увести игрока дальше (например, в гараж)
-		var fsm = TutorialHelper.GetFSM();
-		var owner = RaceGameCtx.instance != null ? RaceGameCtx.instance.contextOwner : null;
-		if (fsm != null && fsm.ProcessEndRace(owner, isWin))
-			yield break;
 
 		States.Change<RaceResultState>();
 	}
