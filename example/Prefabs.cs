@@ -16,6 +16,7 @@ namespace Example
                 panel.upgradeTypeListToggle.allowSwitchOff = true;
                 panel.itemUpgradeType.GetComponent<Toggle>().group = panel.upgradeTypeListToggle;
             });
+            Screen<UITutorMonologuePanelContext>(p => p.gameObject.AddComponent<CanvasGroup>());
             // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound);
         // each drives by the player's input (PlayerCarControl pointing at its own PlayerCar).
             Car("car_01", 300f);

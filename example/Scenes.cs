@@ -37,6 +37,7 @@ namespace Example
             }));
             foreach (string car in new[] { "ai_car_01", "ai_car_02", "ai_car_03", "ai_car_04" }) Engine.RegisterPrefab(CarFactory.RivalCarsFolder + car, () => BuildCar(car));
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + "UITutorFadeContext", () => new GameObject("UITutorFadeContext", typeof(RectTransform), typeof(CanvasGroup), typeof(UITutorFadeContext)));
+            Engine.RegisterPrefab("Prefabs/UI/Tutorial/Intro_Nitro", () => new GameObject("Intro_Nitro", typeof(RectTransform)));
             Engine.RegisterPrefab("Race/RacePoint", () => Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { }));
             Prefabs.Register();
             CampaignPrefabs.Register();
@@ -169,7 +170,8 @@ namespace Example
             return season;
         }
 
-        // The on-screen controls: a view per steering type (buttons, device tilt), each with its control scheme.
+        // The on-screen controls: a view per steering type (buttons, device tilt), each with its control scheme; its nitro button
+        // is the NitroActivate that the intro's nitro tip points at.
         static void InputViews(UIInputControl control)
         {
             control.inputProfilesViews = new[] { PelvaLix.InputControl.Enums.SteeringType.Buttons, PelvaLix.InputControl.Enums.SteeringType.DeviceTilt }.Select(steering =>
@@ -177,7 +179,9 @@ namespace Example
                 var view = new GameObject(steering.ToString(), typeof(RectTransform));
                 view.transform.SetParent(control.transform, false);
                 view.SetActive(false);
-                view.AddComponent<OnScreenControlScheme>().inputProfileType = steering;
+                OnScreenControlScheme scheme = view.AddComponent<OnScreenControlScheme>();
+                scheme.inputProfileType = steering;
+                scheme.nitro.gameObject.name = "NitroActivate";
                 return (RectTransform)view.transform;
             }).ToArray();
         }
