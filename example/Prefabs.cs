@@ -9,14 +9,29 @@ namespace Example
         public static void Register()
         {
             Screen<UISelectCarContext>(p => p.carSlotsParent.gameObject.AddComponent<ToggleGroup>());
-            Screen<UIBottomGarageRowContext>(row => Cost(row.deliveryButton.costPanel));
+            Screen<UIBottomGarageRowContext>(row =>
+            {
+                Cost(row.deliveryButton.costPanel);
+                Child<Button>(row.controlsPanel.transform, "btnCarTiles").onClick.AddListener(row.OnCarTilesButton);
+            });
             Screen<UICarUpgradeTypeListPanel>(panel =>
             {
                 panel.upgradeTypeListToggle = panel.typesScrollViewContent.gameObject.AddComponent<ToggleGroup>();
                 panel.upgradeTypeListToggle.allowSwitchOff = true;
                 panel.itemUpgradeType.GetComponent<Toggle>().group = panel.upgradeTypeListToggle;
             });
-            Screen<UITutorMonologuePanelContext>(p => p.gameObject.AddComponent<CanvasGroup>());
+            Screen<UITutorMonologuePanelContext>(p =>
+            {
+                p.gameObject.AddComponent<CanvasGroup>();
+                p.tapBox.AddComponent<RectTransform>();
+                p.tapBox.AddComponent<UI.Animation.TweenedComponents.TapToContinueBarAnimator>();
+                foreach (var panel in new[] { p.monologuePanelLeft, p.monologuePanelRight })
+                {
+                    panel.characterAvatar.gameObject.AddComponent<UI.Animation.TweenedComponents.MonologueCharacterAnimator>();
+                    panel.messageBox.AddComponent<RectTransform>();
+                    panel.messageBox.AddComponent<UI.Animation.TweenedComponents.MonologueMessageAnimator>();
+                }
+            });
             // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound);
         // each drives by the player's input (PlayerCarControl pointing at its own PlayerCar).
             Car("car_01", 300f);
@@ -49,8 +64,13 @@ namespace Example
 
         static T Child<T>(Component parent, string name) where T : Component
         {
+            return Child<T>(parent.transform, name);
+        }
+
+        static T Child<T>(Transform parent, string name) where T : Component
+        {
             var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
+            go.transform.SetParent(parent, false);
             return go.AddComponent<T>();
         }
 

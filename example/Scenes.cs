@@ -37,7 +37,9 @@ namespace Example
             }));
             foreach (string car in new[] { "ai_car_01", "ai_car_02", "ai_car_03", "ai_car_04" }) Engine.RegisterPrefab(CarFactory.RivalCarsFolder + car, () => BuildCar(car));
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + "UITutorFadeContext", () => new GameObject("UITutorFadeContext", typeof(RectTransform), typeof(CanvasGroup), typeof(UITutorFadeContext)));
-            Engine.RegisterPrefab("Prefabs/UI/Tutorial/Intro_Nitro", () => new GameObject("Intro_Nitro", typeof(RectTransform)));
+            // The tutorial's highlight frames (UI prefabs) that the intro's nitro tip and the garage story hint place on their targets.
+            foreach (string frame in new[] { "Intro_Nitro", "Rect_Button_Bottom_L" })
+                Engine.RegisterPrefab("Prefabs/UI/Tutorial/" + frame, () => new GameObject(frame, typeof(RectTransform)));
             Engine.RegisterPrefab("Race/RacePoint", () => Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { }));
             Prefabs.Register();
             CampaignPrefabs.Register();
