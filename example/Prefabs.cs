@@ -32,6 +32,9 @@ namespace Example
                     panel.messageBox.AddComponent<UI.Animation.TweenedComponents.MonologueMessageAnimator>();
                 }
             });
+            // Item lists lay out their cards in a UI container.
+            Screen<UIRaceChainContext>(UIContainers);
+            Screen<UI.Context.UIRaceResultsDetailed>(UIContainers);
             // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound);
         // each drives by the player's input (PlayerCarControl pointing at its own PlayerCar).
             Car("car_01", 300f);
@@ -53,6 +56,15 @@ namespace Example
         internal static void Screen<T>(System.Action<T> setup) where T : Component
         {
             Prefab(UIUtils.ResourcesPathToGuiPrefabs + typeof(T).Name, setup);
+        }
+
+        static void UIContainers(Component screen)
+        {
+            foreach (ItemsViewer viewer in screen.GetComponentsInChildren<ItemsViewer>(true))
+            {
+                viewer.container.gameObject.AddComponent<RectTransform>();
+                viewer.container = viewer.container.gameObject.transform;
+            }
         }
 
         // A price panel nested deeper than the blank placeholders reach.

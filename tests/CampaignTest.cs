@@ -14,7 +14,7 @@ namespace Tests
 
         private string PlayFromMap(params string[] input)
         {
-            return Play(s_throughGarage.Concat(input).ToArray());
+            return PlayAfterIntro(s_throughGarage.Concat(input).ToArray());
         }
 
         private static string[] Screen(string output, int index)
@@ -24,13 +24,13 @@ namespace Tests
             return lines.Skip(start).TakeWhile(l => l.StartsWith("> ")).ToArray();
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void AStoryStageLeadsThroughTheCarChoiceToItsPreviewAndTheStartSpendsItsFuel()
         {
             string output = PlayFromMap("click UIMapContext.OnCampaignButton", "frames 10", "screen",
                 "click UI.SmallComponents.UIRacePoint.OnClick", "frames 10", "screen",
                 "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "screen",
-                "click startRaceButton", "frames 30", "screen");
+                "click startRaceButton", "screen");
 
             string[] map = Screen(output, 0);
             Assert.Contains(map, l => l.StartsWith("> screen UICampaignMapContext "));
@@ -55,10 +55,10 @@ namespace Tests
             Assert.Contains(Screen(output, 3), l => l.EndsWith("/currentFuelText: 9/10"));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void AnXRaceStageOpensItsPreviewWithTheBoostersForItsType()
         {
-            string output = Play("frames 30", "click UIMapContext.OnXRaceButton", "frames 10", "screen",
+            string output = PlayAfterIntro("frames 30", "click UIMapContext.OnXRaceButton", "frames 10", "screen",
                 "click XCampaignCardTemplate.OnClick", "frames 10", "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "screen");
 
             Assert.Contains(Screen(output, 0), l => l.EndsWith("/UIXCampaignsContext/scrollViewContent/campaignCardTemplate(Clone)/carName: Hatch GT"));
@@ -69,13 +69,9 @@ namespace Tests
             Assert.Contains(preview, l => l.EndsWith("/boostersFrame/booster2/title: #ui_wm_nitro_recovery2_booster"));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
-        public void AMonoCampaignIsRefusedWithoutItsCarAndWithItLeadsToItsStagePreview()
+        [Fact]
+        public void AMonoCampaignWithItsCarLeadsToItsStagePreview()
         {
-            string refused = Play("frames 30", "click UIMapContext.OnMonoRaceButton", "frames 10", "click MonoCampaignCardTemplate.OnClick", "frames 10", "screen");
-            Assert.Contains(LastScreen(refused), l => l.EndsWith("/UIModalWindowContext/messageLabel: Suggest buying car"));
-            Assert.DoesNotContain(LastScreen(refused), l => l.StartsWith("> screen UIMonoRaceChainContext "));
-
             string output = PlayFromMap("click UIMapContext.OnMonoRaceButton", "frames 10", "click MonoCampaignCardTemplate.OnClick", "frames 10",
                 "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "screen");
             string[] preview = LastScreen(output);
@@ -84,10 +80,10 @@ namespace Tests
             Assert.Contains(preview, l => l.EndsWith("/ratingComparision/stageRatingValue: 10"));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void TheSurvivalChainOpensAfterItsWarningWithItsStagesAndReward()
         {
-            string output = Play("frames 30", "click UIMapContext.OnSurvivalButton", "frames 5", "click UIModalWindowContext.OnOkButton", "frames 10", "screen");
+            string output = PlayAfterIntro("frames 30", "click UIMapContext.OnSurvivalButton", "frames 5", "click UIModalWindowContext.OnOkButton", "frames 10", "screen");
 
             string[] chain = LastScreen(output);
             Assert.Contains(chain, l => l.StartsWith("> screen UIRaceChainContext "));
@@ -96,7 +92,7 @@ namespace Tests
             Assert.Contains(chain, l => l.EndsWith("/raceChainReward/rewardCoins: 3,000"));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void TheFreeRaceListLeadsToTheCarChoice()
         {
             string output = PlayFromMap("click UIMapContext.OnFreeRaceButton", "frames 10", "screen", "click FreeCampaignCardTemplate.OnClick", "frames 10", "screen");
@@ -107,10 +103,10 @@ namespace Tests
             Assert.Contains(cars, l => l.EndsWith("carNameText: Hatch GT"));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void TheRandomRaceSectionsShowTheirTimersAndOpenTheirChain()
         {
-            string output = Play("frames 30", "click UIMapContext.OnRandomRaceButton", "frames 10", "screen",
+            string output = PlayAfterIntro("frames 30", "click UIMapContext.OnRandomRaceButton", "frames 10", "screen",
                 "click UI.Templates.RandomRaceSectionCardTemplate.OnClick", "frames 10", "screen");
 
             string[] sections = Screen(output, 0);

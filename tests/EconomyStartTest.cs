@@ -12,14 +12,14 @@ namespace Tests
 
         private string BuyOnTab(string tab, string card)
         {
-            return Play("frames 30", "click UITopGarageRowContext.OnGoldButton", "frames 5", "click UIShopContext.SelectContent " + tab,
+            return PlayAfterIntro("frames 30", "click UITopGarageRowContext.OnGoldButton", "frames 5", "click UIShopContext.SelectContent " + tab,
                 "frames 2", "click " + card + ".OnBuy", "frames 10", "screen");
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void ShopOpensOnEachTabWithPrices()
         {
-            string output = Play("frames 30", "click UITopGarageRowContext.OnGoldButton", "frames 5", "screen",
+            string output = PlayAfterIntro("frames 30", "click UITopGarageRowContext.OnGoldButton", "frames 5", "screen",
                 "click UIShopContext.SelectContent Soft", "frames 2", "screen");
 
             Assert.Contains("category=Shop action=Shop_Enter", output);
@@ -30,7 +30,7 @@ namespace Tests
             Assert.DoesNotContain(screen, l => l.StartsWith(Shop + "HardContent/content/"));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void GoldPurchaseWithTooLittleGoldIsRefused()
         {
             string[] screen = LastScreen(BuyOnTab("Soft", "ShopItemCard"));
@@ -40,7 +40,7 @@ namespace Tests
             Assert.Contains(TopRow + "currentCoinsText: 5,000", screen);
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void RealMoneyPurchaseIsDeclinedByTheStore()
         {
             string output = BuyOnTab("Hard", "ShopItemCard");
@@ -50,7 +50,7 @@ namespace Tests
             Assert.Contains(TopRow + "currentGoldText: 5", LastScreen(output));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void RewardedAdGrantsFuel()
         {
             string output = BuyOnTab("Fuel", "ShopItemFuelCard");
@@ -62,10 +62,10 @@ namespace Tests
         }
     
         // The containers button of the world map lists the player's containers.
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void ContainersMenuListsTheContainers()
         {
-            string[] screen = LastScreen(Play("frames 30", "click UIMapContext.OnContainerButtonClick", "frames 5", "screen"));
+            string[] screen = LastScreen(PlayAfterIntro("frames 30", "click UIMapContext.OnContainerButtonClick", "frames 5", "screen"));
 
             Assert.Contains(screen, l => l.StartsWith("> screen UIContainersMenuContext "));
             Assert.Contains("> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIContainersMenuContext/scroll/content/Panel container_1/containerName: #ui_container_1", screen);
@@ -73,11 +73,11 @@ namespace Tests
     
         // The VIP button shows the player's scores; a level's window shows its bonuses and score price, and without the
         // scores it is not sold.
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void VipLevelIsNotSoldWithoutScores()
         {
             const string Select = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIVIPSelectWindowContext/";
-            string[] screen = LastScreen(Play("frames 30", "click UITopGarageRowContext.OnVIPButton", "frames 5",
+            string[] screen = LastScreen(PlayAfterIntro("frames 30", "click UITopGarageRowContext.OnVIPButton", "frames 5",
                 "click UIVIPInfoWindowContext.OnVIPCardClicked 0", "frames 5", "click UIVIPSelectWindowContext.TryBuyForScore", "frames 5", "screen"));
 
             Assert.Contains("> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIVIPInfoWindowContext/vipScore: 0", screen);

@@ -8,10 +8,10 @@ namespace Tests
     {
         private static readonly string[] OpenGarage = { "frames 30", "click UIMapContext.OnGarageButton", "frames 30" };
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void OpensWithTheCurrentCarAndItsSpecs()
         {
-            string[] screen = LastScreen(Play(OpenGarage.Concat(new[] { "screen" }).ToArray()));
+            string[] screen = LastScreen(PlayAfterIntro(OpenGarage.Concat(new[] { "screen" }).ToArray()));
 
             Assert.Contains(screen, l => l.StartsWith("> screen UISelectCarContext "));
             Assert.Contains(screen, l => l.EndsWith("/carInfoSetter/carNameText: Hatch GT"));
@@ -19,10 +19,10 @@ namespace Tests
             Assert.Contains(screen, l => l.Contains("/UICarSpecsPanelContext/maxSpeedText: 1"));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void NextCarIsBoughtForCoins()
         {
-            string output = Play(OpenGarage.Concat(new[] { "click UISelectCarContext.SelectNextCar", "click UIBottomGarageRowContext.OnBuyCarButton",
+            string output = PlayAfterIntro(OpenGarage.Concat(new[] { "click UISelectCarContext.SelectNextCar", "click UIBottomGarageRowContext.OnBuyCarButton",
                 "frames 5", "screen", "click UIDeliveryPanelContext.OnConfirmButton", "frames 10", "screen" }).ToArray());
 
             Assert.Contains("/UIDeliveryPanelContext/modalBuyCost: 3,000", output);
@@ -32,10 +32,10 @@ namespace Tests
             Assert.DoesNotContain(screen, l => l.StartsWith("> screen UIDeliveryPanelContext "));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void BuyingWithTooLittleGoldIsRefused()
         {
-            string output = Play(OpenGarage.Concat(new[] { "click UISelectCarContext.SelectNextCar", "click UISelectCarContext.SelectNextCar",
+            string output = PlayAfterIntro(OpenGarage.Concat(new[] { "click UISelectCarContext.SelectNextCar", "click UISelectCarContext.SelectNextCar",
                 "click UIBottomGarageRowContext.OnBuyCarButton", "frames 5", "click UIDeliveryPanelContext.OnConfirmButton", "frames 10", "screen" }).ToArray());
 
             string[] screen = LastScreen(output);

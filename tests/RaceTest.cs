@@ -30,6 +30,22 @@ namespace Tests
             string progress = System.Array.Find(screen, l => l.Contains("/UIRaceWindowContext/trackProgressTextPro: "));
             Assert.True(int.Parse(progress.Substring(progress.LastIndexOf(' ') + 1)) > 10, progress);
         }
+
+        // Auto acceleration drives the car through the nitro tip to the finish line: the race is won, its results show, and
+        // their "tap to continue" leads back to the world map.
+        [Fact]
+        public void IntroRaceReachesItsFinishItsResultsAndTheWorldMap()
+        {
+            string output = Play("frames 300", "click UIInputSchemeTutor.OnArrowsSteering", "frames 200", "click UITutorFadeContext.OnCloseFader",
+                "frames 300", "click UITutorFadeContext.OnCloseFader", "frames 900", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 1", "screen");
+
+            Assert.Contains("action=Stage_End ", output);
+            Assert.Contains("Result=Win", output);
+            string results = output.Substring(output.IndexOf("> called UITutorFadeContext.OnCloseFader"));
+            Assert.Contains("> screen UIRaceResultsDetailed KEEP ALIVE/States/RaceResult/", results);
+            string[] map = LastScreen(output);
+            Assert.Contains(map, l => l.StartsWith("> screen UIMapContext KEEP ALIVE/States/WorldMap/"));
+        }
     }
 
     public class RaceLevelDataTest : EngineTest

@@ -5,10 +5,10 @@ namespace Tests
 {
     public class SettingsTest : GameTest
     {
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void SettingsButtonOpensTheMenuAndItsPages()
         {
-            string output = Play("frames 5", "click UITopGarageRowContext.OnSettingsButton", "frames 5", "screen",
+            string output = PlayAfterIntro("frames 5", "click UITopGarageRowContext.OnSettingsButton", "frames 5", "screen",
                 "click UISettingsMenuContext.OnSoundAndDisplayClick", "frames 5", "screen");
 
             Assert.Contains("> called UITopGarageRowContext.OnSettingsButton", output);
@@ -17,18 +17,18 @@ namespace Tests
             Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UISettingsMenuSoundAndDisplayContext "));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void CheatButtonOpensTheCheatPanel()
         {
-            string output = Play("frames 5", "click UITopGarageRowContext.OnCheatPanel", "frames 5", "screen");
+            string output = PlayAfterIntro("frames 5", "click UITopGarageRowContext.OnCheatPanel", "frames 5", "screen");
 
             Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UICheatPanelContext "));
         }
 
-        [Fact(Skip = "a new player is in the intro race until it reaches its finish")]
+        [Fact]
         public void ResetAllAsksFirstAndQuitsOnYes()
         {
-            string output = Play("frames 5", "click UITopGarageRowContext.OnSettingsButton", "frames 5",
+            string output = PlayAfterIntro("frames 5", "click UITopGarageRowContext.OnSettingsButton", "frames 5",
                 "click UISettingsMenuContext.OnResetClick", "frames 5", "screen", "click UIModalWindowContext.OnOkButton", "frames 5", "screen");
 
             string[] lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
