@@ -9,16 +9,35 @@ namespace Example
         public static void Register()
         {
             Screen<UISelectCarContext>(p => p.carSlotsParent.gameObject.AddComponent<ToggleGroup>());
-            Screen<UIBottomGarageRowContext>(row => Cost(row.deliveryButton.costPanel));
+            Screen<UIBottomGarageRowContext>(row =>
+            {
+                Cost(row.deliveryButton.costPanel);
+                Child<Button>(row.controlsPanel.transform, "btnCarTiles").onClick.AddListener(row.OnCarTilesButton);
+            });
             Screen<UICarUpgradeTypeListPanel>(panel =>
             {
                 panel.upgradeTypeListToggle = panel.typesScrollViewContent.gameObject.AddComponent<ToggleGroup>();
                 panel.upgradeTypeListToggle.allowSwitchOff = true;
                 panel.itemUpgradeType.GetComponent<Toggle>().group = panel.upgradeTypeListToggle;
             });
-            // The monologue panel fades itself in through its CanvasGroup.
-            Screen<UITutorMonologuePanelContext>(m => m.gameObject.AddComponent<CanvasGroup>());
-            // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound).
+            // The monologue panel fades itself in through its CanvasGroup; its parts animate.
+            Screen<UITutorMonologuePanelContext>(p =>
+            {
+                p.gameObject.AddComponent<CanvasGroup>();
+                p.tapBox.AddComponent<RectTransform>();
+                p.tapBox.AddComponent<UI.Animation.TweenedComponents.TapToContinueBarAnimator>();
+                foreach (var panel in new[] { p.monologuePanelLeft, p.monologuePanelRight })
+                {
+                    panel.characterAvatar.gameObject.AddComponent<UI.Animation.TweenedComponents.MonologueCharacterAnimator>();
+                    panel.messageBox.AddComponent<RectTransform>();
+                    panel.messageBox.AddComponent<UI.Animation.TweenedComponents.MonologueMessageAnimator>();
+                }
+            });
+            // Item lists lay out their cards in a UI container.
+            Screen<UIRaceChainContext>(UIContainers);
+            Screen<UI.Context.UIRaceResultsDetailed>(UIContainers);
+            // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound);
+            // each drives by the player's input (PlayerCarControl pointing at its own PlayerCar).
             Car("car_01", 300f);
             Car("car_02", 380f);
             Car("car_03", 480f);
@@ -40,6 +59,15 @@ namespace Example
             Prefab(UIUtils.ResourcesPathToGuiPrefabs + typeof(T).Name, setup);
         }
 
+        static void UIContainers(Component screen)
+        {
+            foreach (ItemsViewer viewer in screen.GetComponentsInChildren<ItemsViewer>(true))
+            {
+                viewer.container.gameObject.AddComponent<RectTransform>();
+                viewer.container = viewer.container.gameObject.transform;
+            }
+        }
+
         // A price panel nested deeper than the blank placeholders reach.
         static void Cost(UICost cost)
         {
@@ -49,8 +77,13 @@ namespace Example
 
         static T Child<T>(Component parent, string name) where T : Component
         {
+            return Child<T>(parent.transform, name);
+        }
+
+        static T Child<T>(Transform parent, string name) where T : Component
+        {
             var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
+            go.transform.SetParent(parent, false);
             return go.AddComponent<T>();
         }
 
@@ -59,6 +92,8 @@ namespace Example
             Prefab<BaseCar>(CarFactory.PlayerCarsFolder + prefabName, p =>
             {
                 p.gameObject.AddComponent<CustomizeCar>();
+                typeof(PlayerCarControl).GetField("m_car", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .SetValue(p.gameObject.AddComponent<PlayerCarControl>(), p.gameObject.AddComponent<PlayerCar>());
                 JsonUtility.FromJsonOverwrite("{\"m_minUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque + ",\"rpmAtMaxTorque\":4500,\"revLimiter\":7000}}}},"
                     + "\"m_maxUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque * 1.6f + ",\"rpmAtMaxTorque\":5500,\"revLimiter\":8500}}}}}",
                     p.gameObject.AddComponent<CarUpgradeInfo>());

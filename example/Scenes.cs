@@ -29,9 +29,17 @@ namespace Example
                 Field(render.GetComponent<Rendering.ShadowmapSystem>(), "m_preferredTextureFormats", new[] { RenderTextureFormat.ARGB32 });
                 return render;
             });
-            Engine.RegisterPrefab("Race/Checkpoint", () => Triggered<Checkpoint, BoxCollider>("Checkpoint", "m_boxCollider", c => c.size = new Vector3(1f, 5f, 16f)));
+            // The checkpoint's box spans the road along its z (Checkpoint.Setup sets it to the road's width): turned across the track.
+            Engine.RegisterPrefab("Race/Checkpoint", () => Triggered<Checkpoint, BoxCollider>("Checkpoint", "m_boxCollider", c =>
+            {
+                c.size = new Vector3(1f, 5f, 16f);
+                c.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
+            }));
             foreach (string car in new[] { "ai_car_01", "ai_car_02", "ai_car_03", "ai_car_04" }) Engine.RegisterPrefab(CarFactory.RivalCarsFolder + car, () => BuildCar(car));
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + "UITutorFadeContext", () => new GameObject("UITutorFadeContext", typeof(RectTransform), typeof(CanvasGroup), typeof(UITutorFadeContext)));
+            // The tutorial's highlight frames (UI prefabs) that the intro's nitro tip and the garage story hint place on their targets.
+            foreach (string frame in new[] { "Intro_Nitro", "Rect_Button_Bottom_L" })
+                Engine.RegisterPrefab("Prefabs/UI/Tutorial/" + frame, () => new GameObject(frame, typeof(RectTransform)));
             Engine.RegisterPrefab("Race/RacePoint", () => Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { }));
             Prefabs.Register();
             CampaignPrefabs.Register();
@@ -99,6 +107,7 @@ namespace Example
             Add<TutorialHelper>(keepAlive);
 
             Add<LoadingScreen>(keepAlive);
+            new GameObject("RootCanvas", typeof(RectTransform), typeof(Canvas), typeof(RootCanvas)).transform.SetParent(keepAlive.transform, false);
 
             var states = new GameObject("States");
             states.transform.SetParent(keepAlive.transform, false);
@@ -164,7 +173,8 @@ namespace Example
             return season;
         }
 
-        // The on-screen controls: a view per steering type (buttons, device tilt), each with its control scheme.
+        // The on-screen controls: a view per steering type (buttons, device tilt), each with its control scheme; its nitro button
+        // is the NitroActivate that the intro's nitro tip points at.
         static void InputViews(UIInputControl control)
         {
             control.inputProfilesViews = new[] { PelvaLix.InputControl.Enums.SteeringType.Buttons, PelvaLix.InputControl.Enums.SteeringType.DeviceTilt }.Select(steering =>
@@ -172,7 +182,9 @@ namespace Example
                 var view = new GameObject(steering.ToString(), typeof(RectTransform));
                 view.transform.SetParent(control.transform, false);
                 view.SetActive(false);
-                view.AddComponent<OnScreenControlScheme>().inputProfileType = steering;
+                OnScreenControlScheme scheme = view.AddComponent<OnScreenControlScheme>();
+                scheme.inputProfileType = steering;
+                scheme.nitro.gameObject.name = "NitroActivate";
                 return (RectTransform)view.transform;
             }).ToArray();
         }
