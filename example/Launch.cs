@@ -26,6 +26,7 @@ namespace Example
                     {
                         case "click": Click(words.Skip(1).ToArray()); break;
                         case "frames": Engine.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1); break;
+                        case "type": Type(words[1], words.Length > 2 ? words[2] : ""); break;
                         case "key": Engine.PressKey(words.Length > 1 ? words[1] : ""); Engine.Frame(); break;
                         case "screen": Screen(); break;
                         case "quit": Application.Quit(); break;
@@ -86,6 +87,16 @@ namespace Example
                 }
             }
             Console.WriteLine("> nothing to click: " + target);
+        }
+
+        // Text typed into the active input field on the GameObject named NAME.
+        public static void Type(string target, string text)
+        {
+            GameObject go = Engine.ActiveObjects().FirstOrDefault(g => g.name == target && (g.GetComponent<InputField>() != null || g.GetComponent<TMPro.TMP_InputField>() != null));
+            if (go == null) { Console.WriteLine("> nothing to type in: " + target); return; }
+            if (go.GetComponent<InputField>() != null) go.GetComponent<InputField>().text = text;
+            else go.GetComponent<TMPro.TMP_InputField>().text = text;
+            Console.WriteLine("> typed " + target);
         }
 
         static object Convert(string text, Type type)

@@ -102,6 +102,7 @@ namespace Example
             Add<Rendering.QualityManager>(keepAlive);
             Add<SocialManager>(keepAlive);
             Add<SyncManager>(keepAlive);
+            Add<BugReportingManager>(keepAlive);
             Add<ResetAllController>(keepAlive);
             Add<NavigationHistoryManager>(keepAlive);
             Add<TutorialHelper>(keepAlive);

@@ -293,5 +293,26 @@ namespace Tests
             Assert.Contains(reports.Last().Fields, f => f.Name == "ProgressEssence");
             Assert.Contains(reports.Last().Fields, f => f.Name == "Email" && f.Value == "player@example.com");
         }
+
+        // The sync's decisions rest on the progress essence: a local progress that grew from the server's in xp, level, cars and
+        // rating (coins and gold may fall) is sent without asking; the choice modal asks to confirm a choice less than the other.
+        [Fact]
+        public void ProgressEssenceGrowsLinearlyOnlyIfNoneOfItsCountsFellAndIsLessOnlyIfTheOtherLeadsSomewhere()
+        {
+            var server = new ProgressEssence { level = 3, xp = 300, gold = 50, money = 9000, cars = 2, carsRaiting = 80, vipLevel = 1 };
+            var spent = new ProgressEssence { level = 3, xp = 350, gold = 0, money = 100, cars = 2, carsRaiting = 80, vipLevel = 1 };
+            var fewerCars = new ProgressEssence { level = 4, xp = 500, gold = 50, money = 9000, cars = 1, carsRaiting = 80, vipLevel = 1 };
+            var same = new ProgressEssence { level = 3, xp = 300, gold = 50, money = 9000, cars = 2, carsRaiting = 80, vipLevel = 1 };
+
+            Assert.True(spent.IsLinearGrowFrom(server));
+            Assert.False(fewerCars.IsLinearGrowFrom(server));
+            Assert.True(same == server);
+            Assert.False(same < server);
+            Assert.True(server < spent);
+            Assert.False(spent < server);
+            // each leads in something: neither is less, so neither choice asks
+            Assert.True(fewerCars > server && server > fewerCars);
+            Assert.False(fewerCars < server || server < fewerCars);
+        }
     }
 }

@@ -103,12 +103,25 @@ namespace Unity.Cloud.BugReporting.Plugin
             }
             if (callback != null)
             {
-                callback(true, bugReport);
+                m_answers.Add(() => callback(true, bugReport));
+            }
+        }
+
+        private readonly List<Action> m_answers = new List<Action>();
+
+        // The upload's answer comes on the main thread when the updater runs the client, as the real client's does.
+        internal void Update()
+        {
+            List<Action> answers = new List<Action>(m_answers);
+            m_answers.Clear();
+            foreach (Action answer in answers)
+            {
+                answer();
             }
         }
     }
 
-    // Runs the client's work once a frame; here the client answers at once, so it only yields a frame.
+    // Runs the client's work once a frame: the answers of the reports sent since.
     public class UnityBugReportingUpdater : IEnumerator
     {
         private int m_step;
@@ -120,6 +133,10 @@ namespace Unity.Cloud.BugReporting.Plugin
 
         public bool MoveNext()
         {
+            if (m_step == 0 && UnityBugReporting.CurrentClient != null)
+            {
+                UnityBugReporting.CurrentClient.Update();
+            }
             return m_step++ == 0;
         }
 
