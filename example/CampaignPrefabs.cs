@@ -40,7 +40,8 @@ namespace Example
             details.detailsText = text;
         }
 
-        // The start button that spends the stage's fuel; the three boosters' choices; the reward's item card, nested deeper than the blank placeholders reach.
+        // The start button that spends the stage's fuel; the three boosters' choices; the reward's item card, nested deeper than the blank placeholders reach;
+        // a free race's checkpoints.
         static void RacePreview(UIRacePreviewPanelContext preview)
         {
             DropRewardPanel reward = preview.rewardPanel;
@@ -60,6 +61,9 @@ namespace Example
                 booster.notInstalledState.AddComponent<CanvasGroup>();
                 booster.notInstalledFreeState.AddComponent<CanvasGroup>();
             }
+            // a free race's checkpoint floats its reward card in a holder
+            UICheckPoint checkPoint = preview.checkPointsPanel.checkPointTemplate;
+            checkPoint.itemCard.transform.SetParent(Child(checkPoint.gameObject, "itemCardHolder").transform, false);
             GameObject button = Child(preview.gameObject, "startRaceButton");
             button.AddComponent<Button>();
             button.AddComponent<StageFuelButton>();

@@ -52,6 +52,7 @@ namespace Example
             SocialProtocol.Protocol.CHECK_CONNECTION_PATH = server + "/";
 
             Scenes.Register();
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("> loaded scene " + scene.name);
             Engine.LoadFirstScene(Scenes.First);
             for (int i = 0; i < 300 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Start"; i++)
                 Engine.Frame();
@@ -70,11 +71,14 @@ namespace Example
                 Console.WriteLine("> clicked " + target);
                 return;
             }
+            int slash = target.LastIndexOf('/');
+            string owner = slash > 0 ? target.Substring(0, slash) : null;
+            target = target.Substring(slash + 1);
             int dot = target.LastIndexOf('.');
             if (dot > 0)
             {
                 string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
-                MonoBehaviour component = Engine.ActiveObjects().SelectMany(g => g.GetComponents<MonoBehaviour>())
+                MonoBehaviour component = Engine.ActiveObjects().Where(g => owner == null || g.name == owner).SelectMany(g => g.GetComponents<MonoBehaviour>())
                     .FirstOrDefault(c => c.isActiveAndEnabled && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
                 MethodInfo method = component?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                     .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (words.Length > 1 ? 1 : 0));
@@ -82,11 +86,11 @@ namespace Example
                 {
                     object[] arguments = words.Length > 1 ? new[] { Convert(words[1], method.GetParameters()[0].ParameterType) } : null;
                     method.Invoke(component, arguments);
-                    Console.WriteLine("> called " + target);
+                    Console.WriteLine("> called " + words[0]);
                     return;
                 }
             }
-            Console.WriteLine("> nothing to click: " + target);
+            Console.WriteLine("> nothing to click: " + words[0]);
         }
 
         // Text typed into the active input field on the GameObject named NAME.

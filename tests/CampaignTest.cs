@@ -17,17 +17,26 @@ namespace Tests
             return PlayAfterIntro(s_throughGarage.Concat(input).ToArray());
         }
 
+        // The Race scene loads after the start button is pressed (the race itself is the race modes' work).
+        private static void AssertRaceLoads(string output)
+        {
+            int start = output.LastIndexOf("> clicked startRaceButton");
+            Assert.True(start >= 0);
+            Assert.Contains("> loaded scene Race", output.Substring(start));
+        }
+
         private static string[] Screen(string output, int index)
         {
             string[] lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
             int start = lines.Select((l, i) => (l, i)).Where(x => x.l.StartsWith("> scene ")).ElementAt(index).i;
-            return lines.Skip(start).TakeWhile(l => l.StartsWith("> ")).ToArray();
+            return lines.Skip(start).TakeWhile((l, i) => i == 0 || l.StartsWith("> screen ") || l.StartsWith("> text ")).ToArray();
         }
 
         [Fact]
-        public void AStoryStageLeadsThroughTheCarChoiceToItsPreviewAndTheStartSpendsItsFuel()
+        public void AStoryStageLeadsThroughTheCarChoiceToItsPreviewAndTheStartSpendsItsFuelALockedOneIsRefused()
         {
             string output = PlayFromMap("click UIMapContext.OnCampaignButton", "frames 10", "screen",
+                "click m_bossPointTemplate(Clone)/UI.SmallComponents.UIRacePoint.OnClick", "frames 10", "screen",
                 "click UI.SmallComponents.UIRacePoint.OnClick", "frames 10", "screen",
                 "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "screen",
                 "click startRaceButton", "screen");
@@ -38,11 +47,16 @@ namespace Tests
             Assert.Equal(6, map.Count(l => l.Contains("/pointsRoot/") && l.Contains("/titleLabel: ")));
             Assert.Contains(map, l => l.EndsWith("/m_bossPointTemplate(Clone)/titleLabel: #monologue_character_1_name"));
 
-            string[] cars = Screen(output, 1);
+            // the boss stage is locked for a new player: its point does nothing
+            Assert.Contains("> called m_bossPointTemplate(Clone)/UI.SmallComponents.UIRacePoint.OnClick", output);
+            Assert.Contains(Screen(output, 1), l => l.StartsWith("> screen UICampaignMapContext "));
+            Assert.DoesNotContain(Screen(output, 1), l => l.StartsWith("> screen UIRaceCarSelectionPanelContext "));
+
+            string[] cars = Screen(output, 2);
             Assert.Contains(cars, l => l.StartsWith("> screen UIRaceCarSelectionPanelContext "));
             Assert.Contains(cars, l => l.EndsWith("carNameText: Hatch GT"));
 
-            string[] preview = Screen(output, 2);
+            string[] preview = Screen(output, 3);
             Assert.Contains(preview, l => l.StartsWith("> screen UIRacePreviewPanelContext "));
             Assert.DoesNotContain(preview, l => l.StartsWith("> screen UIRaceCarSelectionPanelContext "));
             Assert.Contains(preview, l => l.EndsWith("/rewardCoinsBadge/countText: 500"));
@@ -52,14 +66,15 @@ namespace Tests
             Assert.Contains(preview, l => l.EndsWith("/startRaceButton/stageFuelText: x1"));
             Assert.Contains(preview, l => l.EndsWith("/currentFuelText: 10/10"));
 
-            Assert.Contains(Screen(output, 3), l => l.EndsWith("/currentFuelText: 9/10"));
+            Assert.Contains(Screen(output, 4), l => l.EndsWith("/currentFuelText: 9/10"));
         }
 
         [Fact]
-        public void AnXRaceStageOpensItsPreviewWithTheBoostersForItsType()
+        public void AnXRaceStageOpensItsPreviewWithTheBoostersForItsTypeAndStartsItsRace()
         {
             string output = PlayAfterIntro("frames 30", "click UIMapContext.OnXRaceButton", "frames 10", "screen",
-                "click XCampaignCardTemplate.OnClick", "frames 10", "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "screen");
+                "click XCampaignCardTemplate.OnClick", "frames 10", "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "screen",
+                "click startRaceButton", "frames 30");
 
             Assert.Contains(Screen(output, 0), l => l.EndsWith("/UIXCampaignsContext/scrollViewContent/campaignCardTemplate(Clone)/carName: Hatch GT"));
             string[] preview = Screen(output, 1);
@@ -67,47 +82,57 @@ namespace Tests
             Assert.Contains(preview, l => l.EndsWith("/boostersFrame/booster0/title: #ui_wm_rpm_booster"));
             Assert.Contains(preview, l => l.EndsWith("/boostersFrame/booster0/сostText: 5"));
             Assert.Contains(preview, l => l.EndsWith("/boostersFrame/booster2/title: #ui_wm_nitro_recovery2_booster"));
+            AssertRaceLoads(output);
         }
 
         [Fact]
-        public void AMonoCampaignWithItsCarLeadsToItsStagePreview()
+        public void AMonoCampaignWithItsCarLeadsToItsStagePreviewAndStartsItsRace()
         {
             string output = PlayFromMap("click UIMapContext.OnMonoRaceButton", "frames 10", "click MonoCampaignCardTemplate.OnClick", "frames 10",
-                "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "screen");
+                "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "screen", "click startRaceButton", "frames 30");
             string[] preview = LastScreen(output);
             Assert.Contains(preview, l => l.StartsWith("> screen UIRacePreviewPanelContext "));
             Assert.Contains(preview, l => l.EndsWith("/campaignText: Mono race"));
             Assert.Contains(preview, l => l.EndsWith("/ratingComparision/stageRatingValue: 10"));
+            AssertRaceLoads(output);
         }
 
         [Fact]
-        public void TheSurvivalChainOpensAfterItsWarningWithItsStagesAndReward()
+        public void TheSurvivalChainOpensAfterItsWarningWithItsStagesAndRewardAndStartsItsRace()
         {
-            string output = PlayAfterIntro("frames 30", "click UIMapContext.OnSurvivalButton", "frames 5", "click UIModalWindowContext.OnOkButton", "frames 10", "screen");
+            string output = PlayAfterIntro("frames 30", "click UIMapContext.OnSurvivalButton", "frames 5", "click UIModalWindowContext.OnOkButton", "frames 10", "screen",
+                "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10",
+                "click startRaceButton", "frames 30");
 
-            string[] chain = LastScreen(output);
+            string[] chain = Screen(output, 0);
             Assert.Contains(chain, l => l.StartsWith("> screen UIRaceChainContext "));
             Assert.Contains(chain, l => l.EndsWith("/UIRaceChainContext/raceName: Survival race"));
             Assert.Equal(new[] { "30", "45" }, chain.Where(l => l.Contains("/raceChainTemplate(Clone)/rating: ")).Select(l => l.Substring(l.LastIndexOf(' ') + 1)));
             Assert.Contains(chain, l => l.EndsWith("/raceChainReward/rewardCoins: 3,000"));
+            AssertRaceLoads(output);
         }
 
         [Fact]
-        public void TheFreeRaceListLeadsToTheCarChoice()
+        public void TheFreeRaceListLeadsToTheCarChoiceThePreviewWithItsCheckpointsAndStartsItsRace()
         {
-            string output = PlayFromMap("click UIMapContext.OnFreeRaceButton", "frames 10", "screen", "click FreeCampaignCardTemplate.OnClick", "frames 10", "screen");
+            string output = PlayFromMap("click UIMapContext.OnFreeRaceButton", "frames 10", "screen", "click FreeCampaignCardTemplate.OnClick", "frames 10", "screen",
+                "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "screen", "click startRaceButton", "frames 30");
 
             Assert.Contains(Screen(output, 0), l => l.EndsWith("/cardPanel/nameText: #ui_free_race_name_free_race_1"));
             string[] cars = Screen(output, 1);
             Assert.Contains(cars, l => l.StartsWith("> screen UIRaceCarSelectionPanelContext "));
             Assert.Contains(cars, l => l.EndsWith("carNameText: Hatch GT"));
+            Assert.Contains(Screen(output, 2), l => l.EndsWith("/checkPointsPanel/checkpointsProgressText: Stage checkpoints progress: 0 / 2"));
+            AssertRaceLoads(output);
         }
 
         [Fact]
-        public void TheRandomRaceSectionsShowTheirTimersAndOpenTheirChain()
+        public void TheRandomRaceSectionsShowTheirTimersOpenTheirChainAndStartItsRace()
         {
-            string output = PlayAfterIntro("frames 30", "click UIMapContext.OnRandomRaceButton", "frames 10", "screen",
-                "click UI.Templates.RandomRaceSectionCardTemplate.OnClick", "frames 10", "screen");
+            string output = PlayFromMap("click UIMapContext.OnRandomRaceButton", "frames 10", "screen",
+                "click UI.Templates.RandomRaceSectionCardTemplate.OnClick", "frames 10", "screen",
+                "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10",
+                "click startRaceButton", "frames 30");
 
             string[] sections = Screen(output, 0);
             Assert.Contains(sections, l => l.EndsWith("/sectionInfo/sectionName: #random_race_section_1"));
@@ -117,6 +142,7 @@ namespace Tests
             string[] chain = Screen(output, 1);
             Assert.Contains(chain, l => l.StartsWith("> screen UIRandomRaceChainContext "));
             Assert.Contains(chain, l => l.EndsWith("/UIRandomRaceChainContext/resetSectionCost: 10"));
+            AssertRaceLoads(output);
         }
     }
 }
