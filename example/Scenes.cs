@@ -44,6 +44,7 @@ namespace Example
             Prefabs.Register();
             CampaignPrefabs.Register();
             EconomyPrefabs.Register();
+            SettingsPrefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
@@ -176,7 +177,7 @@ namespace Example
 
         // The on-screen controls: a view per steering type (buttons, device tilt), each with its control scheme; its nitro button
         // is the NitroActivate that the intro's nitro tip points at.
-        static void InputViews(UIInputControl control)
+        internal static void InputViews(UIInputControl control)
         {
             control.inputProfilesViews = new[] { PelvaLix.InputControl.Enums.SteeringType.Buttons, PelvaLix.InputControl.Enums.SteeringType.DeviceTilt }.Select(steering =>
             {
@@ -186,6 +187,7 @@ namespace Example
                 OnScreenControlScheme scheme = view.AddComponent<OnScreenControlScheme>();
                 scheme.inputProfileType = steering;
                 scheme.nitro.gameObject.name = "NitroActivate";
+                SettingsPrefabs.FlexTags(scheme);
                 return (RectTransform)view.transform;
             }).ToArray();
         }

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using DI;
 using PelvaLix.InputControl.Enums;
 using SaveData;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
@@ -88,6 +91,63 @@ namespace Tests
             Relaunch();
             Assert.Equal(startMoney, DependencyInjector.Resolve<MoneyManager>().totalMoney);
             Assert.NotEqual(SteeringType.Buttons, DependencyInjector.Resolve<SaveDataProxy>().Get<InputControlSaveData>().selectedInputControlType);
+        }
+
+        private static FlexibleInputControlEditor Nitro(UISettingsMenuFlexControlsContext editor)
+        {
+            return editor.flexWorkspace.GetComponentsInChildren<FlexibleInputControlEditor>().Single(e => e.flexTag == FlexibleInputControlTag.Nitro);
+        }
+
+        // The finger over the workspace drags the area by the offset, in ten steps (the overlay canvas: screen points are world points).
+        private static void Drag(FlexDragArea area, RectTransform workspace, Vector2 offset)
+        {
+            var data = new PointerEventData(EventSystem.current) { position = area.transform.position, hovered = new List<GameObject> { workspace.gameObject } };
+            area.OnBeginDrag(data);
+            for (int i = 0; i < 10; i++)
+            {
+                data.position += offset / 10f;
+                area.OnDrag(data);
+                var c = new Vector3[4]; ((RectTransform)area.transform.parent).GetWorldCorners(c); var rt = (RectTransform)area.transform.parent;
+                }
+            area.OnEndDrag(data);
+        }
+
+        // The flexible controls editor (the controls page's "edit layout"): a control (the nitro button, shown in every profile) dragged is kept when the editor opens again;
+        // a corner dragged inward stops at the control's least size, outward at the workspace's border.
+        [Fact]
+        public void TheFlexEditorKeepsAMovedControlAndResizesWithinItsLeastSizeAndTheWorkspace()
+        {
+            StartCore();
+            Example.SettingsPrefabs.Register();
+            var owner = new GameObject("UI", typeof(RectTransform)).AddComponent<ContextOwner>();
+            var editor = owner.Push<UISettingsMenuFlexControlsContext>();
+            FlexibleInputControlEditor nitro = Nitro(editor);
+            Vector2 moved = nitro.rectTransform.anchoredPosition + new Vector2(-300f, 100f);
+            Drag(nitro.dragArea, editor.flexWorkspace, new Vector2(-300f, 100f));
+            Assert.Equal(moved, nitro.rectTransform.anchoredPosition);
+            owner.Pop();
+            Engine.Frame();
+            Assert.True(DependencyInjector.Resolve<SaveDataProxy>().Get<InputControlSaveData>().IsUsingCustomFlexControls());
+
+            editor = owner.Push<UISettingsMenuFlexControlsContext>();
+            nitro = Nitro(editor);
+            Assert.Equal(moved, nitro.rectTransform.anchoredPosition);
+
+            FlexResizeArea corner = nitro.resizeAreas.Single(a => a.resizeType == FlexResizeType.UpRight);
+            Drag(corner, editor.flexWorkspace, new Vector2(-400f, -400f));
+            Assert.InRange(nitro.rectTransform.rect.width, 120f, 125f);
+            Assert.InRange(nitro.rectTransform.rect.height, 120f, 125f);
+
+            Drag(corner, editor.flexWorkspace, new Vector2(3000f, 3000f));
+            var corners = new Vector3[4];
+            var border = new Vector3[4];
+            nitro.rectTransform.GetWorldCorners(corners);
+            editor.flexWorkspace.GetWorldCorners(border);
+            // the corner stops at the border (the code crops to within a unit of it), the opposite corner stays
+            Assert.InRange(corners[2].x, border[2].x - 1.5f, border[2].x + 1.5f);
+            Assert.InRange(corners[2].y, border[2].y - 1.5f, border[2].y + 1.5f);
+            Assert.InRange(corners[0].x, 419.5f, 420.5f);
+            Assert.InRange(corners[0].y, -180.5f, -179.5f);
         }
     }
 }

@@ -6,15 +6,18 @@ namespace Tests
     public class SettingsTest : GameTest
     {
         [Fact]
-        public void SettingsButtonOpensTheMenuAndItsPages()
+        public void SettingsButtonOpensTheMenuAndItsPagesAndTheControlsLayoutEditor()
         {
             string output = PlayAfterIntro("frames 5", "click UITopGarageRowContext.OnSettingsButton", "frames 5", "screen",
-                "click UISettingsMenuContext.OnSoundAndDisplayClick", "frames 5", "screen");
+                "click UISettingsMenuContext.OnSoundAndDisplayClick", "frames 5", "screen", "key escape", "frames 5",
+                "click UISettingsMenuContext.OnControlsClick", "frames 5", "click UISettingsMenuControlsContext.OnEditLayoutClick", "frames 5", "screen");
 
             Assert.Contains("> called UITopGarageRowContext.OnSettingsButton", output);
             Assert.Contains("/UISettingsMenuContext/versionText: 1.0.0", output);
             Assert.Contains("[QUALITY]", output);
-            Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UISettingsMenuSoundAndDisplayContext "));
+            Assert.Contains("> screen UISettingsMenuSoundAndDisplayContext ", output);
+            Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UISettingsMenuFlexControlsContext "));
+            Assert.DoesNotContain("at UISettingsMenuFlexControlsContext", output);
         }
 
         [Fact]

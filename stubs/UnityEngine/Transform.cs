@@ -164,16 +164,30 @@ namespace UnityEngine
         public enum Edge { Left, Right, Top, Bottom }
         public enum Axis { Horizontal, Vertical }
 
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        private Vector2 m_anchorMin = new Vector2(0.5f, 0.5f), m_anchorMax = new Vector2(0.5f, 0.5f);
+        // Moving an anchor keeps the anchored position: the rect's place follows the anchors.
+        public Vector2 anchorMin { get { return m_anchorMin; } set { Vector2 a = anchoredPosition; m_anchorMin = value; anchoredPosition = a; } }
+        public Vector2 anchorMax { get { return m_anchorMax; } set { Vector2 a = anchoredPosition; m_anchorMax = value; anchoredPosition = a; } }
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+        // The anchored position is the pivot's offset from the anchors' reference point (between the anchors, by the pivot) in the parent's rect.
+        private Vector2 AnchorReference()
+        {
+            if (!(parent is RectTransform p)) return Vector2.zero;
+            Rect r = p.rect;
+            Vector2 a = new Vector2(Mathf.Lerp(m_anchorMin.x, m_anchorMax.x, pivot.x), Mathf.Lerp(m_anchorMin.y, m_anchorMax.y, pivot.y));
+            return r.min + Vector2.Scale(a, r.size);
+        }
         public Vector2 anchoredPosition
         {
-            get { return new Vector2(localPosition.x, localPosition.y); }
-            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+            get { return new Vector2(localPosition.x, localPosition.y) - AnchorReference(); }
+            set { Vector2 p = value + AnchorReference(); localPosition = new Vector3(p.x, p.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
+        public Vector3 anchoredPosition3D
+        {
+            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
+            set { anchoredPosition = value; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
+        }
         public Vector2 offsetMin
         {
             get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
@@ -200,7 +214,7 @@ namespace UnityEngine
 
         internal void CopyRect(RectTransform o)
         {
-            anchorMin = o.anchorMin; anchorMax = o.anchorMax; pivot = o.pivot; sizeDelta = o.sizeDelta;
+            m_anchorMin = o.m_anchorMin; m_anchorMax = o.m_anchorMax; pivot = o.pivot; sizeDelta = o.sizeDelta;
         }
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
