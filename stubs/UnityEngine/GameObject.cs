@@ -64,6 +64,7 @@ namespace UnityEngine
             {
                 var rt = new RectTransform();
                 rt.CopyFrom(transform);
+                transform.HandOverPlace(rt);
                 rt.Attach(this);
                 m_components[0] = rt;
                 return rt;

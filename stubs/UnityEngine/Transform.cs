@@ -25,6 +25,17 @@ namespace UnityEngine
             if (this is RectTransform rt && other is RectTransform ort) rt.CopyRect(ort);
         }
 
+        // A transform that replaces this one on its object (a RectTransform added) takes its place in the hierarchy.
+        internal void HandOverPlace(Transform successor)
+        {
+            successor.m_parent = m_parent;
+            if (m_parent != null) m_parent.m_children[m_parent.m_children.IndexOf(this)] = successor;
+            foreach (Transform c in m_children) c.m_parent = successor;
+            successor.m_children.AddRange(m_children);
+            m_children.Clear();
+            m_parent = null;
+        }
+
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
         public Transform root { get { Transform t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount { get { return m_children.Count; } }
