@@ -34,8 +34,6 @@ namespace UnityEngine.Purchasing
         private static bool s_paysForTests;
         private static readonly List<Product> s_unconfirmed = new List<Product>();
         private static readonly List<string> s_ownedNonConsumables = new List<string>();
-        private static readonly List<Action> s_later = new List<Action>();
-        private static bool s_hooked;
 
         private readonly IStoreListener m_listener;
         private readonly ProductCollection m_products;
@@ -76,7 +74,7 @@ namespace UnityEngine.Purchasing
             }
 
             var store = new StandInStore(listener, products);
-            Later(() =>
+            Engine.RunNextFrame(() =>
             {
                 if (!products.Exists(p => p.availableToPurchase))
                 {
@@ -108,17 +106,17 @@ namespace UnityEngine.Purchasing
             }
             if (m_purchasing != null)
             {
-                Later(() => m_listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending));
+                Engine.RunNextFrame(() => m_listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending));
                 return;
             }
             if (!product.availableToPurchase || m_products.WithID(product.definition.id) != product)
             {
-                Later(() => m_listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
+                Engine.RunNextFrame(() => m_listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
                 return;
             }
 
             m_purchasing = product;
-            Later(() =>
+            Engine.RunNextFrame(() =>
             {
                 m_purchasing = null;
                 if (!s_paysForTests)
@@ -158,7 +156,7 @@ namespace UnityEngine.Purchasing
 
         public void RestoreTransactions(Action<bool> callback)
         {
-            Later(() =>
+            Engine.RunNextFrame(() =>
             {
                 foreach (string id in s_ownedNonConsumables.ToArray())
                 {
@@ -231,33 +229,6 @@ namespace UnityEngine.Purchasing
                 }
             }
             return result;
-        }
-
-        private static void Later(Action action)
-        {
-            s_later.Add(action);
-            if (!s_hooked)
-            {
-                s_hooked = true;
-                Engine.FrameUpdate += RunLater;
-            }
-        }
-
-        private static void RunLater()
-        {
-            Action[] due = s_later.ToArray();
-            s_later.Clear();
-            foreach (Action action in due)
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
         }
     }
 }

@@ -30,6 +30,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, Func<GameObject>> s_prefabBuilders = new Dictionary<string, Func<GameObject>>();
         private static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
         private static readonly List<Action> s_sceneLoads = new List<Action>();
+        private static readonly List<Action> s_nextFrame = new List<Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_messageCache = new Dictionary<(Type, string), MethodInfo>();
         private static readonly List<Component> s_fillPath = new List<Component>();
         private static readonly List<Scene> s_scenes = new List<Scene>();
@@ -45,6 +46,9 @@ namespace UnityEngine
 
         // Raised once a frame after the Update calls (tween runners and web requests hook here).
         internal static event Action FrameUpdate;
+
+        // Runs the action once, in the frame loop after the Update calls (a platform's answer that comes on a later frame).
+        internal static void RunNextFrame(Action action) { s_nextFrame.Add(action); }
 
         public static bool quitRequested { get; private set; }
         public static int loggedExceptions { get; internal set; }
@@ -91,6 +95,7 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour mb in Running()) CallMessage(mb, "Update", null);
             foreach (MonoBehaviour mb in s_behaviours.ToArray()) RunInvokesAndCoroutines(mb);
+            RunQueued();
             FrameUpdate?.Invoke();
             foreach (MonoBehaviour mb in Running()) CallMessage(mb, "LateUpdate", null);
             Camera.RenderAll();
@@ -140,6 +145,17 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in s_behaviours.ToArray())
                 if (!mb.m_destroyed && mb.m_started && mb.isActiveAndEnabled) yield return mb;
+        }
+
+        private static void RunQueued()
+        {
+            Action[] due = s_nextFrame.ToArray();
+            s_nextFrame.Clear();
+            foreach (Action action in due)
+            {
+                try { action(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         private static void RunPendingStarts()
