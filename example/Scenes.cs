@@ -147,6 +147,8 @@ namespace Example
             Add<CameraSwitch>(race);
             Add<UIInputControl>(race, InputViews);
             Add<CutsceneManager>(race, m => Field(m, "m_intros", new[] { Intro(m.gameObject) }));
+
+            RenderPrefabs.Race(race);
             race.SetActive(true);
         }
 
@@ -206,6 +208,7 @@ namespace Example
         {
             var car = new GameObject(name);
             BaseCar baseCar = car.AddComponent<BaseCar>();
+            car.AddComponent<SimpleFloatingObject>();
             CarUpgradeInfo upgrades = car.AddComponent<CarUpgradeInfo>();
             CarUpgradeInfo.UpgradeDesc max = new CarUpgradeInfo.UpgradeDesc { baseDesc = baseCar.GetBaseDesc() };
             max.baseDesc.pelvaLixDesc.engine.maxTorque *= 1.5f;

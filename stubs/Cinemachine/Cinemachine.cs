@@ -1,5 +1,6 @@
 // Stand-in for Cinemachine: a virtual camera that runs its pipeline stages each frame (its post-stage hooks may change
-// the camera state) and places itself from the result; the brain and the Timeline track and shot are plain holders.
+// the camera state) and places itself from the result; the brain places its camera where the live virtual camera is
+// (the first active one); the Timeline track and shot are plain holders.
 using UnityEngine;
 
 namespace Cinemachine
@@ -24,6 +25,15 @@ namespace Cinemachine
 
     public class CinemachineBrain : MonoBehaviour
     {
+        protected virtual void LateUpdate()
+        {
+            foreach (CinemachineVirtualCameraBase vcam in FindObjectsOfType<CinemachineVirtualCameraBase>())
+            {
+                if (!vcam.isActiveAndEnabled) continue;
+                transform.SetPositionAndRotation(vcam.transform.position, vcam.transform.rotation);
+                return;
+            }
+        }
     }
 
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
@@ -47,6 +57,10 @@ namespace Cinemachine
                 m_postPipelineStages?.Invoke(this, stage, ref state, Time.deltaTime);
             transform.SetPositionAndRotation(state.RawPosition, state.RawOrientation);
         }
+    }
+
+    public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
+    {
     }
 }
 
