@@ -273,10 +273,11 @@ namespace UnityEngine
                 if (child.gameObject.activeSelf) ActivationChanged(child.gameObject, active);
         }
 
-        internal static void ComponentDestroyed(Component c, bool wasActive)
+        internal static void ComponentDestroyed(Component c, bool wasActive, bool destroy = true)
         {
-            if (!(c is MonoBehaviour mb)) return;
+            if (!(c is MonoBehaviour mb) || mb.m_destroyed) return;
             if (wasActive && mb.m_enabled && mb.m_awoken) CallMessage(mb, "OnDisable", null);
+            if (!destroy) return;
             if (mb.m_awoken) CallMessage(mb, "OnDestroy", null);
             mb.StopAllCoroutines();
             mb.m_invokes.Clear();

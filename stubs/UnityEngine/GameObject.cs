@@ -153,12 +153,25 @@ namespace UnityEngine
             return go;
         }
 
+        // As in Unity, the whole hierarchy is disabled (OnDisable) before any of it is destroyed (OnDestroy).
         internal override void DestroyNow()
         {
             if (m_destroyed) return;
-            foreach (Transform child in transform.m_children.ToArray()) child.gameObject.DestroyNow();
-            bool wasActive = activeInHierarchy;
-            foreach (Component c in m_components.ToArray().Reverse()) Engine.ComponentDestroyed(c, wasActive);
+            if (activeInHierarchy) DisableForDestroy();
+            DestroyTree();
+        }
+
+        private void DisableForDestroy()
+        {
+            foreach (Transform child in transform.m_children.ToArray()) if (child.gameObject.m_activeSelf) child.gameObject.DisableForDestroy();
+            foreach (Component c in m_components.ToArray().Reverse()) Engine.ComponentDestroyed(c, true, false);
+        }
+
+        private void DestroyTree()
+        {
+            if (m_destroyed) return;
+            foreach (Transform child in transform.m_children.ToArray()) child.gameObject.DestroyTree();
+            foreach (Component c in m_components.ToArray().Reverse()) Engine.ComponentDestroyed(c, false);
             m_destroyed = true;
             foreach (Component c in m_components) c.m_destroyed = true;
             transform.SetParent(null);
