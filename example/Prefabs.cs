@@ -35,7 +35,11 @@ namespace Example
             });
             // Item lists lay out their cards in a UI container.
             Screen<UIRaceChainContext>(UIContainers);
-            Screen<UI.Context.UIRaceResultsDetailed>(UIContainers);
+            Screen<UI.Context.UIRaceResultsDetailed>(s =>
+            {
+                UIContainers(s);
+                RenderPrefabs.FinishAnimations(s);
+            });
             // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound);
             // each drives by the player's input (PlayerCarControl pointing at its own PlayerCar).
             Car("car_01", 300f);

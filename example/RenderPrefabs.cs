@@ -3,10 +3,31 @@ using UnityEngine;
 
 namespace Example
 {
-    // The Race scene's cameras, render and world objects: the race camera rig, the environment (sun, ambient, fog, with its
-    // sky), the main render that draws the scene camera's image, and the floating origin that shifts the world back.
+    // Rendering, effects and cameras: the car effects provider of the persistent core (with the cars' dynamic shadow projector),
+    // the Race scene's camera rig, environment (sun, ambient, fog, with its sky), main render (the scene camera's image) and
+    // floating origin (the world, cars included, shifts back under the camera), and the results screen's finish animations.
     public static class RenderPrefabs
     {
+        public static void Register()
+        {
+            // A car's dynamic shadow: a projector that renders the car from the sun's direction into its shadow texture.
+            Engine.RegisterPrefab(CarResources + "dynamicShadowProjector", () => new GameObject("DynamicShadowProjector",
+                typeof(Projector), typeof(DynamicShadowProjector.ShadowTextureRenderer), typeof(DynamicShadowProjector.DrawTargetObject)));
+        }
+
+        const string CarResources = "Prefabs/CarResources/";
+
+        // The persistent core's car effects provider: its fields point at prefabs (sparks, exhaust, nitro, shadows, driver, markers).
+        public static void Start(GameObject keepAlive)
+        {
+            Scenes.Add<CarResourceProvider>(keepAlive, provider =>
+            {
+                foreach (System.Reflection.FieldInfo f in typeof(CarResourceProvider).GetFields())
+                    if (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType))
+                        Field(provider, f.Name, Resources.Load(CarResources + f.Name, f.FieldType));
+            });
+        }
+
         // Called while the Race scene is built (inactive): the objects are there before the first Awake runs.
         public static void Race(GameObject race)
         {
@@ -24,7 +45,15 @@ namespace Example
 
             Scenes.Add<Environment>(race, e => e.gameObject.AddComponent<Sky>());
             Scenes.Add<Rendering.MainRender>(race);
+            // The cars carry a SimpleFloatingObject (their prefabs): they shift with the track.
             Scenes.Add<FloatingOrigin>(race, o => Field(o, "m_anchor", main.GetComponent<FloatingAnchor>()));
+        }
+
+        // The results screen's finish animations (win, fail, free race) are pieces of its UI layout.
+        public static void FinishAnimations(UI.Context.UIRaceResultsDetailed screen)
+        {
+            foreach (Component animation in new Component[] { screen.finishWinAnimation, screen.finishFailAnimation, screen.finishFreeRaceAnimation })
+                animation.gameObject.AddComponent<RectTransform>();
         }
 
         static T Child<T>(Transform parent, string name) where T : Component

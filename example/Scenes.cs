@@ -44,6 +44,7 @@ namespace Example
             Prefabs.Register();
             CampaignPrefabs.Register();
             EconomyPrefabs.Register();
+            RenderPrefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
@@ -105,6 +106,8 @@ namespace Example
             Add<ResetAllController>(keepAlive);
             Add<NavigationHistoryManager>(keepAlive);
             Add<TutorialHelper>(keepAlive);
+
+            RenderPrefabs.Start(keepAlive);
 
             Add<LoadingScreen>(keepAlive);
             new GameObject("RootCanvas", typeof(RectTransform), typeof(Canvas), typeof(RootCanvas)).transform.SetParent(keepAlive.transform, false);
