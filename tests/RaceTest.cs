@@ -41,6 +41,9 @@ namespace Tests
 
             Assert.Contains("action=Stage_End ", output);
             Assert.Contains("Result=Win", output);
+            // nothing throws on the way: the world shifts back under the camera as the car drives on (the track, checkpoints and
+            // cars with it), the car effects and the finish animations have their prefabs and layout
+            Assert.DoesNotContain("EXCEPTION", output);
             string results = output.Substring(output.IndexOf("> called UITutorFadeContext.OnCloseFader"));
             Assert.Contains("> screen UIRaceResultsDetailed KEEP ALIVE/States/RaceResult/", results);
             string[] map = LastScreen(output);
