@@ -32,13 +32,31 @@ namespace UnityEngine
         public static int masterTextureLimit { get; set; }
         public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
 
-        internal Color[] Pixels
+        // A fill (a camera's clear each frame) is kept as its colour and written into the buffer when the pixels are next read.
+        private Color[] m_filledBuffer;
+        private Color m_fillColor;
+
+        private Color[] Buffer
         {
             get
             {
                 int n = Math.Max(m_width, 0) * Math.Max(m_height, 0);
                 if (m_pixels == null || m_pixels.Length != n) m_pixels = new Color[n];
                 return m_pixels;
+            }
+        }
+
+        internal Color[] Pixels
+        {
+            get
+            {
+                Color[] p = Buffer;
+                if (m_filledBuffer != null)
+                {
+                    if (m_filledBuffer == p) for (int i = 0; i < p.Length; i++) p[i] = m_fillColor;
+                    m_filledBuffer = null;
+                }
+                return p;
             }
         }
         internal Color SampleNearest(float u, float v)
@@ -55,7 +73,7 @@ namespace UnityEngine
             if (mode == TextureWrapMode.Mirror && ((i < 0 ? -i - 1 : i) / size) % 2 == 1) m = size - 1 - m;
             return m;
         }
-        internal static void Fill(Texture t, Color c) { Color[] p = t.Pixels; for (int i = 0; i < p.Length; i++) p[i] = c; }
+        internal static void Fill(Texture t, Color c) { t.m_filledBuffer = t.Buffer; t.m_fillColor = c; }
         internal static void CopyScaled(Texture src, Texture dst)
         {
             Color[] d = dst.Pixels;
