@@ -13,6 +13,10 @@ namespace Example
             // A car's dynamic shadow: a projector that renders the car from the sun's direction into its shadow texture.
             Engine.RegisterPrefab(CarResources + "dynamicShadowProjector", () => new GameObject("DynamicShadowProjector",
                 typeof(Projector), typeof(DynamicShadowProjector.ShadowTextureRenderer), typeof(DynamicShadowProjector.DrawTargetObject)));
+            // The race's realtime reflections (RaceRootState creates them): a camera that renders the sky above the scene camera.
+            Prefabs.Prefab<Rendering.RealtimeReflections>("RealtimeReflections", r => { });
+            // The level-up and rank-up reward window animates through its RewardsAnimation.
+            Prefabs.Screen<UIRewardContext>(s => s.gameObject.AddComponent<UI.Context.Finish.Animations.RewardsAnimation>());
         }
 
         const string CarResources = "Prefabs/CarResources/";
