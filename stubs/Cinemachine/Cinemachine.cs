@@ -27,7 +27,7 @@ namespace Cinemachine
     {
         protected virtual void LateUpdate()
         {
-            foreach (CinemachineVirtualCameraBase vcam in FindObjectsOfType<CinemachineVirtualCameraBase>())
+            foreach (CinemachineVirtualCameraBase vcam in CinemachineVirtualCameraBase.s_active)
             {
                 if (!vcam.isActiveAndEnabled) continue;
                 transform.SetPositionAndRotation(vcam.transform.position, vcam.transform.rotation);
@@ -40,7 +40,12 @@ namespace Cinemachine
     {
         public delegate void OnPostPipelineStageDelegate(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState newState, float deltaTime);
 
+        internal static readonly System.Collections.Generic.List<CinemachineVirtualCameraBase> s_active = new System.Collections.Generic.List<CinemachineVirtualCameraBase>();
+
         private OnPostPipelineStageDelegate m_postPipelineStages;
+
+        protected virtual void OnEnable() { s_active.Add(this); }
+        protected virtual void OnDisable() { s_active.Remove(this); }
 
         public Transform LookAt { get; set; }
         public Transform Follow { get; set; }

@@ -30,6 +30,16 @@ namespace UnityEngine
                     d => { var c = new Dictionary<CameraEvent, List<CommandBuffer>>(); foreach (var p in d) c[p.Key] = new List<CommandBuffer>(p.Value); return c; });
             }
         }
+        // Every camera made (scene or asset); the scene's are those on live objects of a scene.
+        private static readonly List<Camera> s_cameras = new List<Camera>();
+        public Camera() { s_cameras.Add(this); }
+        private static IEnumerable<Camera> SceneCameras()
+        {
+            s_cameras.RemoveAll(c => c.m_destroyed);
+            foreach (Camera c in s_cameras.ToArray())
+                if (c.gameObject != null && c.gameObject.activeInHierarchy && !Engine.IsAsset(c.gameObject)) yield return c;
+        }
+
         private float m_aspect = -1f;
         private Matrix4x4? m_projection;
         private Matrix4x4? m_worldToCamera;
@@ -121,13 +131,13 @@ namespace UnityEngine
         {
             get
             {
-                foreach (Camera c in Object.FindObjectsOfType<Camera>())
+                foreach (Camera c in SceneCameras())
                     if (c.enabled && c.CompareTag("MainCamera")) return c;
                 return null;
             }
         }
         public static Camera current { get; private set; }
-        public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).OrderBy(c => c.depth).ToArray(); } }
+        public static Camera[] allCameras { get { return SceneCameras().Where(c => c.enabled).OrderBy(c => c.depth).ToArray(); } }
         public static int allCamerasCount { get { return allCameras.Length; } }
         public static int GetAllCameras(Camera[] cameras)
         {
