@@ -35,7 +35,11 @@ namespace Example
             });
             // Item lists lay out their cards in a UI container.
             Screen<UIRaceChainContext>(UIContainers);
-            Screen<UI.Context.UIRaceResultsDetailed>(UIContainers);
+            Screen<UI.Context.UIRaceResultsDetailed>(s =>
+            {
+                UIContainers(s);
+                RenderPrefabs.FinishAnimations(s);
+            });
             // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound);
             // each drives by the player's input (PlayerCarControl pointing at its own PlayerCar).
             Car("car_01", 300f);
@@ -92,6 +96,8 @@ namespace Example
             Prefab<BaseCar>(CarFactory.PlayerCarsFolder + prefabName, p =>
             {
                 p.gameObject.AddComponent<CustomizeCar>();
+                p.gameObject.AddComponent<SimpleFloatingObject>();
+                p.gameObject.AddComponent<CarCameraSwitchHandler>();
                 typeof(PlayerCarControl).GetField("m_car", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                     .SetValue(p.gameObject.AddComponent<PlayerCarControl>(), p.gameObject.AddComponent<PlayerCar>());
                 JsonUtility.FromJsonOverwrite("{\"m_minUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque + ",\"rpmAtMaxTorque\":4500,\"revLimiter\":7000}}}},"

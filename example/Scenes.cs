@@ -45,6 +45,7 @@ namespace Example
             CampaignPrefabs.Register();
             EconomyPrefabs.Register();
             SettingsPrefabs.Register();
+            RenderPrefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
@@ -108,6 +109,8 @@ namespace Example
             Add<NavigationHistoryManager>(keepAlive);
             Add<TutorialHelper>(keepAlive);
 
+            RenderPrefabs.Start(keepAlive);
+
             Add<LoadingScreen>(keepAlive);
             new GameObject("RootCanvas", typeof(RectTransform), typeof(Canvas), typeof(RootCanvas)).transform.SetParent(keepAlive.transform, false);
 
@@ -149,6 +152,8 @@ namespace Example
             Add<CameraSwitch>(race);
             Add<UIInputControl>(race, InputViews);
             Add<CutsceneManager>(race, m => Field(m, "m_intros", new[] { Intro(m.gameObject) }));
+
+            RenderPrefabs.Race(race);
             race.SetActive(true);
         }
 
@@ -209,6 +214,7 @@ namespace Example
         {
             var car = new GameObject(name);
             BaseCar baseCar = car.AddComponent<BaseCar>();
+            car.AddComponent<SimpleFloatingObject>();
             CarUpgradeInfo upgrades = car.AddComponent<CarUpgradeInfo>();
             CarUpgradeInfo.UpgradeDesc max = new CarUpgradeInfo.UpgradeDesc { baseDesc = baseCar.GetBaseDesc() };
             max.baseDesc.pelvaLixDesc.engine.maxTorque *= 1.5f;
