@@ -69,6 +69,13 @@ namespace Example
                 Console.WriteLine("> clicked " + target);
                 return;
             }
+            Dropdown dropdown = words.Length > 1 ? Engine.ActiveObjects().Where(g => g.name == target).Select(g => g.GetComponent<Dropdown>()).FirstOrDefault(d => d != null) : null;
+            if (dropdown != null)
+            {
+                dropdown.value = dropdown.options.FindIndex(o => o.text == words[1] || o.text.StartsWith(words[1] + " "));
+                Console.WriteLine("> picked " + target + " " + dropdown.options[dropdown.value].text);
+                return;
+            }
             int dot = target.LastIndexOf('.');
             if (dot > 0)
             {

@@ -53,7 +53,7 @@ namespace Tests
         [Fact]
         public void StageLevelXmlParsesIntoItsSegments()
         {
-            var asset = UnityEngine.Resources.Load<UnityEngine.TextAsset>("Levels/5000_1");
+            var asset = UnityEngine.Resources.Load<UnityEngine.TextAsset>("Levels/Stage 5000-1");
             LevelData level = XMLHelpers.LoadXMLData<LevelData>(new MemoryStream(asset.bytes));
 
             Assert.Equal(50001, level.seed);

@@ -15,6 +15,14 @@ namespace Command
 
         public static void Execute(int chainId, int stageOrder, int carId, string levelResourcePath)
         {
+            var model = DI.DependencyInjector.Resolve<DB.BaseModel>();
+            var stage = model.Get<StageMetaMivatro>(s => s.raceChainId == chainId && s.order == stageOrder);
+            if (!string.IsNullOrEmpty(levelResourcePath))
+                stage.levelResourcePath = levelResourcePath;
+
+            DynamicModels.CarSelection.raceSelectedCarId = carId;
+            RaceContextData.RememberRace(stage, model.GetById<RaceChainMetaMivatro>(chainId).campaignId);
+            States.State<LoadRaceState>().LoadRace();
         }
     }
 }

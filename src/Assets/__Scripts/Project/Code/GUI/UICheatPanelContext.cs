@@ -13,4 +13,9 @@ public class UICheatPanelContext : BaseContext
 	public GameObject[] appLandscapeGroup;
 	public GameObject[] vipGroup;
 	public GameObject[] specialRacesGroup;
+
+	public void OnStartStageButton()
+	{
+		owner.Push<UICheatStartStagePanelContext>();
+	}
 }
