@@ -40,7 +40,7 @@ namespace Example
             // The tutorial's highlight frames (UI prefabs) that the intro's nitro tip and the garage story hint place on their targets.
             foreach (string frame in new[] { "Intro_Nitro", "Rect_Button_Bottom_L" })
                 Engine.RegisterPrefab("Prefabs/UI/Tutorial/" + frame, () => new GameObject(frame, typeof(RectTransform)));
-            Engine.RegisterPrefab("Race/RacePoint", () => Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { }));
+            Engine.RegisterPrefab("Race/RacePoint", () => RaceModePrefabs.RacePoint(Triggered<RacePoint, CapsuleCollider>("RacePoint", "m_collider", c => { })));
             Prefabs.Register();
             CampaignPrefabs.Register();
             EconomyPrefabs.Register();
