@@ -21,7 +21,10 @@ namespace Command
                 stage.levelResourcePath = levelResourcePath;
 
             DynamicModels.CarSelection.raceSelectedCarId = carId;
-            RaceContextData.RememberRace(stage, model.GetById<RaceChainMetaMivatro>(chainId).campaignId);
+            if (stage.stageType == StageType.Free)
+                RaceContextData.RememberFreeRace(FreeRaceManager.GetFreeRaceInfo(stageOrder));
+            else
+                RaceContextData.RememberRace(stage, model.GetById<RaceChainMetaMivatro>(chainId).campaignId);
             States.State<LoadRaceState>().LoadRace();
         }
     }
