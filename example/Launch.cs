@@ -61,19 +61,19 @@ namespace Example
         {
             if (words.Length == 0) { Console.WriteLine("> click what?"); return; }
             string target = words[0];
+            Dropdown dropdown = words.Length > 1 ? Engine.ActiveObjects().Where(g => g.name == target).Select(g => g.GetComponent<Dropdown>()).FirstOrDefault(d => d != null) : null;
+            if (dropdown != null)
+            {
+                dropdown.value = dropdown.options.FindIndex(o => o.text == words[1] || o.text.StartsWith(words[1] + " "));
+                Console.WriteLine("> picked " + target + " " + dropdown.options[dropdown.value].text);
+                return;
+            }
             GameObject go = Engine.ActiveObjects().FirstOrDefault(g => g.name == target && (g.GetComponent<Button>() != null || g.GetComponent<Toggle>() != null));
             if (go != null)
             {
                 var handler = (IPointerClickHandler)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
                 handler.OnPointerClick(new PointerEventData(EventSystem.current));
                 Console.WriteLine("> clicked " + target);
-                return;
-            }
-            Dropdown dropdown = words.Length > 1 ? Engine.ActiveObjects().Where(g => g.name == target).Select(g => g.GetComponent<Dropdown>()).FirstOrDefault(d => d != null) : null;
-            if (dropdown != null)
-            {
-                dropdown.value = dropdown.options.FindIndex(o => o.text == words[1] || o.text.StartsWith(words[1] + " "));
-                Console.WriteLine("> picked " + target + " " + dropdown.options[dropdown.value].text);
                 return;
             }
             int dot = target.LastIndexOf('.');

@@ -144,7 +144,6 @@ namespace Example
             Add<CheckpointManager>(race, m => Prefab(m, "m_checkpointPrefab", "Race/Checkpoint"));
             Add<RacePointsManager>(race, m => Prefab(m, "m_racePointPrefab", "Race/RacePoint"));
             Add<RaceManager>(race);
-            Add<FloatingOrigin>(race);
             Add<CameraSwitch>(race);
             Add<UIInputControl>(race, InputViews);
             Add<CutsceneManager>(race, m => Field(m, "m_intros", new[] { Intro(m.gameObject) }));
