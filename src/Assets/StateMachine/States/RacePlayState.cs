@@ -27,6 +27,9 @@ public sealed class RacePlayState : BaseState
 			});
 		}
 
+		if (RaceContextData.lastStageType == StageType.Drag)
+			ctx.contextOwner.Push<UIRaceCountDown>();
+
 		GlobalEventSystem<RaceEndedEvent>.EventHappened += OnRaceEnded;
 		ctx.raceManager.StartRace();
 	}
