@@ -1,5 +1,6 @@
 using System.Linq;
 using DB.Meta;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -61,6 +62,60 @@ namespace Tests
             points.raceTimeSetup.SetExtraTime(points.GetStageExtraTime(1, RaceType.Race));
             Assert.Equal(1, points.GetFinishRankForTime(points.raceTimeSetup.GetTime()));
             Assert.Equal(-1, points.GetFinishRankForTime(points.raceTimeSetup.GetTime() + 1));
+        }
+
+        // Drag: a touch before the lights go green is a false start (the car does not start then), reported once; a second touch is ignored.
+        [Fact]
+        public void DragTouchBeforeTheLightsIsAFalseStartAndASecondTouchIsIgnored()
+        {
+            StartCore();
+            RaceGameCtx.isCarsStarted = false;
+            var drag = new Races.DragRace(null, null);
+            Field(drag, "m_raceCountDown", new Gameplay.Race.RaceCountDown(Races.DragRace.MAX_STEPS, 1f));
+            Field(drag, "m_resultRaceStartingInfo", new Races.RaceStartingInfo { type = Gameplay.Race.RaceCountDownResultType.Slow });
+            var results = new System.Collections.Generic.List<Races.RaceStartingInfo>();
+            drag.RaceStartingResultEvent += results.Add;
+
+            drag.TouchBegan();
+            drag.TouchBegan();
+
+            Races.RaceStartingInfo result = Assert.Single(results);
+            Assert.Equal(Gameplay.Race.RaceCountDownResultType.False, result.type);
+            Assert.False(result.playerCarStarted);
+            Assert.Equal(-Races.DragRace.MAX_STEPS, result.time);
+        }
+
+        // Points: a race point passed by beyond its miss distance is missed (the race fails on it), unless a skip booster covers it:
+        // then it counts as touched; a point once decided is not reported again.
+        [Fact]
+        public void RacePointPassedByIsMissedUnlessTheSkipBoosterCoversIt()
+        {
+            StartCore();
+            Example.Scenes.Register();
+            RacePoint missed = RacePointAt(300f), skipped = RacePointAt(300f);
+            int touches = 0;
+            skipped.RacePointTouchEvent += () => touches++;
+
+            Assert.False(missed.CheckIfMissed(320f, 20f, false));
+            Assert.True(missed.CheckIfMissed(321f, 20f, false));
+            Assert.True(skipped.CheckIfMissed(321f, 20f, true));
+
+            Assert.True(missed.isMissed);
+            Assert.False(missed.CheckIfMissed(400f, 20f, false));
+            Assert.True(skipped.isTouched && !skipped.isMissed);
+            Assert.Equal(1, touches);
+        }
+
+        static RacePoint RacePointAt(float distance)
+        {
+            var point = Object.Instantiate((GameObject)Resources.Load("Race/RacePoint")).GetComponent<RacePoint>();
+            point.Setup(new DB.Meta.SmallSerializables.RacePointLocation { distance = distance });
+            return point;
+        }
+
+        static void Field(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(owner, value);
         }
     }
 }
