@@ -92,12 +92,12 @@ namespace Example
             Prefab<BaseCar>(CarFactory.PlayerCarsFolder + prefabName, p =>
             {
                 p.gameObject.AddComponent<CustomizeCar>();
-                p.gameObject.AddComponent<CarCollideEffects>();
                 typeof(PlayerCarControl).GetField("m_car", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                     .SetValue(p.gameObject.AddComponent<PlayerCarControl>(), p.gameObject.AddComponent<PlayerCar>());
                 JsonUtility.FromJsonOverwrite("{\"m_minUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque + ",\"rpmAtMaxTorque\":4500,\"revLimiter\":7000}}}},"
                     + "\"m_maxUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque * 1.6f + ",\"rpmAtMaxTorque\":5500,\"revLimiter\":8500}}}}}",
                     p.gameObject.AddComponent<CarUpgradeInfo>());
+                p.gameObject.AddComponent<CarCollideEffects>();
             });
         }
     }
