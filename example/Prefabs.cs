@@ -103,6 +103,7 @@ namespace Example
                 JsonUtility.FromJsonOverwrite("{\"m_minUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque + ",\"rpmAtMaxTorque\":4500,\"revLimiter\":7000}}}},"
                     + "\"m_maxUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque * 1.6f + ",\"rpmAtMaxTorque\":5500,\"revLimiter\":8500}}}}}",
                     p.gameObject.AddComponent<CarUpgradeInfo>());
+                p.gameObject.AddComponent<CarCollideEffects>();
             });
         }
     }
