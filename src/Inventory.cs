@@ -251,7 +251,8 @@ public class Inventory : MonoBehaviour
 
     public bool Spend(InventoryItem item, int count)
     {
-        return item != null && Spend(item.stringId, count);
+        // nothing to spend (an upgrade that needs no parts): done
+        return count <= 0 || item != null && Spend(item.stringId, count);
     }
 
     public bool SpendBooster(BoosterType boosterType, int count)

@@ -112,7 +112,8 @@ public class UICarUpgradeDetailsPanel : BaseContext
 
         m_carSelection = m_carSelection ?? DynamicModelManager.Get<CarSelection>();
 
-        LinkToUpgrade(m_currentUpgradeName);
+        if (m_currentUpgradeName != UpgradeName.None)
+            LinkToUpgrade(m_currentUpgradeName);
     }
 
     public override void OnDeactivate()
