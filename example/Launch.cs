@@ -27,6 +27,7 @@ namespace Example
                         case "click": Click(words.Skip(1).ToArray()); break;
                         case "frames": Engine.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1); break;
                         case "key": Engine.PressKey(words.Length > 1 ? words[1] : ""); Engine.Frame(); break;
+                        case "wait": System.Threading.Thread.Sleep(int.Parse(words[1]) * 1000); Engine.Frame(); break;
                         case "screen": Screen(); break;
                         case "quit": Application.Quit(); break;
                         default: Console.WriteLine("> unknown command: " + words[0]); break;

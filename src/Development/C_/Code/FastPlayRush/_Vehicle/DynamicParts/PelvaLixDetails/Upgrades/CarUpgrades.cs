@@ -102,6 +102,8 @@ public class CarUpgrades
             if (upgrade.upgradeState != state)
             {
                 upgrade.SetState(state, mechanicId);
+                if (state == CarUpgradeState.InProcess)
+                    upgrade.setupTime = setupTime;
             }
         }
     }
