@@ -74,8 +74,12 @@ namespace Example
             if (dot > 0)
             {
                 string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
-                MonoBehaviour component = Engine.ActiveObjects().SelectMany(g => g.GetComponents<MonoBehaviour>())
-                    .FirstOrDefault(c => c.isActiveAndEnabled && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
+                var components = Engine.ActiveObjects().SelectMany(g => g.GetComponents<MonoBehaviour>())
+                    .Where(c => c.isActiveAndEnabled && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
+                // a parameterless method's argument names the object that carries the component (one of many cards)
+                MonoBehaviour named = words.Length > 1 ? components.FirstOrDefault(c => c.name == words[1]) : null;
+                MonoBehaviour component = named ?? components.FirstOrDefault();
+                if (named != null) words = words.Take(1).ToArray();
                 MethodInfo method = component?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                     .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (words.Length > 1 ? 1 : 0));
                 if (method != null)

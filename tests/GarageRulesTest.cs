@@ -61,6 +61,19 @@ namespace Tests
             Assert.True(specs.horsePower > powerBefore);
         }
 
+        // A started upgrade keeps its setup time: skipping it for gold makes it done at once.
+        [Fact]
+        public void UpgradeSkippedForGoldIsDoneAtOnce()
+        {
+            UpgradeService upgrades = StartGarage();
+
+            Assert.True(upgrades.SetUpgradeState(StarterCar, UpgradeName.Turbo, 1, CarUpgradeState.InProcess, 60f));
+            Assert.Equal(60f, upgrades.GetUpgradeInProcess(StarterCar, UpgradeName.Turbo, 1).setupTime);
+            upgrades.SkipAllTimeForUpgradeInProcess(StarterCar, UpgradeName.Turbo, 1);
+
+            Assert.Equal(CarUpgradeState.Processed, upgrades.GetUpgradeState(StarterCar, UpgradeName.Turbo, 1));
+        }
+
         [Fact]
         public void UpgradeCostFollowsTheLevelAndTheCarsMultiplier()
         {

@@ -44,5 +44,41 @@ namespace Tests
             Assert.Contains(screen, l => l.EndsWith("/deliveryButton/costPanel/costText: 150"));
             Assert.Contains(screen, l => l.StartsWith("> screen UIShopContext "));
         }
+
+        // The first upgrade is started with the mechanic and set up in its time (real seconds pass); installed, it raises the
+        // rating; a second (the next type's) is skipped for gold at once.
+        [Fact]
+        public void UpgradeFinishesAfterItsTimeAndASecondIsSkippedForGold()
+        {
+            string output = PlayAfterIntro(OpenGarage.Concat(new[] { "click UIBottomGarageRowContext.OnUpgradesButton", "frames 10",
+                "click UpgradeStatePanel.OnBuyClick", "frames 10", "screen", "wait 6", "frames 60", "click UpgradeStatePanel.OnInstallClick", "frames 10",
+                "click UICarUpgradeTypeListPanel.Select 1", "frames 10", "click UpgradeStatePanel.OnBuyClick", "frames 10",
+                "click UpgradeSkipPanel.OnSkipWithGoldButton", "frames 30", "click UpgradeStatePanel.OnInstallClick", "frames 10",
+                "key escape", "frames 30", "screen" }).ToArray());
+
+            Assert.Contains("/upgradeStatePanel/stateInProcess/timer: 00:00:0", output);
+            Assert.Contains("Turbo_Level=1/5 ECU_Level=0/5", output);
+            Assert.Contains("Turbo_Level=1/5 ECU_Level=1/5", output);
+            string[] screen = LastScreen(output);
+            Assert.Contains(screen, l => l.EndsWith("/carInfoSetter/ratingText: 46"));
+            Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 2,000"));
+            Assert.Contains(screen, l => l.EndsWith("/currentGoldText: 4"));
+        }
+
+        // A colour card (its name holds spaces) is chosen, bought for coins and painted on.
+        [Fact]
+        public void ColourIsBoughtAndPainted()
+        {
+            const string Blue = "colorCardTemplate [#1A4CE6]";
+            string output = PlayAfterIntro(OpenGarage.Concat(new[] { "click UIBottomGarageRowContext.OnCustomizationButton", "frames 10",
+                "click UICarTunningPanelContext.OnButtonPaintClick", "frames 10", "click ColorCardTemplate.OnClick " + Blue, "frames 5",
+                "click ColorCardTemplate.OnSetupAndBuyClick " + Blue, "frames 10", "screen", "click UIModalBuyForCashContext.OnOkButton", "frames 10", "screen" }).ToArray());
+
+            Assert.Contains("/UIModalBuyForCashContext/costText: 500", output);
+            string[] screen = LastScreen(output);
+            Assert.Contains(screen, l => l.EndsWith("/" + Blue + "/colorBuyPrice: 500"));
+            Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 4,500"));
+            Assert.DoesNotContain(screen, l => l.StartsWith("> screen UIModalBuyForCashContext "));
+        }
     }
 }
