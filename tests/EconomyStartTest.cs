@@ -85,5 +85,34 @@ namespace Tests
             Assert.Contains(Select + "vip30ScorePrice: 100", screen);
             Assert.DoesNotContain(screen, l => l.StartsWith("> screen UIVIPGetWindowContext "));
         }
+
+        // The starter special offer opens for a new player: its banner shows on the world map (a second after it is reached)
+        // with its car, time left and price; buying it is declined by the store.
+        [Fact]
+        public void SpecialOfferBannerShowsAndItsPurchaseIsDeclined()
+        {
+            const string Banner = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UISpecialOfferBannerContext/carCard/";
+            string output = PlayAfterIntro("frames 30", "wait 2", "frames 30", "screen", "click UISpecialOfferBannerContext.OnClick", "frames 10");
+
+            string[] screen = LastScreen(output);
+            Assert.Contains(Banner + "carNameText: Muscle V8", screen);
+            Assert.Contains(Banner + "realCostText: $2.99", screen);
+            Assert.Contains(screen, l => l.StartsWith(Banner + "timerText: 23:"));
+            Assert.Contains("[Billing] com.racing.special_car_3: payment declined", output);
+        }
+
+        // In the garage the seller offers a coins pack when an upgrade costs more coins than the player has.
+        [Fact]
+        public void SellerOffersCoinsWhenAnUpgradeCostsMore()
+        {
+            const string Seller = "> text KEEP ALIVE/States/Garage/Garage UI/UISellerContext/softCard/";
+            string[] screen = LastScreen(PlayAfterIntro("frames 30", "click UIMapContext.OnGarageButton", "frames 30", "click UISelectCarContext.SelectNextCar",
+                "click UIBottomGarageRowContext.OnBuyCarButton", "frames 5", "click UIDeliveryPanelContext.OnConfirmButton", "frames 10",
+                "click UIBottomGarageRowContext.OnUpgradesButton", "frames 60", "screen"));
+
+            Assert.Contains(TopRow.Replace("WorldMap/WorldMap", "Garage/Garage") + "currentCoinsText: 2,000", screen);
+            Assert.Contains(Seller + "moneyText: 10,000", screen);
+            Assert.Contains(Seller + "goldCostText: 10", screen);
+        }
     }
 }

@@ -74,6 +74,25 @@ namespace Tests
             Assert.Equal(CarUpgradeState.Processed, upgrades.GetUpgradeState(StarterCar, UpgradeName.Turbo, 1));
         }
 
+        // VIP bought for scores shortens an upgrade's delivery: the one in process by the level's factor, a new one's setup time too.
+        [Fact]
+        public void VipBoughtForScoresShortensAnUpgradeInProcess()
+        {
+            UpgradeService upgrades = StartGarage();
+            VIPService vip = DependencyInjector.Resolve<VIPService>();
+            VIPLevelsMetaMivatro level = VIPService.GetVIPLevelFromDB(1);
+            VIPDeliveryMetaMivatro delivery = VIPService.GetVIPDeliveryFromDB(level.delivery30scoreId);
+            Assert.True(upgrades.SetUpgradeState(StarterCar, UpgradeName.Turbo, 1, CarUpgradeState.InProcess, 300f));
+            Assert.Equal(300, UpgradeService.GetActualSetupTime(300));
+
+            vip.vipScore = 100;
+            Assert.True(vip.BuyVIPLevelForScore(level, delivery));
+
+            Assert.Equal(0, vip.vipScore);
+            Assert.Equal(270, UpgradeService.GetActualSetupTime(300));
+            Assert.InRange(upgrades.GetSetupTimer(StarterCar, UpgradeName.Turbo, 1), 268f, 270f);
+        }
+
         [Fact]
         public void UpgradeCostFollowsTheLevelAndTheCarsMultiplier()
         {

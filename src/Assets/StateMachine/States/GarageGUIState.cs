@@ -52,6 +52,7 @@ public class GarageGUIState : BaseGameState
 		contextOwner.Push<UICarSpecsPanelContext>();
 		contextOwner.Push<UIBottomGarageRowContext>();
 		contextOwner.Push<UITopGarageRowContext>();
+		contextOwner.Push<UISellerContext>();
 	}
 
 	public void ToCarViewSubstate()
