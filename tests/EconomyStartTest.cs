@@ -61,14 +61,18 @@ namespace Tests
             Assert.Contains(Modal + "titleLabel: Done title", screen);
         }
     
-        // The containers button of the world map lists the player's containers.
+        // The containers button of the world map lists the containers; one is bought for gold from its panel.
         [Fact]
-        public void ContainersMenuListsTheContainers()
+        public void ContainersAreListedAndOneIsBoughtForGold()
         {
-            string[] screen = LastScreen(PlayAfterIntro("frames 30", "click UIMapContext.OnContainerButtonClick", "frames 5", "screen"));
+            const string Panel = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIContainersMenuContext/scroll/content/Panel container_1/";
+            string[] screen = LastScreen(PlayAfterIntro("frames 30", "click UIMapContext.OnContainerButtonClick", "frames 5",
+                "click UIContainerShortPanel.OnPressBuy 1", "frames 10", "screen"));
 
             Assert.Contains(screen, l => l.StartsWith("> screen UIContainersMenuContext "));
-            Assert.Contains("> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIContainersMenuContext/scroll/content/Panel container_1/containerName: #ui_container_1", screen);
+            Assert.Contains(Panel + "containerName: #ui_container_1", screen);
+            Assert.Contains(Panel + "containerCount: x1", screen);
+            Assert.Contains(TopRow + "currentGoldText: 0", screen);
         }
     
         // The VIP button shows the player's scores; a level's window shows its bonuses and score price, and without the
