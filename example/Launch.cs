@@ -28,6 +28,7 @@ namespace Example
                         case "frames": Engine.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1); break;
                         case "type": Type(words[1], words.Length > 2 ? words[2] : ""); break;
                         case "key": Engine.PressKey(words.Length > 1 ? words[1] : ""); Engine.Frame(); break;
+                        case "wait": System.Threading.Thread.Sleep(int.Parse(words[1]) * 1000); Engine.Frame(); break;
                         case "screen": Screen(); break;
                         case "quit": Application.Quit(); break;
                         default: Console.WriteLine("> unknown command: " + words[0]); break;
@@ -78,26 +79,27 @@ namespace Example
                 Console.WriteLine("> clicked " + target);
                 return;
             }
-            int slash = target.LastIndexOf('/');
-            string owner = slash > 0 ? target.Substring(0, slash) : null;
-            target = target.Substring(slash + 1);
             int dot = target.LastIndexOf('.');
             if (dot > 0)
             {
                 string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
-                MonoBehaviour component = Engine.ActiveObjects().Where(g => owner == null || g.name == owner).SelectMany(g => g.GetComponents<MonoBehaviour>())
-                    .FirstOrDefault(c => c.isActiveAndEnabled && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
+                var components = Engine.ActiveObjects().SelectMany(g => g.GetComponents<MonoBehaviour>())
+                    .Where(c => c.isActiveAndEnabled && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
+                // a parameterless method's argument names the object that carries the component (one of many cards)
+                MonoBehaviour named = words.Length > 1 ? components.FirstOrDefault(c => c.name == words[1]) : null;
+                MonoBehaviour component = named ?? components.FirstOrDefault();
+                if (named != null) words = words.Take(1).ToArray();
                 MethodInfo method = component?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                     .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (words.Length > 1 ? 1 : 0));
                 if (method != null)
                 {
                     object[] arguments = words.Length > 1 ? new[] { Convert(words[1], method.GetParameters()[0].ParameterType) } : null;
                     method.Invoke(component, arguments);
-                    Console.WriteLine("> called " + words[0]);
+                    Console.WriteLine("> called " + target);
                     return;
                 }
             }
-            Console.WriteLine("> nothing to click: " + words[0]);
+            Console.WriteLine("> nothing to click: " + target);
         }
 
         // Text typed into the active input field on the GameObject named NAME.

@@ -36,7 +36,7 @@ namespace Tests
         public void AStoryStageLeadsThroughTheCarChoiceToItsPreviewAndTheStartSpendsItsFuelALockedOneIsRefused()
         {
             string output = PlayFromMap("click UIMapContext.OnCampaignButton", "frames 10", "screen",
-                "click m_bossPointTemplate(Clone)/UI.SmallComponents.UIRacePoint.OnClick", "frames 10", "screen",
+                "click UI.SmallComponents.UIRacePoint.OnClick m_bossPointTemplate(Clone)", "frames 10", "screen",
                 "click UI.SmallComponents.UIRacePoint.OnClick", "frames 10", "screen",
                 "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "screen",
                 "click startRaceButton", "screen");
@@ -48,7 +48,7 @@ namespace Tests
             Assert.Contains(map, l => l.EndsWith("/m_bossPointTemplate(Clone)/titleLabel: #monologue_character_1_name"));
 
             // the boss stage is locked for a new player: its point does nothing
-            Assert.Contains("> called m_bossPointTemplate(Clone)/UI.SmallComponents.UIRacePoint.OnClick", output);
+            Assert.Contains("> called UI.SmallComponents.UIRacePoint.OnClick", output);
             Assert.Contains(Screen(output, 1), l => l.StartsWith("> screen UICampaignMapContext "));
             Assert.DoesNotContain(Screen(output, 1), l => l.StartsWith("> screen UIRaceCarSelectionPanelContext "));
 
