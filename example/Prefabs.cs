@@ -35,7 +35,14 @@ namespace Example
             });
             // Item lists lay out their cards in a UI container.
             Screen<UIRaceChainContext>(UIContainers);
-            Screen<UI.Context.UIRaceResultsDetailed>(UIContainers);
+            // The results screen is UI throughout (its lines and animations move their RectTransforms); its bonus lines stack in a layout group.
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UI.Context.UIRaceResultsDetailed), () =>
+            {
+                var results = new GameObject(nameof(UI.Context.UIRaceResultsDetailed), typeof(RectTransform)).AddComponent<UI.Context.UIRaceResultsDetailed>();
+                UIContainers(results);
+                results.bonusPanelTransform.gameObject.AddComponent<VerticalLayoutGroup>();
+                return results.gameObject;
+            });
             // The player's cars: stock engine (the upgrades' lower bound) and fully upgraded engine (their upper bound);
             // each drives by the player's input (PlayerCarControl pointing at its own PlayerCar).
             Car("car_01", 300f);

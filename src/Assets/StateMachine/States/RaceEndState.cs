@@ -13,6 +13,7 @@ public sealed class RaceEndState : BaseState
 	{
 		base.OnEnter();
 		UIInputControl.Show(false);
+		DynamicModels.DynamicModelManager.Get<DynamicModels.RaceScores>().AddDropBonusesAndUnlockStagesIfPossible();
 		StartCoroutine(GoToResults());
 	}
 

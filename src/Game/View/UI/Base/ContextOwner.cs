@@ -283,6 +283,8 @@ public class ContextOwner : MonoBehaviour
 
 		RemoveItem(top, true);
 		SetShownStackDirty();
+		if (isPhysicalKey)
+			top.context.OnEscape();
 		return true;
 	}
 
