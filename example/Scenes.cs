@@ -44,6 +44,7 @@ namespace Example
             Prefabs.Register();
             CampaignPrefabs.Register();
             EconomyPrefabs.Register();
+            RacePrefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
