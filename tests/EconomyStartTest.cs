@@ -37,7 +37,7 @@ namespace Tests
 
             Assert.Contains(Modal + "messageLabel: Not enough money", screen);
             Assert.Contains(TopRow + "currentGoldText: 5", screen);
-            Assert.Contains(TopRow + "currentCoinsText: 5,000", screen);
+            Assert.Contains(TopRow + "currentCoinsText: 5,600", screen);
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace Tests
             Assert.Contains("/UIDeliveryPanelContext/modalBuyCost: 3,000", output);
             string[] screen = LastScreen(output);
             Assert.Contains(screen, l => l.EndsWith("/carInfoSetter/carNameText: Coupe RS"));
-            Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 2,000"));
+            Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 2,600"));
             Assert.DoesNotContain(screen, l => l.StartsWith("> screen UIDeliveryPanelContext "));
         }
 

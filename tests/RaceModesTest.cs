@@ -8,6 +8,7 @@ using DynamicModels;
 using DynamicModels.Data;
 using SaveData;
 using UnityEngine;
+using Utils.CustomEvents;
 using Xunit;
 
 namespace Tests
@@ -53,6 +54,50 @@ namespace Tests
         }
     }
 
+    // From the start: a story stage raced with the in-game menu's pause and resume, its results and rewards, the world map.
+    public class RaceModesStartTest : GameTest
+    {
+        private const string RaceUI = "> text KEEP ALIVE/States/Race/Race UI/";
+
+        private static string[] Screen(string output, int index)
+        {
+            string[] lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+            int start = lines.Select((l, i) => (l, i)).Where(x => x.l.StartsWith("> scene ")).ElementAt(index).i;
+            return lines.Skip(start).TakeWhile(l => l.StartsWith("> ")).ToArray();
+        }
+
+        [Fact]
+        public void AStoryStageIsRacedWithPauseAndResumeToItsResultsAndTheWorldMap()
+        {
+            string output = PlayAfterIntro("frames 30", "click UIMapContext.OnGarageButton", "frames 30", "click UITopGarageRowContext.OnBackButtonClick",
+                "frames 10", "click UIMapContext.OnCampaignButton", "frames 10", "click UI.SmallComponents.UIRacePoint.OnClick", "frames 10",
+                "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "click startRaceButton", "frames 300",
+                "click UIRaceWindowContext.OnClickPauseButton", "frames 30", "screen", "key escape", "frames 5", "screen", "frames 90", "screen",
+                "frames 1200", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 100", "screen");
+
+            string[] paused = Screen(output, 0);
+            Assert.Contains(paused, l => l.StartsWith("> screen UIInGameMenuWindowContext "));
+            Assert.DoesNotContain(paused, l => l.StartsWith("> screen UIRaceWindowContext "));
+            string[] counting = Screen(output, 1);
+            Assert.Contains(RaceUI + "UIRaceResumeCounterContext/counter: 3", counting);
+            Assert.DoesNotContain(counting, l => l.StartsWith("> screen UIInGameMenuWindowContext "));
+            string[] racing = Screen(output, 2);
+            Assert.DoesNotContain(racing, l => l.StartsWith("> screen UIRaceResumeCounterContext "));
+            int progress = int.Parse(racing.First(l => l.StartsWith(RaceUI + "UIRaceWindowContext/trackProgressTextPro: ")).Split(' ').Last());
+            Assert.InRange(progress, 1, 99);
+
+            // The stage was won in the intro race: this win pays its farming share (a fifth of 500 coins) and its clean-ride bonus.
+            string[] results = Screen(output, 3);
+            Assert.Contains(output, "[RACE] stage:500001 result:Win");
+            Assert.Contains(results, l => l.StartsWith("> screen UIRaceResultsDetailed "));
+            Assert.Contains(results, l => l.EndsWith("/UIRaceResultsDetailed/raceBonusLine/value: 100"));
+            Assert.Contains(results, l => l.EndsWith("/UIRaceResultsDetailed/totalMoneyValue: 120"));
+            Assert.Contains(results, l => l.EndsWith("/UITopGarageRowContext/currentCoinsText: 5,720"));
+
+            Assert.Contains(Screen(output, 4), l => l.StartsWith("> screen UICampaignMapContext KEEP ALIVE/States/WorldMap/"));
+        }
+    }
+
     public class RaceModesTest : IClassFixture<RaceModesLaunch>
     {
         // Starts the stage as its preview's start does (the race remembered, the level loaded) with the player's car, and
@@ -72,20 +117,131 @@ namespace Tests
             return RaceSummary.current;
         }
 
-        private static void Probe(string name, RaceSummary s)
+        // The player lets go of the car (its control off, braking) while `held` says so, then drives on.
+        private static Action<RaceGameCtx> Held(Func<RaceGameCtx, bool> held)
         {
-            Console.WriteLine(name + ": success " + s.isCompletionSuccessful + " rank " + s.finishRank + " time " + s.timeSpent + " coins " + s.totalCoinsReward + " bonus " + s.raceBonusValue + " exp " + s.experienceReward + " frame " + Time.frameCount);
+            return ctx =>
+            {
+                bool hold = held(ctx);
+                ctx.playerCar.GetComponent<PlayerCarControl>().enabled = !hold;
+                if (hold) ctx.playerCar.baseCar.BrakeAndTurnOffControl();
+            };
+        }
+
+        // The rivals get a lead: at the start they are placed `lead` metres ahead of the player's car, each in its lane.
+        private static Action<RaceGameCtx> RivalsAhead(float lead)
+        {
+            bool placed = false;
+            return ctx =>
+            {
+                if (placed) return;
+                placed = true;
+                Vector3 player = ctx.playerCar.baseCar.transform.position;
+                ctx.carsManager.ForRivalCars(rival =>
+                {
+                    Vector3 p = rival.baseCar.transform.position;
+                    rival.baseCar.transform.position = new Vector3(p.x, p.y, player.z + lead);
+                });
+            };
+        }
+
+        private static void Continue()
+        {
             RaceModesLaunch.Input("frames 200", "click UIRaceResultsDetailed.OnTapToContinue", "frames 100");
         }
 
+        // A circuit race is won only in first place (position 1 of 3); a loss pays the lose ratio of the stage's drop, the first
+        // win its full drop.
         [Fact]
-        public void Debug()
+        public void CircuitRaceIsWonOnlyInFirstPlaceAndPaysByResult()
         {
-            Probe("race", Race(0, 1, RaceType.Race, 0));
-            Probe("duel", Race(5000, 3, RaceType.Race, 5000));
-            Probe("knockout", Race(5000, 5, RaceType.Race, 5000));
-            Probe("solo", Race(5000, 2, RaceType.Race, 5000));
-            Probe("cleanride", Race(2001, 3, RaceType.MonoRace, 2001));
+            RaceSummary lost = Race(0, 1, RaceType.Race, 0, RivalsAhead(1200f));
+            Assert.False(lost.isCompletionSuccessful);
+            Assert.Equal(3, lost.finishRank);
+            Assert.Equal(50, lost.raceBonusValue);
+            Continue();
+
+            RaceSummary won = Race(0, 1, RaceType.Race, 0);
+            Assert.True(won.isCompletionSuccessful);
+            Assert.Equal(1, won.finishRank);
+            Assert.Equal(500, won.raceBonusValue);
+            Assert.Equal(25, won.experienceReward);
+            Continue();
+        }
+
+        [Fact]
+        public void DuelIsLostBehindTheRival()
+        {
+            RaceSummary lost = Race(5000, 3, RaceType.Race, 5000, RivalsAhead(1200f));
+            Assert.False(lost.isCompletionSuccessful);
+            Assert.Equal(-1, lost.finishRank);
+            Continue();
+        }
+
+        // At each checkpoint the last car drops out: a leading player sees the last rival drop at the first checkpoint and
+        // wins at the finish; a player behind all rivals drops out at the first checkpoint and loses.
+        [Fact]
+        public void KnockoutDropsTheLastCarAtEachCheckpoint()
+        {
+            var dropped = new System.Collections.Generic.List<RacerCarDroppedOutEvent>();
+            GlobalEventSystem.GlobalEventSystem<RacerCarDroppedOutEvent>.EventHappened += dropped.Add;
+            try
+            {
+                RaceSummary won = Race(5000, 5, RaceType.Race, 5000);
+                Assert.True(won.isCompletionSuccessful);
+                Assert.Equal(4, dropped[0].position);
+                Assert.DoesNotContain(dropped, e => e.isPlayerCar);
+                Continue();
+
+                dropped.Clear();
+                RaceSummary lost = Race(5000, 5, RaceType.Race, 5000, RivalsAhead(300f));
+                Assert.False(lost.isCompletionSuccessful);
+                Assert.Equal(4, lost.finishRank);
+                Assert.True(Assert.Single(dropped).isPlayerCar);
+                Assert.True(lost.timeSpent < won.timeSpent / 2f);
+                Continue();
+            }
+            finally
+            {
+                GlobalEventSystem.GlobalEventSystem<RacerCarDroppedOutEvent>.EventHappened -= dropped.Add;
+            }
+        }
+
+        // A solo race is won by finishing within its time limit (the stage's gold time); when the time runs out the race ends lost.
+        [Fact]
+        public void SoloRaceIsLostWhenItsTimeRunsOut()
+        {
+            RaceSummary won = Race(5000, 2, RaceType.Race, 5000);
+            Assert.True(won.isCompletionSuccessful);
+            Assert.InRange(won.timeSpent, 1f, 40f);
+            Continue();
+
+            RaceSummary lost = Race(5000, 2, RaceType.Race, 5000, Held(ctx => true));
+            Assert.False(lost.isCompletionSuccessful);
+            Assert.Equal(-1, lost.finishRank);
+            Continue();
+        }
+
+        // A clean ride allows no touch: a car that hits an obstacle has failed at once; one that meets none wins in time.
+        [Fact]
+        public void CleanRideIsLostAtTheFirstTouch()
+        {
+            GameObject obstacle = null;
+            RaceSummary lost = Race(2001, 3, RaceType.MonoRace, 2001, ctx =>
+            {
+                if (obstacle != null) return;
+                obstacle = new GameObject("obstacle");
+                obstacle.AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 2f);
+                obstacle.transform.position = ctx.playerCar.baseCar.transform.position + ctx.playerCar.baseCar.transform.forward * 30f;
+            });
+            Assert.False(lost.isCompletionSuccessful);
+            Assert.InRange(lost.timeSpent, 0f, 5f);
+            Continue();
+            UnityEngine.Object.Destroy(obstacle);
+
+            RaceSummary won = Race(2001, 3, RaceType.MonoRace, 2001);
+            Assert.True(won.isCompletionSuccessful);
+            Continue();
         }
     }
 }
