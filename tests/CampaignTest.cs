@@ -45,8 +45,9 @@ namespace Tests
             string[] preview = Screen(output, 2);
             Assert.Contains(preview, l => l.StartsWith("> screen UIRacePreviewPanelContext "));
             Assert.DoesNotContain(preview, l => l.StartsWith("> screen UIRaceCarSelectionPanelContext "));
-            Assert.Contains(preview, l => l.EndsWith("/rewardCoinsBadge/countText: 500"));
-            Assert.Contains(preview, l => l.EndsWith("/rewardExperienceBadge/countText: 25"));
+            // The first stage was won in the intro race: its replay pays the farming share of its drop (500 coins, 25 experience).
+            Assert.Contains(preview, l => l.EndsWith("/rewardCoinsBadge/countText: 100"));
+            Assert.DoesNotContain(preview, l => l.Contains("/rewardExperienceBadge/"));
             Assert.DoesNotContain(preview, l => l.Contains("/rewardGoldBadge/"));
             Assert.Contains(preview, l => l.EndsWith("/raceNumberText: Race of 1/6"));
             Assert.Contains(preview, l => l.EndsWith("/startRaceButton/stageFuelText: x1"));

@@ -63,7 +63,7 @@ namespace Tests
         {
             string[] lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
             int start = lines.Select((l, i) => (l, i)).Where(x => x.l.StartsWith("> scene ")).ElementAt(index).i;
-            return lines.Skip(start).TakeWhile(l => l.StartsWith("> ")).ToArray();
+            return lines.Skip(start + 1).TakeWhile(l => l.StartsWith("> screen ") || l.StartsWith("> text ")).ToArray();
         }
 
         [Fact]
