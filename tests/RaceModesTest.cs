@@ -88,7 +88,7 @@ namespace Tests
 
             // The stage was won in the intro race: this win pays its farming share (a fifth of 500 coins) and its clean-ride bonus.
             string[] results = Screen(output, 3);
-            Assert.Contains(output, "[RACE] stage:500001 result:Win");
+            Assert.Equal(2, output.Split("[RACE] stage:500001 result:Win").Length - 1);
             Assert.Contains(results, l => l.StartsWith("> screen UIRaceResultsDetailed "));
             Assert.Contains(results, l => l.EndsWith("/UIRaceResultsDetailed/raceBonusLine/value: 100"));
             Assert.Contains(results, l => l.EndsWith("/UIRaceResultsDetailed/totalMoneyValue: 120"));
