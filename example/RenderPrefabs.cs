@@ -53,13 +53,6 @@ namespace Example
             Scenes.Add<FloatingOrigin>(race, o => Field(o, "m_anchor", main.GetComponent<FloatingAnchor>()));
         }
 
-        // The results screen's finish animations (win, fail, free race) are pieces of its UI layout.
-        public static void FinishAnimations(UI.Context.UIRaceResultsDetailed screen)
-        {
-            foreach (Component animation in new Component[] { screen.finishWinAnimation, screen.finishFailAnimation, screen.finishFreeRaceAnimation })
-                animation.gameObject.AddComponent<RectTransform>();
-        }
-
         static T Child<T>(Transform parent, string name) where T : Component
         {
             var go = new GameObject(name);

@@ -46,6 +46,7 @@ namespace Example
             EconomyPrefabs.Register();
             SettingsPrefabs.Register();
             RenderPrefabs.Register();
+            RacePrefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
