@@ -31,7 +31,6 @@ namespace Tests
         public void Dispose()
         {
             StandInStore.PayForTests(false);
-            GameServer.Server.Stop();
             Engine.Reset();
             if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
         }

@@ -46,9 +46,10 @@ namespace Tests
             public static string[] IntroRaceLines => IntroRace;
         }
 
+        // The server stand-in stays up: the game's protocol keeps the address it was given, so a later launch in this
+        // process (EconomyLaunch) starts on the same server.
         public void Dispose()
         {
-            GameServer.Server.Stop();
             Engine.Reset();
             if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
         }
