@@ -11,32 +11,15 @@ using Xunit;
 
 namespace Tests
 {
-    // One launch for the economy's rules (the start, Example.Launch.StartGame, with the server stand-in, up to the world map):
-    // its tests play one after another as one player, each from the state it finds.
-    public sealed class EconomyLaunch : IDisposable
+    // The in-process launch that the economy's rules and the race modes share (a second launch in one process does not
+    // work: the game's statics): its tests play one after another as one player, each from the state it finds.
+    [CollectionDefinition("Launch")]
+    public class LaunchCollection : ICollectionFixture<GameLaunch>
     {
-        private readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
-
-        public EconomyLaunch()
-        {
-            System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", m_dataPath);
-            Engine.Reset();
-            Example.Launch.StartGame();
-            for (int i = 0; i < 300 && GameNotifyManager.instance.CurrentContextOwner() == null; i++)
-            {
-                Engine.Frame();
-            }
-        }
-
-        public void Dispose()
-        {
-            StandInStore.PayForTests(false);
-            Engine.Reset();
-            if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
-        }
     }
 
-    public class EconomyTest : IClassFixture<EconomyLaunch>
+    [Collection("Launch")]
+    public class EconomyTest
     {
         private static StoreItemMetaMivatro Item(string storeItemId)
         {
@@ -242,6 +225,7 @@ namespace Tests
             Run(() =>
             {
                 Inventory inventory = Inventory.instance;
+                ContainerUtils.SilentOpenAllContainerToInventory(); // the containers the player already won
                 inventory.Add(new InventoryItemContainer("container_test", 3));
                 Assert.Equal(3, inventory.GetCount("container_test"));
                 int coins = MoneyManager.instance.totalMoney;

@@ -14,12 +14,12 @@ using Xunit;
 namespace Tests
 {
     // One launch in this process (the start, Example.Launch.StartGame, with the server stand-in) played past the intro race
-    // to the world map; the mode tests then start their stages from there, one after another, as one player.
-    public sealed class RaceModesLaunch : IDisposable
+    // to the world map; the mode and economy tests then play from there, one after another, as one player.
+    public sealed class GameLaunch : IDisposable
     {
         private readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
 
-        public RaceModesLaunch()
+        public GameLaunch()
         {
             System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", m_dataPath);
             Engine.Reset();
@@ -46,8 +46,6 @@ namespace Tests
             public static string[] IntroRaceLines => IntroRace;
         }
 
-        // The server stand-in stays up: the game's protocol keeps the address it was given, so a later launch in this
-        // process (EconomyLaunch) starts on the same server.
         public void Dispose()
         {
             Engine.Reset();
@@ -99,7 +97,8 @@ namespace Tests
         }
     }
 
-    public class RaceModesTest : IClassFixture<RaceModesLaunch>
+    [Collection("Launch")]
+    public class RaceModesTest
     {
         // Starts the stage as its preview's start does (the race remembered, the level loaded) with the player's car, and
         // runs the frames until the results show; `eachFrame` acts during the race.
@@ -148,7 +147,7 @@ namespace Tests
 
         private static void Continue()
         {
-            RaceModesLaunch.Input("frames 200", "click UIRaceResultsDetailed.OnTapToContinue", "frames 100");
+            GameLaunch.Input("frames 200", "click UIRaceResultsDetailed.OnTapToContinue", "frames 100");
         }
 
         // A circuit race is won only in first place (position 1 of 3); a loss pays the lose ratio of the stage's drop, the first
