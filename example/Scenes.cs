@@ -46,6 +46,7 @@ namespace Example
             EconomyPrefabs.Register();
             SettingsPrefabs.Register();
             RenderPrefabs.Register();
+            TrafficPrefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
@@ -154,6 +155,7 @@ namespace Example
             Add<CutsceneManager>(race, m => Field(m, "m_intros", new[] { Intro(m.gameObject) }));
 
             RenderPrefabs.Race(race);
+            TrafficPrefabs.Race(race);
             race.SetActive(true);
         }
 
