@@ -159,7 +159,8 @@ namespace Example
             race.SetActive(true);
         }
 
-        // The road's segment list (a prefab): one straight 50 m segment, two lanes each way, with its splines and connect point.
+        // The road's segment list (a prefab): one straight 50 m segment, two lanes each way (the opposite
+        // lanes' splines run back towards the start, the way their cars drive), with its splines and connect point.
         static GameObject BuildRoadSeason()
         {
             var season = new GameObject("Road");
@@ -175,7 +176,7 @@ namespace Example
             Spline(segment, "inv_left_border", -8f);
             Spline(segment, "inv_right_border", -0.5f);
             foreach (var lane in new[] { ("lane_f_1", 2.25f), ("lane_f_2", 5.75f), ("lane_b_1", -2.25f), ("lane_b_2", -5.75f) })
-                Spline(segment, lane.Item1, lane.Item2).gameObject.AddComponent<TrackLane>();
+                Spline(segment, lane.Item1, lane.Item2, lane.Item2 < 0f ? 50f : 0f).gameObject.AddComponent<TrackLane>();
             SeasonSegmentList list = season.AddComponent<SeasonSegmentList>();
             list.segments = new[] { genParams };
             list.backTrackSegment = genParams;
@@ -255,12 +256,12 @@ namespace Example
             owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(owner, value);
         }
 
-        static TrackSpline Spline(GameObject segment, string name, float x)
+        static TrackSpline Spline(GameObject segment, string name, float x, float z0 = 0f)
         {
             var go = new GameObject(name);
             go.transform.SetParent(segment.transform, false);
             TrackSpline spline = go.AddComponent<TrackSpline>();
-            spline.SetLocalPoints(new[] { new Vector3(x, 0f, 0f), new Vector3(x, 0f, 25f), new Vector3(x, 0f, 50f) });
+            spline.SetLocalPoints(new[] { new Vector3(x, 0f, z0), new Vector3(x, 0f, 25f), new Vector3(x, 0f, 50f - z0) });
             return spline;
         }
 

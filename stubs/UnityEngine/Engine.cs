@@ -513,9 +513,14 @@ namespace UnityEngine
                 case null: return null;
                 case Object _: return value;
                 case string _: return value;
-                case Array a: return a.Clone();
+                case Array a:
+                    var array = (Array)a.Clone();
+                    if (HoldsObjects(a.GetType().GetElementType())) for (int i = 0; i < array.Length; i++) array.SetValue(CopyValue(a.GetValue(i), depth + 1), i);
+                    return array;
                 case IList list when value.GetType().IsGenericType:
-                    return Activator.CreateInstance(value.GetType(), list);
+                    var copied = (IList)Activator.CreateInstance(value.GetType(), list);
+                    if (HoldsObjects(value.GetType().GetGenericArguments()[0])) for (int i = 0; i < copied.Count; i++) copied[i] = CopyValue(list[i], depth + 1);
+                    return copied;
             }
             Type t = value.GetType();
             if (t.IsClass && t.IsSerializable && depth < MaxPlaceholderDepth && (t.Namespace == null || !t.Namespace.StartsWith("System")) && !typeof(Delegate).IsAssignableFrom(t))
@@ -525,6 +530,12 @@ namespace UnityEngine
                 return copy;
             }
             return value;
+        }
+
+        // A list's elements that are serializable objects of their own (not assets, strings or values) are copied one by one.
+        private static bool HoldsObjects(Type element)
+        {
+            return element.IsClass && element != typeof(string) && !typeof(Object).IsAssignableFrom(element);
         }
 
         internal static void RemapReferences(object target, Dictionary<Object, Object> map, int depth = 0)
@@ -537,7 +548,9 @@ namespace UnityEngine
                     else if (v is IList list && !(v is string))
                     {
                         for (int i = 0; i < list.Count; i++)
-                            if (list[i] is Object e && map.TryGetValue(e, out Object m)) list[i] = m;
+                            if (list[i] is Object e) { if (map.TryGetValue(e, out Object m)) list[i] = m; }
+                            else if (list[i] != null && depth < MaxPlaceholderDepth && list[i].GetType().IsClass && list[i].GetType().IsSerializable
+                                && (list[i].GetType().Namespace == null || !list[i].GetType().Namespace.StartsWith("System"))) RemapReferences(list[i], map, depth + 1);
                     }
                     else if (v != null && depth < MaxPlaceholderDepth && v.GetType().IsClass && v.GetType().IsSerializable
                         && (v.GetType().Namespace == null || !v.GetType().Namespace.StartsWith("System")) && !(v is Delegate))
