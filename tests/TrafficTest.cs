@@ -89,3 +89,29 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class TrafficLanesTest : EngineTest
+    {
+        // Track items are clones of the segment made from the road's prefab (as MemSegmentGenerator and TrackBuilder's pool make
+        // them); linked one after the other, each clone's own lanes lead on: forward lanes to the next item's, opposite lanes back.
+        [Fact]
+        public void ClonedTrackItemsLinkTheirOwnLanesForwardAndBack()
+        {
+            Example.Scenes.Register();
+            GameObject segment = Resources.Load<SeasonSegmentList>(TrackSegmentList.g_prefabDirectory + "Road").segments[0].gameObject;
+            TrackItem source = UnityEngine.Object.Instantiate(segment).AddComponent<TrackItem>();
+            source.CreateFromGenParams();
+            TrackItem first = UnityEngine.Object.Instantiate(source), second = UnityEngine.Object.Instantiate(source);
+
+            first.LinkNexts(second);
+            second.LinkPrevs(first);
+
+            Assert.Same(second.GetLane(2), first.GetLane(2).next);
+            Assert.Same(first.GetLane(2), second.GetLane(2).prev);
+            Assert.Same(first.GetLane(-1), second.GetLane(-1).next);
+            Assert.Null(source.GetLane(2).next);
+        }
+    }
+}
