@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // From the start, past the intro race: a story stage with traffic (chapter 1's second) started through the start-stage cheat
+    // runs to its results, its traffic generated from the stage's traffic sectors (no sectors: an error).
+    public class TrafficTest : GameTest
+    {
+        [Fact]
+        public void AStoryStageWithTrafficRunsToItsResultsWithoutTheTrafficSectorsError()
+        {
+            string output = PlayAfterIntro("click UITopGarageRowContext.OnCheatPanel", "frames 5", "click UICheatPanelContext.OnStartStageButton", "frames 5",
+                "click metaChainDropdown 5000", "click metaStageOrderDropdown 2", "click levelXMLFileDropdown Stage 5000-2", "click carDropdown 1",
+                "click UICheatStartStagePanelContext.OnStartRace", "frames 1200", "screen");
+
+            string race = output.Substring(output.IndexOf("> called UICheatStartStagePanelContext.OnStartRace"));
+            Assert.Contains("Stage_Name=Stage 5000-2", race);
+            Assert.DoesNotContain("Incorrect Traffic Sectors", output);
+            Assert.DoesNotContain("Exception", race);
+            Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UIRaceResultsDetailed "));
+        }
+    }
+}
+
+namespace Tests
+{
+    public class TrafficLanesTest : EngineTest
+    {
+        // Track items are clones of the segment made from the road's prefab (as MemSegmentGenerator and TrackBuilder's pool make
+        // them); linked one after the other, each clone's own lanes lead on: forward lanes to the next item's, opposite lanes back.
+        [Fact]
+        public void ClonedTrackItemsLinkTheirOwnLanesForwardAndBack()
+        {
+            Example.Scenes.Register();
+            GameObject segment = Resources.Load<SeasonSegmentList>(TrackSegmentList.g_prefabDirectory + "Road").segments[0].gameObject;
+            TrackItem source = UnityEngine.Object.Instantiate(segment).AddComponent<TrackItem>();
+            source.CreateFromGenParams();
+            TrackItem first = UnityEngine.Object.Instantiate(source), second = UnityEngine.Object.Instantiate(source);
+
+            first.LinkNexts(second);
+            second.LinkPrevs(first);
+
+            Assert.Same(second.GetLane(2), first.GetLane(2).next);
+            Assert.Same(first.GetLane(2), second.GetLane(2).prev);
+            Assert.Same(first.GetLane(-1), second.GetLane(-1).next);
+            Assert.Null(source.GetLane(2).next);
+        }
+    }
+}
