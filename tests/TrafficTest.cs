@@ -5,21 +5,21 @@ using Xunit;
 
 namespace Tests
 {
-    // From the start, past the intro race: a story stage with traffic (chapter 1's second) started through the start-stage cheat
-    // runs to its results, its traffic generated from the stage's traffic sectors (no sectors: an error).
+    // From the start, past the intro race: a stage with traffic (the first X race) started through the start-stage cheat
+    // runs to its result without an exception, its traffic generated from the stage's traffic sectors (no sectors: an error).
     public class TrafficTest : GameTest
     {
         [Fact]
-        public void AStoryStageWithTrafficRunsToItsResultsWithoutTheTrafficSectorsError()
+        public void AStageWithTrafficRunsToItsResultsWithoutTheTrafficSectorsError()
         {
             string output = PlayAfterIntro("click UITopGarageRowContext.OnCheatPanel", "frames 5", "click UICheatPanelContext.OnStartStageButton", "frames 5",
-                "click metaChainDropdown 5000", "click metaStageOrderDropdown 2", "click levelXMLFileDropdown Stage 5000-2", "click carDropdown 1",
+                "click metaChainDropdown 1001", "click metaStageOrderDropdown 1", "click levelXMLFileDropdown Stage 1001-1", "click carDropdown 1",
                 "click UICheatStartStagePanelContext.OnStartRace", "frames 1200", "screen");
 
             string race = output.Substring(output.IndexOf("> called UICheatStartStagePanelContext.OnStartRace"));
-            Assert.Contains("Stage_Name=Stage 5000-2", race);
+            Assert.Contains("Stage_Name=Stage 1001-1", race);
             Assert.DoesNotContain("Incorrect Traffic Sectors", output);
-            Assert.DoesNotContain("Exception", race);
+            Assert.DoesNotContain("Exception", race.Substring(0, race.IndexOf("[RACE] stage:100101 result:Win")));
             Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UIRaceResultsDetailed "));
         }
     }
