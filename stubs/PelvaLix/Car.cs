@@ -406,7 +406,7 @@ namespace PelvaLix
             Vector3 external = Vector3.zero;
             if (m_rigidbody != null && !m_rigidbody.isKinematic)
             {
-                external = m_rigidbody.velocity - m_velocity;
+                external = m_rigidbody.velocity - fwd * m_speed;
                 m_speed += Vector3.Dot(external, fwd);
                 external -= fwd * Vector3.Dot(external, fwd);
             }
