@@ -232,6 +232,7 @@ namespace Tests
                 if (obstacle != null) return;
                 obstacle = new GameObject("obstacle");
                 obstacle.AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 2f);
+                obstacle.AddComponent<SimpleFloatingObject>(); // it shifts with the world, as the scene's objects do
                 obstacle.transform.position = ctx.playerCar.baseCar.transform.position + ctx.playerCar.baseCar.transform.forward * 30f;
             });
             Assert.False(lost.isCompletionSuccessful);
