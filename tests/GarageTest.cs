@@ -61,7 +61,7 @@ namespace Tests
             Assert.Contains("Turbo_Level=1/5 ECU_Level=1/5", output);
             string[] screen = LastScreen(output);
             Assert.Contains(screen, l => l.EndsWith("/carInfoSetter/ratingText: 46"));
-            Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 2,000"));
+            Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 2,600"));
             Assert.Contains(screen, l => l.EndsWith("/currentGoldText: 4"));
         }
 
@@ -77,7 +77,7 @@ namespace Tests
             Assert.Contains("/UIModalBuyForCashContext/costText: 500", output);
             string[] screen = LastScreen(output);
             Assert.Contains(screen, l => l.EndsWith("/" + Blue + "/colorBuyPrice: 500"));
-            Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 4,500"));
+            Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 5,100"));
             Assert.DoesNotContain(screen, l => l.StartsWith("> screen UIModalBuyForCashContext "));
         }
     }
