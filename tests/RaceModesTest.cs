@@ -97,6 +97,22 @@ namespace Tests
         }
     }
 
+    // From the start: a story stage left from the in-game menu, back to the world map (the stage counted as left).
+    public class RaceExitTest : GameTest
+    {
+        [Fact]
+        public void ARaceIsLeftFromTheInGameMenuToTheWorldMap()
+        {
+            string output = PlayAfterIntro("frames 30", "click UIMapContext.OnCampaignButton", "frames 10", "click UI.SmallComponents.UIRacePoint.OnClick",
+                "frames 10", "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "click startRaceButton", "frames 300",
+                "click UIRaceWindowContext.OnClickPauseButton", "frames 30", "click UIInGameMenuWindowContext.OnClickExit", "frames 10", "screen");
+
+            Assert.Contains("[RACE] stage:500001 result:Left", output);
+            Assert.DoesNotContain("#finish_first", output);
+            Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UIMapContext "));
+        }
+    }
+
     [Collection("Launch")]
     public class RaceModesTest
     {

@@ -148,6 +148,7 @@ namespace Tests
             Assert.InRange(corners[2].y, border[2].y - 1.5f, border[2].y + 1.5f);
             Assert.InRange(corners[0].x, 419.5f, 420.5f);
             Assert.InRange(corners[0].y, -180.5f, -179.5f);
+            owner.Pop(); // the editor closes (it leaves the race controls' prefab editing mode, a static, for the next launch)
         }
     }
 }

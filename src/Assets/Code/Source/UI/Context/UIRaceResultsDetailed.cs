@@ -702,7 +702,8 @@ namespace UI.Context
         private void OpenNextWindow()
         {
             s_skipAnimationsOnActivate = false;
-            States.Change<WorldMapState>();
+            if (!Tutors.TutorialHelper.GetFSM().ProcessEndRace(owner, RaceSummary.current.isCompletionSuccessful))
+                States.Change<WorldMapState>();
         }
 
         public void OnSkipAnimations()
