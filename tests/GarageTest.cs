@@ -6,7 +6,8 @@ namespace Tests
     // The garage from the start: opened from the world map, the current car with its specs, the next car, buying.
     public class GarageTest : GameTest
     {
-        private static readonly string[] OpenGarage = { "frames 30", "click UIMapContext.OnGarageButton", "frames 30" };
+        // The garage opens on the car that the buy-car tutorial chose (the next one, for sale); the player's own car is the one before it.
+        private static readonly string[] OpenGarage = { "frames 30", "click UIMapContext.OnGarageButton", "frames 30", "click UISelectCarContext.SelectPrevCar", "frames 10" };
 
         [Fact]
         public void OpensWithTheCurrentCarAndItsSpecs()

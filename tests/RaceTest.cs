@@ -32,12 +32,12 @@ namespace Tests
         }
 
         // Auto acceleration drives the car through the nitro tip to the finish line: the race is won, its results show, and
-        // their "tap to continue" leads back to the world map.
+        // their "tap to continue" hands the race's end to the tutorial, whose buy-car step opens the garage on the car to buy.
         [Fact]
-        public void IntroRaceReachesItsFinishItsResultsAndTheWorldMap()
+        public void IntroRaceReachesItsFinishItsResultsAndTheBuyCarGarage()
         {
             string output = Play("frames 300", "click UIInputSchemeTutor.OnArrowsSteering", "frames 200", "click UITutorFadeContext.OnCloseFader",
-                "frames 300", "click UITutorFadeContext.OnCloseFader", "frames 900", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 1", "screen");
+                "frames 300", "click UITutorFadeContext.OnCloseFader", "frames 900", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 5", "screen");
 
             Assert.Contains("action=Stage_End ", output);
             Assert.Contains("Result=Win", output);
@@ -46,8 +46,9 @@ namespace Tests
             Assert.DoesNotContain("EXCEPTION", output);
             string results = output.Substring(output.IndexOf("> called UITutorFadeContext.OnCloseFader"));
             Assert.Contains("> screen UIRaceResultsDetailed KEEP ALIVE/States/RaceResult/", results);
-            string[] map = LastScreen(output);
-            Assert.Contains(map, l => l.StartsWith("> screen UIMapContext KEEP ALIVE/States/WorldMap/"));
+            string[] garage = LastScreen(output);
+            Assert.Contains(garage, l => l.StartsWith("> screen UISelectCarContext KEEP ALIVE/States/Garage/"));
+            Assert.Contains(garage, l => l.EndsWith("/carInfoSetter/carNameText: Coupe RS"));
         }
     }
 
