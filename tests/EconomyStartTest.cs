@@ -105,12 +105,12 @@ namespace Tests
             Assert.Contains("[Billing] com.racing.special_car_3: payment declined", output);
         }
 
-        // In the garage the seller offers a coins pack when an upgrade costs more coins than the player has (a second car and its paint bought).
+        // In the garage the seller offers a coins pack when an upgrade costs more coins than the player has (a second car, the one the garage opens on after the buy-car tutorial, and its paint bought).
         [Fact]
         public void SellerOffersCoinsWhenAnUpgradeCostsMore()
         {
             const string Seller = "> text KEEP ALIVE/States/Garage/Garage UI/UISellerContext/softCard/", Blue = "colorCardTemplate [#1A4CE6]";
-            string[] screen = LastScreen(PlayAfterIntro("frames 30", "click UIMapContext.OnGarageButton", "frames 30", "click UISelectCarContext.SelectNextCar",
+            string[] screen = LastScreen(PlayAfterIntro("frames 30", "click UIMapContext.OnGarageButton", "frames 30",
                 "click UIBottomGarageRowContext.OnBuyCarButton", "frames 5", "click UIDeliveryPanelContext.OnConfirmButton", "frames 10",
                 "click UIBottomGarageRowContext.OnCustomizationButton", "frames 10", "click UICarTunningPanelContext.OnButtonPaintClick", "frames 10",
                 "click ColorCardTemplate.OnClick " + Blue, "frames 5", "click ColorCardTemplate.OnSetupAndBuyClick " + Blue, "frames 10",
