@@ -186,7 +186,7 @@ namespace Example
 
         // The on-screen controls: a view per steering type (buttons, device tilt), each with its control scheme; its nitro button
         // is the NitroActivate that the intro's nitro tip points at.
-        internal static void InputViews(UIInputControl control)
+        public static void InputViews(UIInputControl control)
         {
             control.inputProfilesViews = new[] { PelvaLix.InputControl.Enums.SteeringType.Buttons, PelvaLix.InputControl.Enums.SteeringType.DeviceTilt }.Select(steering =>
             {

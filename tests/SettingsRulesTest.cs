@@ -55,9 +55,9 @@ namespace Tests
             StartCore();
             var controls = DependencyInjector.Resolve<SaveDataProxy>().Get<InputControlSaveData>();
             controls.SelectControlProfile(SteeringType.Buttons);
-            var throttle = new GameObject("throttle", typeof(RectTransform)).GetComponent<RectTransform>();
-            throttle.anchoredPosition = new Vector2(120f, 40f);
-            controls.SaveFlexControlState(FlexibleInputControlTag.Throttle, throttle, true);
+            var nitro = new GameObject("nitro", typeof(RectTransform)).GetComponent<RectTransform>();
+            nitro.anchoredPosition = new Vector2(120f, 40f);
+            controls.SaveFlexControlState(FlexibleInputControlTag.Nitro, nitro, true);
             controls.SetUsingCustomFlexControls(true);
             Application.Quit();
 
@@ -67,9 +67,16 @@ namespace Tests
             Assert.Equal(SteeringType.Buttons, controls.selectedInputControlType);
             Assert.True(controls.IsUsingCustomFlexControls());
             InputControlProfile profile = controls.GetSelectedProfile();
-            Assert.True(profile.HasFlexControlState(FlexibleInputControlTag.Throttle));
-            Assert.Equal(new Vector3(120f, 40f, 0f), profile.flexControlStates[FlexibleInputControlTag.Throttle].anchoredPosition);
-            Assert.False(controls.GetProfile(SteeringType.DeviceTilt).HasFlexControlState(FlexibleInputControlTag.Throttle));
+            Assert.True(profile.HasFlexControlState(FlexibleInputControlTag.Nitro));
+            Assert.Equal(new Vector3(120f, 40f, 0f), profile.flexControlStates[FlexibleInputControlTag.Nitro].anchoredPosition);
+            Assert.False(controls.GetProfile(SteeringType.DeviceTilt).HasFlexControlState(FlexibleInputControlTag.Nitro));
+
+            // the next race's controls, shown, take the buttons' view with the moved control
+            Example.Scenes.Add<UIInputControl>(new GameObject("Race", typeof(RectTransform)), Example.Scenes.InputViews);
+            UIInputControl.Show(true);
+            Assert.Equal("Buttons", UIInputControl.instance.currentView.name);
+            var scheme = UIInputControl.instance.currentView.GetComponent<OnScreenControlScheme>();
+            Assert.Equal(new Vector2(120f, 40f), ((RectTransform)scheme.nitro.transform).anchoredPosition);
         }
 
         [Fact]
@@ -107,8 +114,7 @@ namespace Tests
             {
                 data.position += offset / 10f;
                 area.OnDrag(data);
-                var c = new Vector3[4]; ((RectTransform)area.transform.parent).GetWorldCorners(c); var rt = (RectTransform)area.transform.parent;
-                }
+            }
             area.OnEndDrag(data);
         }
 
