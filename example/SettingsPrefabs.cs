@@ -3,12 +3,19 @@ using UnityEngine;
 namespace Example
 {
     // The flexible controls editor's prefab content: the race's on-screen controls it reads (the controls carry their flex
-    // tags), the workspace the size of the screen, and the editable control's template with its drag area and four corners.
+    // tags), the workspace the size of the screen, and the editable control's template with its drag area and four corners;
+    // the difficulty compensator cheat's editors.
     public static class SettingsPrefabs
     {
         public static void Register()
         {
             Prefabs.Screen<UISettingsMenuFlexControlsContext>(FlexControlsEditor);
+            // The difficulty compensator cheat: an editor for each stage type that the compensator keeps a coefficient for.
+            Prefabs.Screen<UICheatSetupDifficultyCompensatorContext>(cheat =>
+            {
+                foreach (DB.Meta.StageType type in new[] { DB.Meta.StageType.SoloRace, DB.Meta.StageType.Race, DB.Meta.StageType.Knockout, DB.Meta.StageType.Duel, DB.Meta.StageType.CleanRide, DB.Meta.StageType.Points })
+                    Scenes.Add<UI.SmallComponents.DifficultyCompensatorCoeffEditor>(cheat.gameObject, e => { e.stageType = type; e.name = type.ToString(); });
+            });
         }
 
         static void FlexControlsEditor(UISettingsMenuFlexControlsContext editor)

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using Ads;
 using DI;
@@ -17,6 +18,7 @@ namespace Tests
                 Example.Scenes.Add<FuelService>(keepAlive);
                 Example.Scenes.Add<BoostersManager>(keepAlive);
                 Example.Scenes.Add<Custom.ChapterManager>(keepAlive);
+                Example.Scenes.Add<DifficultyCompensatorProxy>(keepAlive);
                 Example.Scenes.Add<XRace>(keepAlive);
                 Example.Scenes.Add<RandomRace>(keepAlive);
                 Example.Scenes.Add<AdsManager>(keepAlive);
@@ -115,6 +117,27 @@ namespace Tests
             DependencyInjector.Resolve<NavigationHistoryManager>().GoBack();
             Engine.RunFrames(2);
             Assert.Same(worldMap, States.current);
+        }
+
+        // The top row's cheat button opens the cheat panel; its difficulty compensator editor applies a typed coefficient,
+        // saves it and closes.
+        [Fact]
+        public void TheCheatPanelsCompensatorEditorAppliesAndSavesATypedCoefficient()
+        {
+            WorldMapState map = StartWorldMap();
+            Example.SettingsPrefabs.Register();
+            map.contextOwner.Get<UITopGarageRowContext>().OnCheatPanel();
+            map.contextOwner.Get<UICheatPanelContext>().OnDifficultyCompensatorButton();
+            var cheat = map.contextOwner.Get<UICheatSetupDifficultyCompensatorContext>();
+            cheat.GetComponentsInChildren<UI.SmallComponents.DifficultyCompensatorCoeffEditor>().Single(e => e.stageType == DB.Meta.StageType.Duel).valueEditor.text = "-0.25";
+            cheat.OnApply();
+
+            Assert.Equal(-0.25f, DependencyInjector.Resolve<DifficultyCompensatorProxy>().compensator.GetCoeffValue(DB.Meta.StageType.Duel));
+            var saved = new DifficultyCompensator(DependencyInjector.Resolve<DB.BaseModel>());
+            DependencyInjector.Resolve<SaveData.SaveDataProxy>().Get<SaveData.DifficultyCompensatorSaveData>().LoadCoeffs(saved.coeffs);
+            Assert.Equal(-0.25f, saved.GetCoeffValue(DB.Meta.StageType.Duel));
+            Assert.False(cheat.isActive);
+            Assert.True(map.contextOwner.Get<UICheatPanelContext>().isActive);
         }
     }
 }

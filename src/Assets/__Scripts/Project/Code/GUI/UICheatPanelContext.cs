@@ -18,4 +18,14 @@ public class UICheatPanelContext : BaseContext
 	{
 		owner.Push<UICheatStartStagePanelContext>();
 	}
+
+	public void OnDifficultyCompensatorButton()
+	{
+		owner.Push<UICheatSetupDifficultyCompensatorContext>();
+	}
+
+	public void OnStoryHintsTesterButton()
+	{
+		owner.Push<UICheatStoryHintsTesterContext>();
+	}
 }
