@@ -4,12 +4,14 @@ namespace Example
 {
     // The flexible controls editor's prefab content: the race's on-screen controls it reads (the controls carry their flex
     // tags), the workspace the size of the screen, and the editable control's template with its drag area and four corners;
-    // the difficulty compensator cheat's editors.
+    // the settings menu's sync badge; the difficulty compensator cheat's editors.
     public static class SettingsPrefabs
     {
         public static void Register()
         {
             Prefabs.Screen<UISettingsMenuFlexControlsContext>(FlexControlsEditor);
+            // The settings menu's sync button carries the badge that asks for a Facebook sign-in or a sync conflict's choice.
+            Prefabs.Screen<UISettingsMenuContext>(menu => Scenes.Add<UI.SmallComponents.SyncStateNotifier>(menu.syncButton, n => { n.needFBLogin = true; n.needSync = true; }));
             // The difficulty compensator cheat: an editor for each stage type that the compensator keeps a coefficient for.
             Prefabs.Screen<UICheatSetupDifficultyCompensatorContext>(cheat =>
             {

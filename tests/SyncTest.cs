@@ -211,12 +211,16 @@ namespace Tests
         public void FacebookSignInJoinsTheAccount()
         {
             SyncManager sync = Launch();
+            // the settings menu's sync button's badge asks for the sign-in until it is done
+            GameObject badge = Example.Scenes.Add<UI.SmallComponents.SyncStateNotifier>(new GameObject("syncButton"), n => n.needFBLogin = true).notifier;
+            Assert.True(badge.activeSelf);
             var settings = Owner().Push<UISettingsMenuSyncContext>();
             Engine.Frame();
 
             settings.OnFacebookAuthClick();
             Until(() => sync.IsFBLogged());
             Engine.Frame();
+            Assert.False(badge.activeSelf);
 
             Assert.Contains(GameServer.Server.GetRequests(), r => r.ToString() == "POST /authenticate/facebook -> 200");
             Assert.Equal(SocialNetworkType.Facebook, DependencyInjector.Resolve<SocialManager>().loggedInWith);
