@@ -40,15 +40,25 @@ namespace Example
             CameraSwitch cameraSwitch = race.GetComponentInChildren<CameraSwitch>(true);
             PELVALIXRearCamera rear = Child<PELVALIXRearCamera>(cameraSwitch.transform, "RearCamera");
             Field(rear, "target", null);
-            Child<CinemachineVirtualCamera>(cameraSwitch.transform, "PelvaLixCamera").gameObject.AddComponent<PelvaLixCamera>();
+            // The virtual camera zooms out (and shakes) while the target car's nitro is on.
+            Child<CinemachineVirtualCamera>(cameraSwitch.transform, "PelvaLixCamera").gameObject.AddComponent<PelvaLixCamera>().gameObject.AddComponent<CameraNitroZoom>();
             Field(cameraSwitch, "m_raceCameras", new PelvaLix.BaseCamera[] { rear });
             Camera main = Child<Camera>(race.transform, "Main Camera");
             main.tag = "MainCamera";
             Field(race.GetComponentInChildren<CutsceneManager>(true), "m_cinemachineBrain", main.gameObject.AddComponent<CinemachineBrain>());
             main.gameObject.AddComponent<FloatingAnchor>();
+            main.gameObject.AddComponent<Rendering.CameraLayerCullDistances>();
 
-            Scenes.Add<Environment>(race, e => e.gameObject.AddComponent<Sky>());
-            Scenes.Add<Rendering.MainRender>(race);
+            // The sun (the environment's sun transform) carries its lens flare; the vignette draws over the main render's image.
+            Scenes.Add<Environment>(race, e =>
+            {
+                e.gameObject.AddComponent<Sky>();
+                GameObject sun = e.transform.Find("m_sunTransform").gameObject;
+                sun.AddComponent<ProFlares.SunProFlareRender>();
+                sun.AddComponent<Rendering.SunLensFlare>();
+            });
+            Scenes.Add<Rendering.MainRender>(race, r => r.gameObject.AddComponent<Rendering.Vignette>());
+            Scenes.Add<CameraMatrixManager>(race);
             // The cars carry a SimpleFloatingObject (their prefabs): they shift with the track.
             Scenes.Add<FloatingOrigin>(race, o => Field(o, "m_anchor", main.GetComponent<FloatingAnchor>()));
         }

@@ -260,5 +260,21 @@ namespace Tests
             Assert.True(won.isCompletionSuccessful);
             Continue();
         }
+
+        // While the nitro burns the race camera zooms out (its field of view widens up to the zoom's maximum, 2 degrees).
+        [Fact]
+        public void TheRaceCameraZoomsOutWhileTheNitroBurns()
+        {
+            float normal = 0f, widest = 0f;
+            Race(5000, 2, RaceType.Race, 5000, ctx =>
+            {
+                CarNitro nitro = ctx.playerCar.racerCar.nitro;
+                if (normal == 0f) normal = CameraSwitch.instance.cameraProxy.fieldOfView;
+                if (nitro.IsReadyToActivate()) nitro.activated = true;
+                widest = Mathf.Max(widest, CameraSwitch.instance.cameraProxy.fieldOfView);
+            });
+            Assert.InRange(widest - normal, 1f, 2f);
+            Continue();
+        }
     }
 }
