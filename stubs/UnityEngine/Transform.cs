@@ -91,6 +91,9 @@ namespace UnityEngine
             }
             bool isActive = gameObject.activeInHierarchy;
             if (wasActive != isActive) Engine.ActivationChanged(gameObject, isActive);
+            if (!Engine.IsAsset(gameObject))
+                foreach (MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>(true))
+                    if (mb.m_awoken && !mb.m_destroyed) Engine.CallMessage(mb, "OnTransformParentChanged", null);
         }
         private static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
