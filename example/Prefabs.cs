@@ -107,6 +107,7 @@ namespace Example
                     + "\"m_maxUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque * 1.6f + ",\"rpmAtMaxTorque\":5500,\"revLimiter\":8500}}}}}",
                     p.gameObject.AddComponent<CarUpgradeInfo>());
                 p.gameObject.AddComponent<CarCollideEffects>();
+                CarEffectPrefabs.PlayerCar(p.gameObject);
             });
         }
     }

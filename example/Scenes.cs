@@ -48,6 +48,7 @@ namespace Example
             RenderPrefabs.Register();
             RacePrefabs.Register();
             TrafficPrefabs.Register();
+            CarEffectPrefabs.Register();
         }
 
         // The first scene of the build: the CDN managers refresh the content, then "Start" loads.
@@ -112,6 +113,7 @@ namespace Example
             Add<TutorialHelper>(keepAlive);
 
             RenderPrefabs.Start(keepAlive);
+            CarEffectPrefabs.Start(keepAlive);
 
             Add<LoadingScreen>(keepAlive);
             new GameObject("RootCanvas", typeof(RectTransform), typeof(Canvas), typeof(RootCanvas)).transform.SetParent(keepAlive.transform, false);
@@ -219,6 +221,7 @@ namespace Example
             var car = new GameObject(name);
             BaseCar baseCar = car.AddComponent<BaseCar>();
             car.AddComponent<SimpleFloatingObject>();
+            CarEffectPrefabs.Car(car);
             CarUpgradeInfo upgrades = car.AddComponent<CarUpgradeInfo>();
             CarUpgradeInfo.UpgradeDesc max = new CarUpgradeInfo.UpgradeDesc { baseDesc = baseCar.GetBaseDesc() };
             max.baseDesc.pelvaLixDesc.engine.maxTorque *= 1.5f;
