@@ -155,7 +155,8 @@ public class BaseCar : MonoBehaviour
     public float width { get { return bounds.size.x; } }
     public float widthHalf { get { return bounds.size.x * 0.5f; } }
 
-    public void GetWheelBase(WheelIndex index, out float width, out float z, out float radius)
+    // The wheel's track width, radius and z along the car (BlobShadowSetup centres the shadow between the front and rear z).
+    public void GetWheelBase(WheelIndex index, out float width, out float radius, out float z)
     {
         pelvaLix.GetWheelBase(index, out width, out z, out radius);
     }

@@ -43,8 +43,8 @@ public class BlobShadowSetup : MonoBehaviour
     {
         var bounds = car.bounds;
         float frontWheelBaseWidth, frontWheelBaseZ, frontWheelBaseRadius, rearWheelBaseRadius;
-        car.GetWheelBase(PelvaLix.WheelIndex.FrontLeft, out frontWheelBaseWidth, out frontWheelBaseRadius, out frontWheelBaseZ);
-        car.GetWheelBase(PelvaLix.WheelIndex.RearLeft, out frontWheelBaseWidth, out rearWheelBaseRadius, out frontWheelBaseZ);
+        car.GetWheelBase(PelvaLix.WheelIndex.FrontLeft, out frontWheelBaseWidth, out frontWheelBaseZ, out frontWheelBaseRadius);
+        car.GetWheelBase(PelvaLix.WheelIndex.RearLeft, out frontWheelBaseWidth, out frontWheelBaseZ, out rearWheelBaseRadius);
         transform.localPosition = new Vector3(0, bounds.min.y, (frontWheelBaseRadius + rearWheelBaseRadius) * 0.5f);
 
         Projector projector = GetComponent<Projector>();
