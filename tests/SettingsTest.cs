@@ -21,20 +21,11 @@ namespace Tests
         }
 
         [Fact]
-        public void CheatButtonOpensTheCheatPanelAndItsStoryHintTesterPlaysTheChosenHint()
+        public void CheatButtonOpensTheCheatPanel()
         {
-            string output = PlayAfterIntro("frames 5", "click UITopGarageRowContext.OnCheatPanel", "frames 5", "screen",
-                "click UICheatPanelContext.OnStoryHintsTesterButton", "frames 5", "click hintsDropdown garage_first_enter",
-                "click UICheatStoryHintsTesterContext.OnTestStoryHint", "frames 60", "screen");
+            string output = PlayAfterIntro("frames 5", "click UITopGarageRowContext.OnCheatPanel", "frames 5", "screen");
 
-            string[] lines = output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
-            int tester = System.Array.IndexOf(lines, "> called UICheatPanelContext.OnStoryHintsTesterButton");
-            Assert.Contains(lines.Take(tester), l => l.StartsWith("> screen UICheatPanelContext "));
-            // the hint's own place (the garage) with its first line
-            string[] last = LastScreen(output);
-            Assert.DoesNotContain(last, l => l.StartsWith("> screen UICheat"));
-            Assert.Contains(last, l => l.StartsWith("> screen UISelectCarContext "));
-            Assert.Contains(last, l => l.EndsWith("/messageText: #story_garage_intro_1"));
+            Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UICheatPanelContext "));
         }
 
         [Fact]

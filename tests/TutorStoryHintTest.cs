@@ -38,5 +38,26 @@ namespace Tests
             SelectStage(5000, 1);
             Assert.True(HintQueued("first_stage_selected"));
         }
+
+        // The cheat panel's story hint tester queues the chosen hint, whatever its open condition.
+        [Fact]
+        public void TheCheatPanelsHintTesterQueuesTheChosenHint()
+        {
+            StartCore(keepAlive =>
+            {
+                Example.Scenes.Add<GameNotifyManager>(keepAlive);
+                Example.Scenes.Add<GameStoryManager>(keepAlive);
+                Example.Scenes.Add<NavigationHistoryManager>(keepAlive);
+            });
+            var owner = new UnityEngine.GameObject("UI", typeof(UnityEngine.RectTransform)).AddComponent<ContextOwner>();
+            owner.Push<UICheatPanelContext>().OnStoryHintsTesterButton();
+            var tester = owner.Get<UICheatStoryHintsTesterContext>();
+            tester.hintsDropdown.value = tester.hintsDropdown.options.FindIndex(o => o.text == "first_stage_selected");
+            tester.OnTestStoryHint();
+            Assert.False(HintQueued("first_stage_selected"));
+
+            UnityEngine.Engine.Frame();
+            Assert.True(HintQueued("first_stage_selected"));
+        }
     }
 }
