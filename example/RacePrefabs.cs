@@ -9,6 +9,13 @@ namespace Example
         {
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIRaceWindowContext),
                 () => new GameObject(nameof(UIRaceWindowContext), typeof(RectTransform), typeof(UIRaceWindowContext)));
+            // A violator's health bar (PoliceModeSettings.carHealthBar): its marker, with the bar's fill, moves to the UI root.
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + CarUtils.CarHealthBarName, () =>
+            {
+                var bar = new GameObject(CarUtils.CarHealthBarName).AddComponent<CarHealthBar>();
+                bar.fillImage.transform.SetParent(bar.markerParent, false);
+                return bar.gameObject;
+            });
             // The reward screen (level up, chapter, story rewards) animates itself; its cards lay out in a UI container.
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIRewardContext), () =>
             {

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Resources, ScriptableObject and TextAsset. Resources.Load reads the Resources/ folder
-// beside the program: text files as TextAssets, a ScriptableObject asset as its JSON; any other asset that has no file is blank.
+// beside the program: text files as TextAssets, a ScriptableObject asset as its JSON (its references to other assets as their
+// paths); any other asset that has no file is blank.
 using System;
 using System.IO;
 using System.Linq;
@@ -59,7 +60,7 @@ namespace UnityEngine
             {
                 var so = (ScriptableObject)Engine.BlankAsset(systemTypeInstance, name);
                 string json = FindFile(path, new[] { ".json", ".asset" });
-                if (json != null) JsonUtility.FromJsonOverwrite(File.ReadAllText(json), so);
+                if (json != null) LoadReferences(File.ReadAllText(json), so);
                 return so;
             }
             if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
@@ -73,6 +74,15 @@ namespace UnityEngine
             if (prefab != null) return systemTypeInstance == typeof(GameObject) ? prefab : prefab.GetComponent(systemTypeInstance);
             if (systemTypeInstance.IsAbstract) return null;
             return Engine.BlankAsset(systemTypeInstance, name);
+        }
+        // An asset's JSON; a field that references another asset (a prefab, a clip) holds that asset's Resources path.
+        private static void LoadReferences(string json, ScriptableObject so)
+        {
+            JsonUtility.FromJsonOverwrite(json, so);
+            var fields = System.Text.Json.Nodes.JsonNode.Parse(json) as System.Text.Json.Nodes.JsonObject;
+            foreach (var f in so.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+                if (typeof(Object).IsAssignableFrom(f.FieldType) && fields[f.Name] is System.Text.Json.Nodes.JsonValue v && v.TryGetValue(out string path))
+                    f.SetValue(so, Load(path, f.FieldType));
         }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
         public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
