@@ -94,15 +94,24 @@ namespace Example
             return go.AddComponent<T>();
         }
 
+        // Points a car component's m_car at the car itself, in place of the blank car that the field got (a second body in the car).
+        static void Own(Component component, Component car)
+        {
+            System.Reflection.FieldInfo field = component.GetType().GetField("m_car", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Object.DestroyImmediate(((Component)field.GetValue(component)).gameObject);
+            field.SetValue(component, car);
+        }
+
         static void Car(string prefabName, float torque)
         {
             Prefab<BaseCar>(CarFactory.PlayerCarsFolder + prefabName, p =>
             {
+                p.gameObject.tag = "Player"; // what the cars it rams (CarHealth) know it by
                 p.gameObject.AddComponent<CustomizeCar>();
                 p.gameObject.AddComponent<SimpleFloatingObject>();
                 p.gameObject.AddComponent<CarCameraSwitchHandler>();
-                typeof(PlayerCarControl).GetField("m_car", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .SetValue(p.gameObject.AddComponent<PlayerCarControl>(), p.gameObject.AddComponent<PlayerCar>());
+                Own(p.gameObject.AddComponent<PlayerCarControl>(), p.gameObject.AddComponent<PlayerCar>());
+                Own(p.gameObject.AddComponent<DriftController>(), p.GetComponent<RacerCar>());
                 JsonUtility.FromJsonOverwrite("{\"m_minUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque + ",\"rpmAtMaxTorque\":4500,\"revLimiter\":7000}}}},"
                     + "\"m_maxUpgrade\":{\"baseDesc\":{\"pelvaLixDesc\":{\"engine\":{\"maxTorque\":" + torque * 1.6f + ",\"rpmAtMaxTorque\":5500,\"revLimiter\":8500}}}}}",
                     p.gameObject.AddComponent<CarUpgradeInfo>());
