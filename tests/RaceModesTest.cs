@@ -223,6 +223,45 @@ namespace Tests
             }
         }
 
+        // A police chase is won only when every violator is detained: left alone, the violator reaches the finish and the chase
+        // is lost; stopped in the player's way and rammed again and again, it loses health by the rams (CarHealth) and is
+        // detained, damaged, when it runs out.
+        [Fact]
+        public void PoliceChaseIsWonOnlyWhenTheViolatorIsRammedUntilDetained()
+        {
+            RaceSummary lost = Race(5000, 6, RaceType.Race, 5000);
+            Assert.False(lost.isCompletionSuccessful);
+            Assert.Equal(-1, lost.finishRank);
+            Continue();
+
+            var detained = new System.Collections.Generic.List<ViolatorCarDroppedOutEvent>();
+            GlobalEventSystem.GlobalEventSystem<ViolatorCarDroppedOutEvent>.EventHappened += detained.Add;
+            try
+            {
+                var healths = new System.Collections.Generic.List<int>();
+                RaceSummary won = Race(5000, 6, RaceType.Race, 5000, ctx => ctx.carsManager.ForRivalCars(rival =>
+                {
+                    CarHealth health = rival.GetComponent<CarHealth>();
+                    if (health == null) return;
+                    if (healths.Count == 0 || healths[healths.Count - 1] != health.health) healths.Add(health.health);
+                    rival.baseCar.BrakeAndTurnOffControl();
+                    Transform player = ctx.playerCar.baseCar.transform;
+                    if (Vector3.Dot(rival.baseCar.transform.position - player.position, player.forward) < -6f)
+                        rival.baseCar.transform.position = player.position + player.forward * 10f;
+                }));
+                Assert.True(won.isCompletionSuccessful);
+                Assert.Equal(1, won.finishRank);
+                Assert.Equal(Races.CarDroppedOutType.Damaged, Assert.Single(detained).carDroppedOutType);
+                Assert.Equal(100, healths[0]); // the stage's violator health; each ram took some of it
+                Assert.True(healths.Count > 2 && healths.Zip(healths.Skip(1), (a, b) => b < a).All(x => x), string.Join(",", healths));
+                Continue();
+            }
+            finally
+            {
+                GlobalEventSystem.GlobalEventSystem<ViolatorCarDroppedOutEvent>.EventHappened -= detained.Add;
+            }
+        }
+
         // A solo race is won by finishing within its time limit (the stage's gold time); when the time runs out the race ends lost.
         [Fact]
         public void SoloRaceIsLostWhenItsTimeRunsOut()
