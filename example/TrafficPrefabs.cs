@@ -11,12 +11,13 @@ namespace Example
         static readonly (string name, float length, float speedKPH)[] s_cars =
         {
             ("traffic_small", 4.2f, 70f), ("traffic_fast", 4.6f, 100f), ("traffic_van", 5.5f, 60f), ("traffic_truck", 9f, 50f),
+            ("traffic_police", 4.8f, 0f),
         };
 
         public static void Register()
         {
             foreach (var car in s_cars)
-                Engine.RegisterPrefab(Folder + car.name, () => BuildCar(car.name, car.length));
+                Engine.RegisterPrefab(Folder + car.name, () => car.speedKPH > 0f ? BuildCar(car.name, car.length) : BuildCop(car.name, car.length));
         }
 
         // Called while the Race scene is built (inactive): CarsManager's TrafficData is set before its Awake runs.
@@ -29,6 +30,7 @@ namespace Example
             data.fastCars = new[] { Car(1, Color.red, Color.black) };
             data.lightTrucks = new[] { Car(2, Color.white) };
             data.heavyTrucks = new[] { Car(3) };
+            data.policeCars = new[] { Car(4) }; // no speed of its own: TrafficData's police speed range
             carsManager.GetType().GetField("m_trafficData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(carsManager, data);
         }
 
@@ -51,6 +53,19 @@ namespace Example
             var desc = new BaseCar.BaseDesc();
             field.SetValue(baseCar, desc);
             desc.pelvaLixDesc.weight.bounds = new Bounds(new Vector3(0f, 0.8f, 0f), new Vector3(1.9f, 1.6f, length));
+            return car;
+        }
+
+        // A police car: a traffic car that races (CopCar brings RacerCar) and chases, its siren (sound from CarResourceProvider)
+        // and the siren's lights (an animator that CopSirenLights triggers) on its roof.
+        static GameObject BuildCop(string name, float length)
+        {
+            GameObject car = BuildCar(name, length);
+            car.AddComponent<CopCar>();
+            car.AddComponent<CopSirenControl>();
+            var lights = new GameObject("sirenLights", typeof(Animator), typeof(CopSirenLights));
+            lights.transform.SetParent(car.transform, false);
+            lights.transform.localPosition = new Vector3(0f, 1.6f, 0f);
             return car;
         }
     }

@@ -6,7 +6,8 @@ using Xunit;
 namespace Tests
 {
     // From the start, past the intro race: a stage with traffic (the first X race) started through the start-stage cheat
-    // runs to its result without an exception, its traffic generated from the stage's traffic sectors (no sectors: an error).
+    // runs to its result without an exception, its traffic generated from the stage's traffic sectors (no sectors: an error),
+    // with a police car from the stage's police spawn point.
     public class TrafficTest : GameTest
     {
         [Fact]
@@ -14,10 +15,14 @@ namespace Tests
         {
             string output = PlayAfterIntro("click UITopGarageRowContext.OnCheatPanel", "frames 5", "click UICheatPanelContext.OnStartStageButton", "frames 5",
                 "click metaChainDropdown 1001", "click metaStageOrderDropdown 1", "click levelXMLFileDropdown Stage 1001-1", "click carDropdown 1",
-                "click UICheatStartStagePanelContext.OnStartRace", "frames 1200", "screen");
+                "click UICheatStartStagePanelContext.OnStartRace", "frames 700", "screen", "click UITutorMonologuePanelContext.OnTap", "frames 900", "screen");
 
             string race = output.Substring(output.IndexOf("> called UICheatStartStagePanelContext.OnStartRace"));
             Assert.Contains("Stage_Name=Stage 1001-1", race);
+            // the stage's police car spawns ahead and pursues the player: its radar shows, and the first meeting's tutorial pauses the race
+            string[] pursued = race.Split('\n').Select(l => l.TrimEnd('\r')).SkipWhile(l => !l.StartsWith("> scene ")).TakeWhile(l => l.StartsWith("> ")).ToArray();
+            Assert.Contains(pursued, l => l.Contains("/UIRaceWindowContext/policeRadarPrefab(Clone)/"));
+            Assert.Contains(pursued, l => l.EndsWith("/messageText: #tut_Meet_police"));
             Assert.DoesNotContain("Incorrect Traffic Sectors", output);
             Assert.DoesNotContain("Exception", race.Substring(0, race.IndexOf("[RACE] stage:100101 result:Win")));
             Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UIRaceResultsDetailed "));
