@@ -7,8 +7,13 @@ namespace Example
     {
         public static void Register()
         {
-            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIRaceWindowContext),
-                () => new GameObject(nameof(UIRaceWindowContext), typeof(RectTransform), typeof(UIRaceWindowContext)));
+            // The race window; the police mode's violator bars (the panel leaves itself out of the other modes).
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIRaceWindowContext), () =>
+            {
+                var window = new GameObject(nameof(UIRaceWindowContext), typeof(RectTransform), typeof(UIRaceWindowContext));
+                Scenes.Add<RivalStateBarsPanel>(window);
+                return window;
+            });
             // A violator's health bar (PoliceModeSettings.carHealthBar): its marker, with the bar's fill, moves to the UI root.
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + CarUtils.CarHealthBarName, () =>
             {
