@@ -72,7 +72,8 @@ namespace Example
             Add<DB.BaseModel>(keepAlive);
             Add<Statistics>(keepAlive);
             Add<UserSettings>(keepAlive);
-            Add<MusicPlayer>(keepAlive);
+            // The music's playlists: the menus' (SoundManager's default, "Garage") and the race's, a blank two-minute track each.
+            Add<MusicPlayer>(keepAlive, p => Field(p, "m_playlists", new[] { "Garage", "Race" }.Select(n => new MusicPlayer.Playlist { name = n, clips = new[] { AudioClip.Create(n.ToLower() + "_theme", 44100 * 120, 2, 44100, false) } }).ToArray()));
             Add<SoundManager>(keepAlive);
             Add<SoundFxManager>(keepAlive);
             Add<GameManager>(keepAlive);

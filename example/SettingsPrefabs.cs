@@ -4,7 +4,7 @@ namespace Example
 {
     // The flexible controls editor's prefab content: the race's on-screen controls it reads (the controls carry their flex
     // tags), the workspace the size of the screen, and the editable control's template with its drag area and four corners;
-    // the settings menu's sync badge; the difficulty compensator cheat's editors.
+    // the settings menu's sync badge and the sync page's Facebook name panel; the difficulty compensator cheat's editors.
     public static class SettingsPrefabs
     {
         public static void Register()
@@ -12,6 +12,13 @@ namespace Example
             Prefabs.Screen<UISettingsMenuFlexControlsContext>(FlexControlsEditor);
             // The settings menu's sync button carries the badge that asks for a Facebook sign-in or a sync conflict's choice.
             Prefabs.Screen<UISettingsMenuContext>(menu => Scenes.Add<UI.SmallComponents.SyncStateNotifier>(menu.syncButton, n => { n.needFBLogin = true; n.needSync = true; }));
+            // The sync page's Facebook name sits in its own panel (the page hides the panel until Facebook is signed in).
+            Prefabs.Screen<UISettingsMenuSyncContext>(sync =>
+            {
+                var panel = new GameObject("fbPanel", typeof(RectTransform));
+                panel.transform.SetParent(sync.transform, false);
+                sync.fbName.transform.SetParent(panel.transform, false);
+            });
             // The difficulty compensator cheat: an editor for each stage type that the compensator keeps a coefficient for.
             Prefabs.Screen<UICheatSetupDifficultyCompensatorContext>(cheat =>
             {

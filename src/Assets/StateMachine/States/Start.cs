@@ -15,6 +15,7 @@ public class StartState : BaseState
 	{
 		base.OnEnter();
         GlobalInitialization();
+        DependencyInjector.Resolve<SoundManager>().ResetPlaylists();
         StartCoroutine(GoToWorldMap());
 	}
 

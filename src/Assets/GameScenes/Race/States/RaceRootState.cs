@@ -66,6 +66,7 @@ public sealed class RaceRootState : BaseGameState
 		if (RaceContextData.IsLastRaceSpecial())
 			stageStat.AddSpecialOneTry(RaceContextData.lastRaceType);
 
+        DependencyInjector.Resolve<SoundManager>().SetMusicPlaylist("Race", true);
         GlobalEventSystem<BeforeRaceStartedEvent>.Raise(default);
         StartCoroutine(GoRaceStartState());
 	}
@@ -86,6 +87,7 @@ public sealed class RaceRootState : BaseGameState
 		TrackRender.DestroyInstance();
 		RealtimeReflections.DeleteInstance();
 		GlobalEventSystem<AfterRaceFinishedEvent>.Raise();
+		DependencyInjector.Resolve<SoundManager>().SetMusicPlaylist("Garage", true);
 		RaceGameCtx.Destroy();
 		m_ctx = null;
 	}

@@ -483,6 +483,7 @@ public class UserSettings : MonoBehaviour
     {
         m_instance = this;
         SceneManager.sceneLoaded += OnLevelLoaded;
+        Apply();
 
         LocDB.Instance().OnLanguageChanged += OnLanguageChanged;
     }

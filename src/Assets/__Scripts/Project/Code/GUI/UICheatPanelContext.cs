@@ -14,6 +14,19 @@ public class UICheatPanelContext : BaseContext
 	public GameObject[] vipGroup;
 	public GameObject[] specialRacesGroup;
 
+	public override void OnActivate()
+	{
+		base.OnActivate();
+		ignoreStageLock.isOn = UserSettings.ignoreStageLock;
+		ignoreStageLock.onValueChanged.AddListener(value => { UserSettings.ignoreStageLock = value; });
+	}
+
+	public override void OnDeactivate()
+	{
+		ignoreStageLock.onValueChanged.RemoveAllListeners();
+		base.OnDeactivate();
+	}
+
 	public void OnStartStageButton()
 	{
 		owner.Push<UICheatStartStagePanelContext>();
