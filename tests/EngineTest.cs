@@ -8,6 +8,19 @@ using Xunit;
 
 namespace Tests
 {
+    // The server stand-in that a test starts in this process keeps its users in a file of this run's own.
+    internal static class TestRun
+    {
+        private static readonly string s_serverDataPath = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Initialize()
+        {
+            System.Environment.SetEnvironmentVariable(GameServer.Server.DATA_PATH_VARIABLE, Path.Combine(s_serverDataPath, "users.json"));
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => { if (Directory.Exists(s_serverDataPath)) Directory.Delete(s_serverDataPath, true); };
+        }
+    }
+
     // Each test starts from an empty engine, with its own PlayerPrefs folder.
     public abstract class EngineTest : IDisposable
     {

@@ -9,7 +9,9 @@ namespace Tests
     // the user's input lines; returns what it printed (the log and the `screen` output).
     public abstract class GameTest : IDisposable
     {
-        private readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
+        private string m_dataPath = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
+        // the server stand-in's users, kept across this test's launches only
+        private readonly string m_serverDataPath = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
 
         protected string Play(params string[] input)
         {
@@ -22,6 +24,7 @@ namespace Tests
                 UseShellExecute = false,
             };
             info.Environment["UNITY_PERSISTENT_DATA_PATH"] = m_dataPath;
+            info.Environment[GameServer.Server.DATA_PATH_VARIABLE] = Path.Combine(m_serverDataPath, "users.json");
             using (Process process = Process.Start(info))
             {
                 var error = process.StandardError.ReadToEndAsync();
@@ -57,9 +60,17 @@ namespace Tests
             return lines.Skip(start).TakeWhile(l => l.StartsWith("> ")).Select(l => l.TrimEnd('\r')).ToArray();
         }
 
+        // The next launch is another device's: a new player's folder, the same server (and the same local accounts).
+        protected void NewDevice()
+        {
+            if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+            m_dataPath = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
+        }
+
         public void Dispose()
         {
             if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+            if (Directory.Exists(m_serverDataPath)) Directory.Delete(m_serverDataPath, true);
         }
     }
 }

@@ -303,6 +303,27 @@ namespace Tests
             Continue();
         }
 
+        // Music plays: the menus' playlist on the world map, the race's in a race, the menus' again once the race is left.
+        [Fact]
+        public void MusicPlaysOnTheWorldMapAndInARace()
+        {
+            AudioSource music = UnityEngine.Object.FindObjectOfType<MusicPlayer>().GetComponent<AudioSource>();
+            Assert.True(States.IsCurrent<WorldMapState>() && music.isPlaying);
+            Assert.Equal("garage_theme", music.clip.name);
+
+            CarSelection.raceSelectedCarId = DependencyInjector.Resolve<SaveDataProxy>().Get<CarSelectionSaveData>().lastCarSelectedId;
+            RaceContextData.RememberRace(DependencyInjector.Resolve<BaseModel>().Get<StageMetaMivatro>(s => s.raceChainId == 5000 && s.order == 2), 5000, RaceType.Race);
+            States.State<LoadRaceState>().LoadRace();
+            for (int i = 0; i < 600 && !States.IsCurrent<RacePlayState>(); i++) Engine.Frame();
+            Engine.RunFrames(30);
+            Assert.True(States.IsCurrent<RacePlayState>() && music.isPlaying);
+            Assert.Equal("race_theme", music.clip.name);
+
+            GameLaunch.Input("click UIRaceWindowContext.OnClickPauseButton", "frames 30", "click UIInGameMenuWindowContext.OnClickExit", "frames 100");
+            Assert.True(States.IsCurrent<WorldMapState>() && music.isPlaying);
+            Assert.Equal("garage_theme", music.clip.name);
+        }
+
         // While the nitro burns the race camera zooms out (its field of view widens up to the zoom's maximum, 2 degrees).
         [Fact]
         public void TheRaceCameraZoomsOutWhileTheNitroBurns()

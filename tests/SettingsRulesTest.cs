@@ -33,7 +33,7 @@ namespace Tests
         }
 
         [Fact]
-        public void VolumesAndSpeedUnitHoldAfterARestart()
+        public void VolumesAndSpeedUnitHoldAfterARestartAndTheVolumesApplyAtLaunch()
         {
             StartCore(StartSettings);
             UserSettings.musicVolume = 0.25f;
@@ -47,6 +47,14 @@ namespace Tests
             Assert.Equal(0.25f, UserSettings.musicVolume);
             Assert.Equal(0.1f, UserSettings.soundFXVolume);
             Assert.Equal(chosen, UserSettings.speedUnit);
+            // applied at launch: the music's and the sounds' mixer levels
+            Engine.RunFrames(3);
+            var mixer = (UnityEngine.Audio.AudioMixer)typeof(SoundManager).GetField("m_audioMixer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UnityEngine.Object.FindObjectOfType<SoundManager>());
+            float music, sounds;
+            Assert.True(mixer.GetFloat("Music Volume", out music));
+            Assert.True(mixer.GetFloat("Sound Volume", out sounds));
+            Assert.Equal(20f * Mathf.Log10(0.25f), music, 3);
+            Assert.Equal(-20f, sounds, 3);
         }
 
         [Fact]

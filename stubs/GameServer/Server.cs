@@ -1,4 +1,4 @@
-// Stand-in for the game's backend (config discovery, authentication, user state, purchase verification and the CDN): a small HTTP server on 127.0.0.1 that keeps its users in memory.
+// Stand-in for the game's backend (config discovery, authentication, user state, purchase verification and the CDN): a small HTTP server on 127.0.0.1 that keeps its users in a file across launches ($GAME_SERVER_DATA_PATH).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,12 +22,14 @@ namespace GameServer
     {
         public const string CDN_META_FILE = "meta.json";
         public const string REFUSED_PURCHASE_RESULT = "BAD";
+        public const string DATA_PATH_VARIABLE = "GAME_SERVER_DATA_PATH";
 
         private static readonly object s_lock = new object();
         private static HttpListener s_listener;
         private static Thread s_thread;
         private static string s_baseUrl;
         private static string s_contentRoot;
+        private static string s_dataPath;
 
         private static readonly Dictionary<string, User> s_users = new Dictionary<string, User>();
         private static readonly Dictionary<string, string> s_identities = new Dictionary<string, string>();
@@ -35,6 +37,7 @@ namespace GameServer
         private static readonly List<Request> s_requests = new List<Request>();
         private static int s_nextUserId = 1;
         private static readonly JsonSerializerOptions s_jsonOptions = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+        private static readonly JsonSerializerOptions s_fileOptions = new JsonSerializerOptions { IncludeFields = true, Encoder = s_jsonOptions.Encoder };
 
         public static int desiredAutoSynchronizationPeriodInSec = 60;
 
@@ -57,7 +60,16 @@ namespace GameServer
             public string userState;
             public string countryCode;
             public string conflictingUserId;
-            public readonly List<string> identities = new List<string>();
+            public List<string> identities = new List<string>();
+        }
+
+        // What the server keeps across launches.
+        private class Store
+        {
+            public Dictionary<string, User> users;
+            public Dictionary<string, string> identities;
+            public Dictionary<string, string> tokens;
+            public int nextUserId;
         }
 
         public static string baseUrl
@@ -74,6 +86,19 @@ namespace GameServer
         public static string contentRoot
         {
             get { lock (s_lock) { return s_contentRoot; } }
+        }
+
+        /// <summary>File the users, their accounts and sign-in tokens are kept in: $GAME_SERVER_DATA_PATH, else GameServer/users.json under the user's local application data folder.</summary>
+        public static string dataPath
+        {
+            get
+            {
+                lock (s_lock)
+                {
+                    return s_dataPath ?? (s_dataPath = Environment.GetEnvironmentVariable(DATA_PATH_VARIABLE)
+                        ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "GameServer", "users.json"));
+                }
+            }
         }
 
         /// <summary>Starts the server on a free port of 127.0.0.1 (once; a second call returns the same URL) and returns its base URL, e.g. "http://127.0.0.1:41234".</summary>
@@ -105,9 +130,10 @@ namespace GameServer
                     }
                     s_listener = listener;
                     s_baseUrl = "http://127.0.0.1:" + port;
+                    Load();
                     s_thread = new Thread(() => Listen(listener)) { IsBackground = true, Name = "GameServer" };
                     s_thread.Start();
-                    Log("started at " + s_baseUrl + ", content from " + s_contentRoot);
+                    Log("started at " + s_baseUrl + ", content from " + s_contentRoot + ", users in " + dataPath);
                     return s_baseUrl;
                 }
                 throw new InvalidOperationException("GameServer: no free port on 127.0.0.1", last);
@@ -147,7 +173,43 @@ namespace GameServer
                 s_tokens.Clear();
                 s_requests.Clear();
                 s_nextUserId = 1;
+                Save();
             }
+        }
+
+        private static void Load()
+        {
+            s_users.Clear();
+            s_identities.Clear();
+            s_tokens.Clear();
+            s_nextUserId = 1;
+            if (!File.Exists(dataPath))
+            {
+                return;
+            }
+            Store store = JsonSerializer.Deserialize<Store>(File.ReadAllText(dataPath), s_fileOptions);
+            foreach (KeyValuePair<string, User> pair in store.users)
+            {
+                s_users[pair.Key] = pair.Value;
+            }
+            foreach (KeyValuePair<string, string> pair in store.identities)
+            {
+                s_identities[pair.Key] = pair.Value;
+            }
+            foreach (KeyValuePair<string, string> pair in store.tokens)
+            {
+                s_tokens[pair.Key] = pair.Value;
+            }
+            s_nextUserId = store.nextUserId;
+        }
+
+        // Written whole after each change (under s_lock), through a temporary file.
+        private static void Save()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dataPath)));
+            string temp = dataPath + ".tmp";
+            File.WriteAllText(temp, JsonSerializer.Serialize(new Store { users = s_users, identities = s_identities, tokens = s_tokens, nextUserId = s_nextUserId }, s_fileOptions));
+            File.Move(temp, dataPath, true);
         }
 
         public static List<Request> GetRequests()
@@ -180,6 +242,7 @@ namespace GameServer
             {
                 User user = FindOrCreateUser(Identity(network, socialId), null);
                 user.userState = userState;
+                Save();
                 return user.id;
             }
         }
@@ -453,6 +516,7 @@ namespace GameServer
 
                 string token = Guid.NewGuid().ToString("N");
                 s_tokens[token] = user.id;
+                Save();
 
                 return Reply("ServerAuthenticationResponse", new Dictionary<string, object>
                 {
@@ -541,6 +605,7 @@ namespace GameServer
                     s_users.Remove(other.id);
                 }
                 user.conflictingUserId = null;
+                Save();
 
                 return Reply("ServerSaveDataPostResponse", new Dictionary<string, object>());
             }
