@@ -12,7 +12,15 @@ namespace Example
             Screen<UIBottomGarageRowContext>(row =>
             {
                 Cost(row.deliveryButton.costPanel);
-                Child<Button>(row.controlsPanel.transform, "btnCarTiles").onClick.AddListener(row.OnCarTilesButton);
+                UnityEditor.Events.UnityEventTools.AddPersistentListener(Child<Button>(row.controlsPanel.transform, "btnCarTiles").onClick, row.OnCarTilesButton);
+            });
+            // The car tiles slide in by the screen's width (UI throughout); their template is a tile that takes a tap.
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIGarageCarTilesContext), () =>
+            {
+                var tiles = new GameObject(nameof(UIGarageCarTilesContext), typeof(RectTransform)).AddComponent<UIGarageCarTilesContext>();
+                Object.DestroyImmediate(tiles.carChoiceTemplate.gameObject);
+                tiles.carChoiceTemplate = Child<UI.Templates.CarTileCard>(tiles, "carChoiceTemplate");
+                return tiles.gameObject;
             });
             Screen<UICarUpgradeTypeListPanel>(panel =>
             {

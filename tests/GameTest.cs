@@ -34,13 +34,14 @@ namespace Tests
         }
 
         // A new player's first launch plays the intro race: the steering choice, the nitro tip, the finish, the results; then the
-        // story's first garage visit (its monologue, the car tiles it points at) and back to the world map.
+        // story's first garage visit (its monologue, the car tiles it points at), back out of the tiles and the garage, and back
+        // from the campaign map that the won stage opens on the world map.
         protected static readonly string[] IntroRace =
         {
             "frames 300", "click UIInputSchemeTutor.OnArrowsSteering", "frames 200", "click UITutorFadeContext.OnCloseFader",
             "frames 300", "click UITutorFadeContext.OnCloseFader", "frames 900", "click UIRaceResultsDetailed.OnTapToContinue",
             "frames 200", "key escape", "frames 100", "click UITutorMonologuePanelContext.OnTap", "frames 200", "click UITutorMonologuePanelContext.OnTap",
-            "frames 100", "click btnCarTiles", "frames 100", "key escape", "frames 30", "key escape",
+            "frames 100", "click btnCarTiles", "frames 100", "key escape", "frames 30", "key escape", "frames 30", "key escape",
         };
 
         // Plays the input as a player past the intro race does, from the world map.

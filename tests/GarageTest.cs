@@ -9,11 +9,17 @@ namespace Tests
         // The garage opens on the car that the buy-car tutorial chose (the next one, for sale); the player's own car is the one before it.
         private static readonly string[] OpenGarage = { "frames 30", "click UIMapContext.OnGarageButton", "frames 30", "click UISelectCarContext.SelectPrevCar", "frames 10" };
 
+        // The tile view slides in with a tile per car; a tapped tile (the first: the player's own car) chooses its car and leaves
+        // the view, the back key leaves it too; the garage shows the car and its specs.
         [Fact]
-        public void OpensWithTheCurrentCarAndItsSpecs()
+        public void TileViewChoosesTheCarShownWithItsSpecs()
         {
-            string[] screen = LastScreen(PlayAfterIntro(OpenGarage.Concat(new[] { "screen" }).ToArray()));
+            string output = PlayAfterIntro("frames 30", "click UIMapContext.OnGarageButton", "frames 30", "click btnCarTiles", "frames 30", "screen",
+                "click UI.Templates.CarTileCard.OnClick", "frames 30", "click btnCarTiles", "frames 30", "key escape", "frames 30", "screen");
 
+            Assert.Contains("/UIGarageCarTilesContext/scrollViewContents/carChoiceTemplate(Clone)/carInfo/carNameText: Muscle V8", output);
+            string[] screen = LastScreen(output);
+            Assert.DoesNotContain(screen, l => l.StartsWith("> screen UIGarageCarTilesContext "));
             Assert.Contains(screen, l => l.StartsWith("> screen UISelectCarContext "));
             Assert.Contains(screen, l => l.EndsWith("/carInfoSetter/carNameText: Hatch GT"));
             Assert.Contains(screen, l => l.EndsWith("/carInfoSetter/ratingText: 40"));

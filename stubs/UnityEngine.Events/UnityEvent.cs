@@ -17,6 +17,7 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
+        [Serializable]
         internal class PersistentCall
         {
             public Object target;
@@ -53,6 +54,12 @@ namespace UnityEngine.Events
         internal void AddPersistentListener(Object target, string methodName, PersistentListenerMode mode = PersistentListenerMode.EventDefined, object argument = null)
         {
             m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, mode = mode, argument = argument });
+        }
+
+        // Instantiate's copy keeps the persistent calls (their targets are then pointed at the clone's objects), no runtime listeners.
+        internal void CopyPersistentCalls(UnityEventBase from)
+        {
+            foreach (PersistentCall pc in from.m_PersistentCalls) m_PersistentCalls.Add(new PersistentCall { target = pc.target, methodName = pc.methodName, mode = pc.mode, argument = pc.argument, callState = pc.callState });
         }
 
         protected void AddCall(Delegate d) { if (d != null) m_Calls.Add(d); }

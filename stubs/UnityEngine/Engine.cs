@@ -499,6 +499,7 @@ namespace UnityEngine
             for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+                    if (stub && f.GetValue(src) is UnityEngine.Events.UnityEventBase e) ((UnityEngine.Events.UnityEventBase)f.GetValue(copy)).CopyPersistentCalls(e);
                     if (stub ? typeof(Delegate).IsAssignableFrom(f.FieldType) || f.FieldType.Name.StartsWith("UnityEvent") || f.FieldType.Name.EndsWith("Event") : !IsSerialized(f)) continue;
                     f.SetValue(copy, CopyValue(f.GetValue(src), 0));
                 }

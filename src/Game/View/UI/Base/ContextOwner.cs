@@ -273,7 +273,9 @@ public class ContextOwner : MonoBehaviour
 
 		if (top.context.IsBlockingGoingBack(isPhysicalKey))
 		{
-			if (isPhysicalKey)
+			if (isPhysicalKey && top.context.isAnimatedBack)
+				top.context.AnimatedBack();
+			else if (isPhysicalKey)
 				top.context.OnEscape();
 			return true;
 		}
