@@ -28,6 +28,18 @@ namespace Example
                 panel.upgradeTypeListToggle.allowSwitchOff = true;
                 panel.itemUpgradeType.GetComponent<Toggle>().group = panel.upgradeTypeListToggle;
             });
+            // An upgrade card's buy views (coins enough or not) show its price and setup time.
+            Screen<UICarUpgradeDetailsPanel>(p =>
+            {
+                UpgradeStatePanel state = p.itemUpgradeModuleCard.upgradeStatePanel;
+                foreach (GameObject view in new[] { state.stateBuy, state.stateNoMoney })
+                {
+                    state.costTexts.Add(Child<TMPro.TextMeshProUGUI>(view.transform, "costText"));
+                    state.setupTimerTexts.Add(Child<TMPro.TextMeshProUGUI>(view.transform, "setupTimeText"));
+                }
+            });
+            // The no-free-mechanics panel lists the upgrades in process from its item template.
+            Screen<UINoFreeMechanicsPanelContext>(p => Child<CarUpgradeItem>(p.itemsPanel, "upgradeItem"));
             // The monologue panel fades itself in through its CanvasGroup; its parts animate.
             Screen<UITutorMonologuePanelContext>(p =>
             {

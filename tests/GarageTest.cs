@@ -52,24 +52,38 @@ namespace Tests
             Assert.Contains(screen, l => l.StartsWith("> screen UIShopContext "));
         }
 
-        // The first upgrade is started with the mechanic and set up in its time (real seconds pass); installed, it raises the
-        // rating; a second (the next type's) is skipped for gold at once.
+        // An upgrade card shows its price and setup time. The first upgrade is started with the mechanic; while it is busy a
+        // second opens the no-free-mechanics panel, which lists the busy one; the first is set up in its time (real seconds
+        // pass) and installed, raising the rating; a second (the next type's) is skipped for gold at once, a third by an ad.
+        // Left with the first tab selected, the upgrades reopen on their list.
         [Fact]
-        public void UpgradeFinishesAfterItsTimeAndASecondIsSkippedForGold()
+        public void UpgradesAreSetUpInTheirTimeOrSkippedForGoldOrAnAd()
         {
-            string output = PlayAfterIntro(OpenGarage.Concat(new[] { "click UIBottomGarageRowContext.OnUpgradesButton", "frames 10",
-                "click UpgradeStatePanel.OnBuyClick", "frames 10", "screen", "wait 6", "frames 60", "click UpgradeStatePanel.OnInstallClick", "frames 10",
+            string output = PlayAfterIntro(OpenGarage.Concat(new[] { "click UIBottomGarageRowContext.OnUpgradesButton", "frames 10", "screen",
+                "click UpgradeStatePanel.OnBuyClick", "frames 10", "screen", "click UICarUpgradeTypeListPanel.Select 1", "frames 10",
+                "click UpgradeStatePanel.OnBuyClick", "frames 10", "screen", "key escape", "frames 10", "click UICarUpgradeTypeListPanel.Select 0",
+                "wait 6", "frames 60", "click UpgradeStatePanel.OnInstallClick", "frames 10",
                 "click UICarUpgradeTypeListPanel.Select 1", "frames 10", "click UpgradeStatePanel.OnBuyClick", "frames 10",
                 "click UpgradeSkipPanel.OnSkipWithGoldButton", "frames 30", "click UpgradeStatePanel.OnInstallClick", "frames 10",
-                "key escape", "frames 30", "screen" }).ToArray());
+                "click UICarUpgradeTypeListPanel.Select 2", "frames 10", "click UpgradeStatePanel.OnBuyClick", "frames 10",
+                "click UpgradeSkipPanel.OnSkipWithADButton", "frames 30", "click UpgradeStatePanel.OnInstallClick", "frames 10",
+                "click UICarUpgradeTypeListPanel.Select 0", "frames 10", "key escape", "frames 30", "screen",
+                "click UIBottomGarageRowContext.OnUpgradesButton", "frames 10", "screen" }).ToArray());
 
+            Assert.Contains("/upgradeStatePanel/stateBuy/costText: 1,500", output);
+            Assert.Contains("/upgradeStatePanel/stateBuy/setupTimeText: 00:00:05", output);
             Assert.Contains("/upgradeStatePanel/stateInProcess/timer: 00:00:0", output);
+            Assert.Contains("/UINoFreeMechanicsPanelContext/itemsPanel/upgradeItem/categoryText: #car_part_turbo_name", output);
             Assert.Contains("Turbo_Level=1/5 ECU_Level=0/5", output);
-            Assert.Contains("Turbo_Level=1/5 ECU_Level=1/5", output);
-            string[] screen = LastScreen(output);
-            Assert.Contains(screen, l => l.EndsWith("/carInfoSetter/ratingText: 46"));
-            Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 2,600"));
-            Assert.Contains(screen, l => l.EndsWith("/currentGoldText: 4"));
+            Assert.Contains("Turbo_Level=1/5 ECU_Level=1/5 Piston_Level=0/5", output);
+            Assert.Contains("Turbo_Level=1/5 ECU_Level=1/5 Piston_Level=1/5", output);
+            string[] garage = LastScreen(output.Substring(0, output.LastIndexOf("> called UIBottomGarageRowContext.OnUpgradesButton")));
+            Assert.Contains(garage, l => l.EndsWith("/carInfoSetter/ratingText: 49"));
+            Assert.Contains(garage, l => l.EndsWith("/currentCoinsText: 1,100"));
+            Assert.Contains(garage, l => l.EndsWith("/currentGoldText: 4"));
+            string[] upgrades = LastScreen(output);
+            Assert.Contains(upgrades, l => l.StartsWith("> screen UICarUpgradeDetailsPanel "));
+            Assert.Contains(upgrades, l => l.EndsWith("/UICarUpgradeDetailsPanel/categoryLocText: #car_part_turbo_name"));
         }
 
         // A colour card (its name holds spaces) is chosen, bought for coins and painted on.

@@ -122,6 +122,7 @@ public static class UnityUIExtensions
 
         if (index >= 0 && index < toggles.Count)
         {
+            toggleGroup.SetAllTogglesOff();
             toggles[index].isOn = true;
         }
     }
