@@ -12,7 +12,15 @@ namespace Example
             Screen<UIBottomGarageRowContext>(row =>
             {
                 Cost(row.deliveryButton.costPanel);
-                Child<Button>(row.controlsPanel.transform, "btnCarTiles").onClick.AddListener(row.OnCarTilesButton);
+                UnityEditor.Events.UnityEventTools.AddPersistentListener(Child<Button>(row.controlsPanel.transform, "btnCarTiles").onClick, row.OnCarTilesButton);
+            });
+            // The car tiles slide in by the screen's width (UI throughout); their template is a tile that takes a tap.
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UIGarageCarTilesContext), () =>
+            {
+                var tiles = new GameObject(nameof(UIGarageCarTilesContext), typeof(RectTransform)).AddComponent<UIGarageCarTilesContext>();
+                Object.DestroyImmediate(tiles.carChoiceTemplate.gameObject);
+                tiles.carChoiceTemplate = Child<UI.Templates.CarTileCard>(tiles, "carChoiceTemplate");
+                return tiles.gameObject;
             });
             Screen<UICarUpgradeTypeListPanel>(panel =>
             {
@@ -20,6 +28,18 @@ namespace Example
                 panel.upgradeTypeListToggle.allowSwitchOff = true;
                 panel.itemUpgradeType.GetComponent<Toggle>().group = panel.upgradeTypeListToggle;
             });
+            // An upgrade card's buy views (coins enough or not) show its price and setup time.
+            Screen<UICarUpgradeDetailsPanel>(p =>
+            {
+                UpgradeStatePanel state = p.itemUpgradeModuleCard.upgradeStatePanel;
+                foreach (GameObject view in new[] { state.stateBuy, state.stateNoMoney })
+                {
+                    state.costTexts.Add(Child<TMPro.TextMeshProUGUI>(view.transform, "costText"));
+                    state.setupTimerTexts.Add(Child<TMPro.TextMeshProUGUI>(view.transform, "setupTimeText"));
+                }
+            });
+            // The no-free-mechanics panel lists the upgrades in process from its item template.
+            Screen<UINoFreeMechanicsPanelContext>(p => Child<CarUpgradeItem>(p.itemsPanel, "upgradeItem"));
             // The monologue panel fades itself in through its CanvasGroup; its parts animate.
             Screen<UITutorMonologuePanelContext>(p =>
             {
