@@ -269,10 +269,10 @@ namespace Example
             return spline;
         }
 
-        // The game's tables: one ScriptableObject asset per schema, named after its type (Resources/DB/Tables).
+        // The game's tables: one ScriptableObject asset per schema, named after its type (Resources/DB/Tables), in the one container asset that both scenes reference.
         public static SOContainer Tables()
         {
-            var container = ScriptableObject.CreateInstance<SOContainer>();
+            var container = Resources.Load<SOContainer>("DB/Tables");
             container.array = Directory.GetFiles(Path.Combine(Resources.Root, "DB", "Tables"), "*.json")
                 .Select(Path.GetFileNameWithoutExtension).OrderBy(n => n, StringComparer.Ordinal)
                 .Select(n => (ScriptableObject)Resources.Load("DB/Tables/" + n, GenericUtils.GetTypeAtAnyPrice(n))).ToArray();

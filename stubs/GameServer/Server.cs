@@ -17,7 +17,7 @@ namespace GameServer
     //   POST /authenticate/google | /authenticate/facebook | /authenticate/ios
     //   POST /userstate, POST /authenticate/resolve, GET /userstate?hwLoginToken=
     //   POST /verifypurchase/android | /verifypurchase/ios  (always refused: result "BAD")
-    //   GET  /cdn/<Tag>/meta.json, GET /cdn/<Tag>/files/<path>  (Common: <content>/DB, Stages: <content>/Levels, Database: <content>/Database)
+    //   GET  /cdn/<Tag>/meta.json, GET /cdn/<Tag>/files/<path>  (Common: <content>/DB, Stages: <content>/Levels, Database: <content>/DB/Tables)
     public static class Server
     {
         public const string CDN_META_FILE = "meta.json";
@@ -577,7 +577,7 @@ namespace GameServer
         {
             { "Common", "DB" },
             { "Stages", "Levels" },
-            { "Database", "Database" },
+            { "Database", "DB/Tables" },
         };
 
         private static byte[] Cdn(Request request, string subPath, ref string contentType)

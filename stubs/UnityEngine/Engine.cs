@@ -114,6 +114,7 @@ namespace UnityEngine
             Time.Reset();
             DG.Tweening.TweenManager.Reset();
             PhysicsWorld.Reset();
+            Resources.Reset();
         }
 
         // The user's key press (the name of a KeyCode, e.g. "escape"): Input reports it down during the next frame.

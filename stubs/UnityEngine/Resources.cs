@@ -2,6 +2,7 @@
 // beside the program: text files as TextAssets, a ScriptableObject asset as its JSON (its references to other assets as their
 // paths); any other asset that has no file is blank.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -52,9 +53,18 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path) { return Load(path, typeof(Object)); }
+        // As in Unity, every caller gets the same loaded asset (by path and type) until the engine resets.
+        private static readonly Dictionary<(string, Type), Object> s_loaded = new Dictionary<(string, Type), Object>();
+        internal static void Reset() { s_loaded.Clear(); }
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (path == null) return null;
+            if (!s_loaded.TryGetValue((path, systemTypeInstance), out Object asset) || asset == null)
+                s_loaded[(path, systemTypeInstance)] = asset = LoadAsset(path, systemTypeInstance);
+            return asset;
+        }
+        private static Object LoadAsset(string path, Type systemTypeInstance)
+        {
             string name = Path.GetFileName(path);
             if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
             {
