@@ -36,8 +36,14 @@ namespace Tests
             var fuel = DependencyInjector.Resolve<FuelService>();
             fuel.ChangeFuel(-2);
             Assert.False(fuel.isFuelFull);
+            // the starter car's turbo upgrade is under way: its note names the upgrade, its level and the car
+            Assert.True(DependencyInjector.Resolve<UpgradeService>().SetUpgradeState(1, DB.Meta.UpgradeName.Turbo, 1, CarUpgradeState.InProcess, 60f));
 
             Engine.ApplicationPause(true);
+
+            Manager.Notification upgrade = Scheduled(PushNotificationIds.MakeCarUpgradeId(1, DB.Meta.UpgradeName.Turbo, 1));
+            string car = DependencyInjector.Resolve<DB.BaseModel>().GetById<DB.Meta.PlayerCarMetaMivatro>(1).name;
+            Assert.Equal("Upgrade message: " + UpgradeUtils.GetUpgradeName(DB.Meta.UpgradeName.Turbo) + " 1, " + car, upgrade.text);
 
             Manager.Notification refuel = Scheduled(PushNotificationIds.REFUEL);
             Assert.NotNull(refuel);

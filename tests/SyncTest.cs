@@ -158,6 +158,12 @@ namespace Tests
         {
             ContextOwner owner;
             SyncManager sync = ConflictOnNewDevice(300, out owner);
+            // the server's side of the comparison shows its numbers
+            UISyncProgressPanel server = owner.Get<UISyncSelectProgressModalPanel>().serverProgressPanel;
+            ProgressEssence conflict = sync.GetConflictProgress();
+            Assert.Equal("Sync compare level: " + conflict.level, server.level.text);
+            Assert.Equal("Sync compare cars: " + conflict.cars, server.carsCount.text);
+            Assert.Equal("Sync compare ratings: " + conflict.carsRaiting, server.carsRaiting.text);
 
             owner.Get<UISyncSelectProgressModalPanel>().OnSelectServerProfile();
             Until(() => sync.currentSyncState == SyncManager.SyncState.AutoSync);
