@@ -36,7 +36,14 @@ namespace Example
                 c.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
             }));
             foreach (string car in new[] { "ai_car_01", "ai_car_02", "ai_car_03", "ai_car_04" }) Engine.RegisterPrefab(CarFactory.RivalCarsFolder + car, () => BuildCar(car));
-            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + "UITutorFadeContext", () => new GameObject("UITutorFadeContext", typeof(RectTransform), typeof(CanvasGroup), typeof(UITutorFadeContext)));
+            // The tutorial's fader: each tip box shows its tip in the text under it.
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + "UITutorFadeContext", () =>
+            {
+                var fader = new GameObject("UITutorFadeContext", typeof(RectTransform), typeof(CanvasGroup), typeof(UITutorFadeContext)).GetComponent<UITutorFadeContext>();
+                foreach (Transform box in new[] { fader.tipBox_Top, fader.tipBox_Center, fader.tipBox_Custom1 })
+                    new GameObject("tipText", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).transform.SetParent(box, false);
+                return fader.gameObject;
+            });
             // The tutorial's highlight frames (UI prefabs) that the intro's nitro tip and the garage story hint place on their targets.
             foreach (string frame in new[] { "Intro_Nitro", "Rect_Button_Bottom_L" })
                 Engine.RegisterPrefab("Prefabs/UI/Tutorial/" + frame, () => new GameObject(frame, typeof(RectTransform)));

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -13,12 +14,13 @@ namespace Tests
             Assert.Contains("action=Tutorial_Start ID=IntroStageTutorFSM", output);
         }
 
-        // The intro race's end goes to the tutorial: it is marked done and the buy-car tutorial follows; the next launch
-        // goes to the world map and plays no intro.
+        // The intro's nitro tip shows its text; the intro race's end goes to the tutorial: it is marked done and the buy-car
+        // tutorial follows; the next launch goes to the world map and plays no intro.
         [Fact]
         public void FinishedIntroIsRememberedAfterARestart()
         {
-            string first = PlayAfterIntro();
+            string first = Play(IntroRace.Take(5).Append("screen").Concat(IntroRace.Skip(5)).ToArray());
+            Assert.Contains(LastScreen(first), l => l.EndsWith("/UITutorFadeContext/tipBox_Custom1/tipText: Tut tip use nitro"));
             Assert.Contains("action=Tutorial_Finish ID=IntroStageTutorFSM", first);
             Assert.Contains("action=Tutorial_Start ID=BuyCarTutorFSM", first);
 
