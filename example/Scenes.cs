@@ -180,6 +180,10 @@ namespace Example
             genParams.laneCountIn = genParams.laneCountOut = 2;
             new GameObject("connect_point").transform.SetParent(segment.transform, false);
             segment.transform.Find("connect_point").localPosition = new Vector3(0f, 0f, 50f);
+            // its road: a blank mesh with the road's bounds and its renderer, the track item that culling, imposters and shadow maps process
+            var road = new GameObject("road", typeof(MeshFilter), typeof(MeshRenderer));
+            road.transform.SetParent(segment.transform, false);
+            road.GetComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(new Vector3(0f, 0f, 25f), new Vector3(16f, 0.5f, 50f)) };
             Spline(segment, "trackspline", 0f);
             Spline(segment, "fwd_left_border", 0.5f);
             Spline(segment, "fwd_right_border", 8f);

@@ -318,5 +318,24 @@ namespace Tests
             Assert.InRange(widest - normal, 1f, 2f);
             Continue();
         }
+
+        // The road's segments go through the track's render systems as the car drives: culling shows those in view and hides
+        // the rest, the near ones get their baked shadow map, the far ones an imposter.
+        [Fact]
+        public void TheRoadIsCulledShadowedAndImposteredAsTheCarDrives()
+        {
+            bool shown = false, hidden = false, baked = false, imposter = false;
+            Race(5000, 2, RaceType.Race, 5000, ctx =>
+            {
+                var items = (System.Collections.Generic.List<Rendering.TrackItemRenderer>)typeof(Rendering.TrackRender)
+                    .GetField("m_renderers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Rendering.TrackRender.instance);
+                shown |= items.Any(i => i.cullingObject.isVisible);
+                hidden |= items.Any(i => !i.cullingObject.isVisible);
+                baked |= items.Any(i => i.shadowmapObject.projectedShadowmap != null);
+                imposter |= items.Any(i => i.imposterObject.isCreated);
+            });
+            Continue();
+            Assert.True(shown && hidden && baked && imposter, $"shown {shown}, hidden {hidden}, baked {baked}, imposter {imposter}");
+        }
     }
 }
