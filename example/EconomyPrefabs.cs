@@ -15,8 +15,8 @@ namespace Example
             Prefabs.Screen<UIContainerOpeningContext>(c => BuildContainerOpening(c.gameObject));
             Prefabs.Screen<UIVIPInfoWindowContext>(c => BuildVipInfo(c.gameObject));
             Prefabs.Screen<UIVIPSelectWindowContext>(c => BuildVipSelect(c.gameObject));
-            // The top row's fuel carries the time to the next unit while the tank is not full.
-            Prefabs.Screen<UITopGarageRowContext>(c => Scenes.Add<FuelTimer>(c.gameObject));
+            // The top row's fuel carries the time to the next unit while the tank is not full (the timer is in the body it hides).
+            Prefabs.Screen<UITopGarageRowContext>(c => Scenes.Add<FuelTimer>(c.gameObject, t => t.timerText.transform.SetParent(t.body.transform, false)));
         }
 
         // The VIP level window: an icon per VIP level, the real-money buttons with their images.

@@ -147,6 +147,9 @@ namespace Tests
                 Assert.True(period > 0);
                 Engine.RunFor(2f);
                 Assert.Equal(max - 3, fuel.currentFuel);
+                // the top row shows the time to the next unit while the tank fills, and hides it once full
+                FuelTimer timer = UnityEngine.Object.FindObjectOfType<FuelTimer>();
+                Assert.True(timer.timerText.isActiveAndEnabled);
 
                 TimeTracker.instance.ShiftTimerStart("FuelTimer", -period);
                 Engine.RunFor(2f);
@@ -156,6 +159,7 @@ namespace Tests
                 Engine.RunFor(2f);
                 Assert.Equal(max, fuel.currentFuel);
                 Assert.False(TimeTracker.instance.DoesTimerExist("FuelTimer"));
+                Assert.False(timer.timerText.isActiveAndEnabled);
             });
         }
 

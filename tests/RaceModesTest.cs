@@ -94,7 +94,7 @@ namespace Tests
             Assert.Contains(results, l => l.EndsWith("/UITopGarageRowContext/currentCoinsText: 5,720"));
             // the start spent a unit of fuel: the top row counts down to the next one
             Assert.Contains(results, l => l.EndsWith("/UITopGarageRowContext/currentFuelText: 9/10"));
-            Assert.Contains(results, l => System.Text.RegularExpressions.Regex.IsMatch(l, "/UITopGarageRowContext/FuelTimer/timerText: .*[1-9]"));
+            Assert.Contains(results, l => System.Text.RegularExpressions.Regex.IsMatch(l, "/UITopGarageRowContext/FuelTimer/body/timerText: .*[1-9]"));
 
             Assert.Contains(Screen(output, 4), l => l.StartsWith("> screen UICampaignMapContext KEEP ALIVE/States/WorldMap/"));
         }
