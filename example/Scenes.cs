@@ -36,7 +36,14 @@ namespace Example
                 c.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
             }));
             foreach (string car in new[] { "ai_car_01", "ai_car_02", "ai_car_03", "ai_car_04" }) Engine.RegisterPrefab(CarFactory.RivalCarsFolder + car, () => BuildCar(car));
-            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + "UITutorFadeContext", () => new GameObject("UITutorFadeContext", typeof(RectTransform), typeof(CanvasGroup), typeof(UITutorFadeContext)));
+            // The tutorial's fader: each tip box shows its tip in the text under it.
+            Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + "UITutorFadeContext", () =>
+            {
+                var fader = new GameObject("UITutorFadeContext", typeof(RectTransform), typeof(CanvasGroup), typeof(UITutorFadeContext)).GetComponent<UITutorFadeContext>();
+                foreach (Transform box in new[] { fader.tipBox_Top, fader.tipBox_Center, fader.tipBox_Custom1 })
+                    new GameObject("tipText", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).transform.SetParent(box, false);
+                return fader.gameObject;
+            });
             // The tutorial's highlight frames (UI prefabs) that the intro's nitro tip and the garage story hint place on their targets.
             foreach (string frame in new[] { "Intro_Nitro", "Rect_Button_Bottom_L" })
                 Engine.RegisterPrefab("Prefabs/UI/Tutorial/" + frame, () => new GameObject(frame, typeof(RectTransform)));
@@ -174,6 +181,10 @@ namespace Example
             genParams.laneCountIn = genParams.laneCountOut = 2;
             new GameObject("connect_point").transform.SetParent(segment.transform, false);
             segment.transform.Find("connect_point").localPosition = new Vector3(0f, 0f, 50f);
+            // its road: a blank mesh with the road's bounds and its renderer, the track item that culling, imposters and shadow maps process
+            var road = new GameObject("road", typeof(MeshFilter), typeof(MeshRenderer));
+            road.transform.SetParent(segment.transform, false);
+            road.GetComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(new Vector3(0f, 0f, 25f), new Vector3(16f, 0.5f, 50f)) };
             Spline(segment, "trackspline", 0f);
             Spline(segment, "fwd_left_border", 0.5f);
             Spline(segment, "fwd_right_border", 8f);
@@ -270,10 +281,10 @@ namespace Example
             return spline;
         }
 
-        // The game's tables: one ScriptableObject asset per schema, named after its type (Resources/DB/Tables).
+        // The game's tables: one ScriptableObject asset per schema, named after its type (Resources/DB/Tables), in the one container asset that both scenes reference.
         public static SOContainer Tables()
         {
-            var container = ScriptableObject.CreateInstance<SOContainer>();
+            var container = Resources.Load<SOContainer>("DB/Tables");
             container.array = Directory.GetFiles(Path.Combine(Resources.Root, "DB", "Tables"), "*.json")
                 .Select(Path.GetFileNameWithoutExtension).OrderBy(n => n, StringComparer.Ordinal)
                 .Select(n => (ScriptableObject)Resources.Load("DB/Tables/" + n, GenericUtils.GetTypeAtAnyPrice(n))).ToArray();
