@@ -17,6 +17,10 @@ namespace Example
             Prefabs.Screen<UIVIPSelectWindowContext>(c => BuildVipSelect(c.gameObject));
             // The top row's fuel carries the time to the next unit while the tank is not full.
             Prefabs.Screen<UITopGarageRowContext>(c => Scenes.Add<FuelTimer>(c.gameObject));
+            // The mechanics workshop: the VIP mechanic's sprite per VIP level; the upgrade skip modal places its RectTransform.
+            Prefabs.Screen<UIMechanicsWorkshopContext>(c => c.mechanicTemplate.vipSprites = Enumerable.Range(1, 3)
+                .Select(level => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray());
+            Prefabs.Screen<UIUpgradeSkipModal>(c => c.gameObject.AddComponent<RectTransform>());
         }
 
         // The VIP level window: an icon per VIP level, the real-money buttons with their images.

@@ -35,6 +35,13 @@ namespace Example
             });
             // Item lists lay out their cards in a UI container.
             Screen<UIRaceChainContext>(UIContainers);
+            Screen<UIInventoryContext>(UIContainers);
+            // A free race's checkpoint reward pops up in its canvas group.
+            Screen<UIFreeRaceContext>(p =>
+            {
+                UIContainers(p);
+                p.checkpointRewardPanel.transform.SetParent(p.checkpointRewardCanvasGroup.transform, false);
+            });
             // The results screen is UI throughout (its lines and animations move their RectTransforms); its bonus lines stack in a layout group.
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UI.Context.UIRaceResultsDetailed), () =>
             {

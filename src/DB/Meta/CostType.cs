@@ -9,10 +9,10 @@ namespace DB.Meta
         RealMoney,
         Ads,
         VIP,
-        Card,
         Coin = Soft,
         Hard = Gold,
         Crystals = Gold,
-        Real = RealMoney
+        Real = RealMoney,
+        Card = RealMoney
     }
 }
