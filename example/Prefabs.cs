@@ -109,12 +109,19 @@ namespace Example
             field.SetValue(component, car);
         }
 
+        // The car's body carries the paint material (named by the customizer's pattern) that it colours and reads back.
+        static void Paint(CustomizeCar customize)
+        {
+            var body = (GameObject)typeof(CustomizeCar).GetField("m_carBodyGO", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(customize);
+            body.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Car/Body")) { name = customize.BodyColorMaterialPattern };
+        }
+
         static void Car(string prefabName, float torque)
         {
             Prefab<BaseCar>(CarFactory.PlayerCarsFolder + prefabName, p =>
             {
                 p.gameObject.tag = "Player"; // what the cars it rams (CarHealth) know it by
-                p.gameObject.AddComponent<CustomizeCar>();
+                Paint(p.gameObject.AddComponent<CustomizeCar>());
                 p.gameObject.AddComponent<SimpleFloatingObject>();
                 p.gameObject.AddComponent<CarCameraSwitchHandler>();
                 Own(p.gameObject.AddComponent<PlayerCarControl>(), p.gameObject.AddComponent<PlayerCar>());

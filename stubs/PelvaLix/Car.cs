@@ -254,13 +254,14 @@ namespace PelvaLix
             return m_desc.engine.maxTorque * m_desc.engine.rpmAtMaxTorque * Mathf.PI * 2f / 60f;
         }
 
+        /// <summary>Max power, hp (as the SDK answers its callers), and max torque, N*m.</summary>
         public void CalcMaxPowerMaxTorque(out float maxPower, out float maxTorque)
         {
-            maxPower = CalcMaxPower();
+            maxPower = CalcMaxPower() / 745.7f;
             maxTorque = m_desc.engine.maxTorque;
         }
 
-        /// <summary>Max power, W, and max torque, N*m, with the engine rpm each is reached at (flat torque up to rpmAtMaxTorque, constant power above).</summary>
+        /// <summary>Max power, hp, and max torque, N*m, with the engine rpm each is reached at (flat torque up to rpmAtMaxTorque, constant power above).</summary>
         public void CalcMaxPowerMaxTorque(out float maxPower, out float maxTorque, out float maxPowerRPM, out float maxTorqueRPM)
         {
             CalcMaxPowerMaxTorque(out maxPower, out maxTorque);

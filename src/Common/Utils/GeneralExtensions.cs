@@ -324,7 +324,7 @@ public static class GeneralExtensions
         return value.ToString("#,0", CultureInfo.InvariantCulture);
     }
 
-    public static string FormatLocalizedNumberWithK(this float value, string format = "")
+    public static string FormatLocalizedNumberWithK(this float value, string format = "0")
     {
         if (Mathf.Abs(value) >= 1000f)
         {
