@@ -113,11 +113,13 @@ namespace Tests
             AssertRaceLoads(output);
         }
 
+        // The race's first checkpoint pops up its reward for a few seconds.
         [Fact]
         public void TheFreeRaceListLeadsToTheCarChoiceThePreviewWithItsCheckpointsAndStartsItsRace()
         {
-            string output = PlayFromMap("click UIMapContext.OnFreeRaceButton", "frames 10", "screen", "click FreeCampaignCardTemplate.OnClick", "frames 10", "screen",
-                "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "screen", "click startRaceButton", "frames 30");
+            string output = PlayFromMap(new[] { "click UIMapContext.OnFreeRaceButton", "frames 10", "screen", "click FreeCampaignCardTemplate.OnClick", "frames 10", "screen",
+                "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "screen", "click startRaceButton", "frames 400" }
+                .Concat(Enumerable.Repeat(new[] { "frames 60", "screen" }, 6).SelectMany(l => l)).ToArray());
 
             Assert.Contains(Screen(output, 0), l => l.EndsWith("/cardPanel/nameText: #ui_free_race_name_free_race_1"));
             string[] cars = Screen(output, 1);
@@ -125,6 +127,7 @@ namespace Tests
             Assert.Contains(cars, l => l.EndsWith("carNameText: Hatch GT"));
             Assert.Contains(Screen(output, 2), l => l.EndsWith("/checkPointsPanel/checkpointsProgressText: Stage checkpoints progress: 0 / 2"));
             AssertRaceLoads(output);
+            Assert.Contains("/UIFreeRaceContext/checkpointRewardCanvasGroup/checkpointRewardPanel/rewardCoinsBadge/countText: 500", output);
         }
 
         [Fact]

@@ -61,18 +61,24 @@ namespace Tests
             Assert.Contains(Modal + "titleLabel: Done title", screen);
         }
     
-        // The containers button of the world map lists the containers; one is bought for gold from its panel.
+        // The containers button of the world map lists the containers; one is bought for gold from its panel and opened: its
+        // loot shows in the garage's inventory.
         [Fact]
-        public void ContainersAreListedAndOneIsBoughtForGold()
+        public void ContainersAreListedAndOneIsBoughtForGoldAndOpenedIntoTheInventory()
         {
             const string Panel = "> text KEEP ALIVE/States/WorldMap/WorldMap UI/UIContainersMenuContext/scroll/content/Panel container_1/";
-            string[] screen = LastScreen(PlayAfterIntro("frames 30", "click UIMapContext.OnContainerButtonClick", "frames 5",
-                "click UIContainerShortPanel.OnPressBuy 1", "frames 10", "screen"));
+            string output = PlayAfterIntro("frames 30", "click UIMapContext.OnContainerButtonClick", "frames 5",
+                "click UIContainerShortPanel.OnPressBuy 1", "frames 10", "screen", "click UIContainerShortPanel.OnOpenButton", "frames 10",
+                "click UIContainerOpeningContext.BeginOpenButton", "frames 300", "key escape", "frames 30", "key escape", "frames 30",
+                "click UIMapContext.OnGarageButton", "frames 30", "click UIBottomGarageRowContext.OnInventoryButton", "frames 30", "screen");
 
-            Assert.Contains(screen, l => l.StartsWith("> screen UIContainersMenuContext "));
-            Assert.Contains(Panel + "containerName: #ui_container_1", screen);
-            Assert.Contains(Panel + "containerCount: x1", screen);
-            Assert.Contains(TopRow + "currentGoldText: 0", screen);
+            Assert.Contains("> screen UIContainersMenuContext ", output);
+            Assert.Contains(Panel + "containerName: #ui_container_1", output);
+            Assert.Contains(Panel + "containerCount: x1", output);
+            Assert.Contains(TopRow + "currentGoldText: 0", output);
+            string[] screen = LastScreen(output);
+            Assert.Contains(screen, l => l.StartsWith("> screen UIInventoryContext "));
+            Assert.Contains(screen, l => l.EndsWith("/UIInventoryContext/itemsViewer/container/itemTemplate(Clone)/countBadge/countText: 1"));
         }
     
         // The VIP button shows the player's scores; a level's window shows its bonuses and score price, and without the

@@ -17,7 +17,8 @@ namespace Tests
             Assert.Contains(screen, l => l.StartsWith("> screen UISelectCarContext "));
             Assert.Contains(screen, l => l.EndsWith("/carInfoSetter/carNameText: Hatch GT"));
             Assert.Contains(screen, l => l.EndsWith("/carInfoSetter/ratingText: 40"));
-            Assert.Contains(screen, l => l.Contains("/UICarSpecsPanelContext/maxSpeedText: 1"));
+            Assert.Contains(screen, l => l.EndsWith("/UICarSpecsPanelContext/maxSpeedText: 151 Set speed unit mph"));
+            Assert.Contains(screen, l => l.EndsWith("/UICarSpecsPanelContext/powerText: 190 Horsepower"));
         }
 
         [Fact]
@@ -66,20 +67,48 @@ namespace Tests
             Assert.Contains(screen, l => l.EndsWith("/currentGoldText: 4"));
         }
 
-        // A colour card (its name holds spaces) is chosen, bought for coins and painted on.
+        // A colour card (its name holds spaces) is chosen, bought for coins and painted on; at the next visit it is still on the
+        // car: chosen again, it is not sold again.
         [Fact]
-        public void ColourIsBoughtAndPainted()
+        public void ColourIsBoughtAndPaintedAndStaysOnTheCar()
         {
             const string Blue = "colorCardTemplate [#1A4CE6]";
-            string output = PlayAfterIntro(OpenGarage.Concat(new[] { "click UIBottomGarageRowContext.OnCustomizationButton", "frames 10",
-                "click UICarTunningPanelContext.OnButtonPaintClick", "frames 10", "click ColorCardTemplate.OnClick " + Blue, "frames 5",
-                "click ColorCardTemplate.OnSetupAndBuyClick " + Blue, "frames 10", "screen", "click UIModalBuyForCashContext.OnOkButton", "frames 10", "screen" }).ToArray());
+            string[] paint = { "click UIBottomGarageRowContext.OnCustomizationButton", "frames 10", "click UICarTunningPanelContext.OnButtonPaintClick", "frames 10",
+                "click ColorCardTemplate.OnClick " + Blue, "frames 5" };
+            string output = PlayAfterIntro(OpenGarage.Concat(paint).Concat(new[] { "click ColorCardTemplate.OnSetupAndBuyClick " + Blue, "frames 10", "screen",
+                "click UIModalBuyForCashContext.OnOkButton", "frames 10", "screen", "key escape", "frames 10", "key escape", "frames 10", "key escape", "frames 30",
+                "click UIMapContext.OnGarageButton", "frames 30" }).Concat(paint).Concat(new[] { "screen" }).ToArray());
 
             Assert.Contains("/UIModalBuyForCashContext/costText: 500", output);
+            Assert.Contains("/" + Blue + "/colorBuyPrice: 500", output);
+            Assert.Contains("/currentCoinsText: 5,100", output);
             string[] screen = LastScreen(output);
-            Assert.Contains(screen, l => l.EndsWith("/" + Blue + "/colorBuyPrice: 500"));
+            Assert.Contains(screen, l => l.EndsWith("/carInfoSetter/carNameText: Hatch GT"));
+            Assert.Contains(screen, l => l.EndsWith("/" + Blue + "/colorBuyPrice: "));
             Assert.Contains(screen, l => l.EndsWith("/currentCoinsText: 5,100"));
-            Assert.DoesNotContain(screen, l => l.StartsWith("> screen UIModalBuyForCashContext "));
+        }
+
+        // The mechanics workshop, opened from the world map while an upgrade is set up, shows the three mechanics and the busy
+        // one's time; once the time has passed, go-to-install leads to the upgrade, which is installed. A second upgrade is
+        // sped up from the workshop (skipped for gold) and installed the same way.
+        [Fact]
+        public void WorkshopCountsDownItsMechanicSpeedsUpAndLeadsToTheInstall()
+        {
+            string[] toWorkshop = { "click UpgradeStatePanel.OnBuyClick", "frames 10", "key escape", "frames 10", "key escape", "frames 30",
+                "click UITopGarageRowContext.OnMechanicsButton", "frames 10" };
+            string[] install = { "click UIMechanicPanel.OnClickGotoInstall", "frames 30", "click UpgradeStatePanel.OnInstallClick", "frames 10" };
+            string output = PlayAfterIntro(OpenGarage.Concat(new[] { "click UIBottomGarageRowContext.OnUpgradesButton", "frames 10" }).Concat(toWorkshop)
+                .Concat(new[] { "screen", "wait 6", "frames 60" }).Concat(install).Concat(new[] { "click UICarUpgradeTypeListPanel.Select 1", "frames 10" })
+                .Concat(toWorkshop).Concat(new[] { "click UIMechanicPanel.OnClickSpeedupUpgrade", "frames 10", "screen", "click UpgradeSkipPanel.OnSkipWithGoldButton", "frames 30" })
+                .Concat(install).ToArray());
+
+            const string Workshop = "/UIMechanicsWorkshopContext/Mechanic_#mechanic_";
+            Assert.Contains(Workshop + "1_1/timerText: 00:00:0", output);
+            Assert.Contains(Workshop + "2_2/description: Mechanic vip description", output);
+            Assert.Contains(Workshop + "3_3/description: Mechanic in app description", output);
+            Assert.Contains("Turbo_Level=1/5 ECU_Level=0/5", output);
+            Assert.Contains("/UIUpgradeSkipModal/upgradeSkipPanel/timer: 00:00:0", output);
+            Assert.Contains("Turbo_Level=1/5 ECU_Level=1/5", output);
         }
     }
 }
