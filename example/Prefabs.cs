@@ -55,6 +55,13 @@ namespace Example
             });
             // Item lists lay out their cards in a UI container.
             Screen<UIRaceChainContext>(UIContainers);
+            Screen<UIInventoryContext>(UIContainers);
+            // A free race's checkpoint reward pops up in its canvas group.
+            Screen<UIFreeRaceContext>(p =>
+            {
+                UIContainers(p);
+                p.checkpointRewardPanel.transform.SetParent(p.checkpointRewardCanvasGroup.transform, false);
+            });
             // The results screen is UI throughout (its lines and animations move their RectTransforms); its bonus lines stack in a layout group.
             Engine.RegisterPrefab(UIUtils.ResourcesPathToGuiPrefabs + nameof(UI.Context.UIRaceResultsDetailed), () =>
             {
@@ -122,12 +129,19 @@ namespace Example
             field.SetValue(component, car);
         }
 
+        // The car's body carries the paint material (named by the customizer's pattern) that it colours and reads back.
+        static void Paint(CustomizeCar customize)
+        {
+            var body = (GameObject)typeof(CustomizeCar).GetField("m_carBodyGO", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(customize);
+            body.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Car/Body")) { name = customize.BodyColorMaterialPattern };
+        }
+
         static void Car(string prefabName, float torque)
         {
             Prefab<BaseCar>(CarFactory.PlayerCarsFolder + prefabName, p =>
             {
                 p.gameObject.tag = "Player"; // what the cars it rams (CarHealth) know it by
-                p.gameObject.AddComponent<CustomizeCar>();
+                Paint(p.gameObject.AddComponent<CustomizeCar>());
                 p.gameObject.AddComponent<SimpleFloatingObject>();
                 p.gameObject.AddComponent<CarCameraSwitchHandler>();
                 Own(p.gameObject.AddComponent<PlayerCarControl>(), p.gameObject.AddComponent<PlayerCar>());
