@@ -168,6 +168,7 @@ namespace Races
 			int raceCarId = GetRaceCarId();
 			bool isPoliceCar = this is PoliceRace;
 			m_playerCar = m_ctx.carsManager.SpawnPlayerCar( raceCarId, GetPlayerStartPosition(), advSpawnParams, isPoliceCar );
+			m_boosters.ApplyBoostersIfAny();
 			if ( CameraSwitch.instance )
 				CameraSwitch.instance.target = m_playerCar.baseCar;
 
