@@ -27,6 +27,8 @@ namespace Example
                         case "click": Click(words.Skip(1).ToArray()); break;
                         case "frames": Engine.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1); break;
                         case "type": Type(words[1], words.Length > 2 ? words[2] : ""); break;
+                        case "press": Press(words[1], true); break;
+                        case "release": Press(words[1], false); break;
                         case "key": Engine.PressKey(words.Length > 1 ? words[1] : ""); Engine.Frame(); break;
                         case "wait": System.Threading.Thread.Sleep(int.Parse(words[1]) * 1000); Engine.Frame(); break;
                         case "screen": Screen(); break;
@@ -100,6 +102,17 @@ namespace Example
                 }
             }
             Console.WriteLine("> nothing to click: " + target);
+        }
+
+        // A finger down (or up) on the active control named NAME, through its pointer handlers; a control is held until released.
+        public static void Press(string target, bool down)
+        {
+            GameObject go = Engine.ActiveObjects().FirstOrDefault(g => g.name == target && g.GetComponent<IPointerDownHandler>() != null);
+            if (go == null) { Console.WriteLine("> nothing to press: " + target); return; }
+            var data = new PointerEventData(EventSystem.current);
+            if (down) foreach (var handler in go.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(data);
+            else foreach (var handler in go.GetComponents<IPointerUpHandler>()) handler.OnPointerUp(data);
+            Console.WriteLine((down ? "> pressed " : "> released ") + target);
         }
 
         // Text typed into the active input field on the GameObject named NAME.

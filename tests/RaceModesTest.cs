@@ -37,6 +37,8 @@ namespace Tests
                     case "frames": Engine.RunFrames(int.Parse(words[1])); break;
                     case "key": Engine.PressKey(words[1]); Engine.Frame(); break;
                     case "click": Example.Launch.Click(words.Skip(1).ToArray()); break;
+                    case "press": Example.Launch.Press(words[1], true); break;
+                    case "release": Example.Launch.Press(words[1], false); break;
                 }
             }
         }
@@ -266,18 +268,46 @@ namespace Tests
         }
 
         // A solo race is won by finishing within its time limit (the stage's gold time); when the time runs out the race ends lost.
+        // The difficulty compensation gives the next try 4 s more after a loss, and a win takes them back.
         [Fact]
         public void SoloRaceIsLostWhenItsTimeRunsOut()
         {
+            StageMetaMivatro stage = DependencyInjector.Resolve<BaseModel>().Get<StageMetaMivatro>(s => s.raceChainId == 5000 && s.order == 2);
+            Func<int> timeLimit = () => stage.GetGoldTimeWithExtra(CarSelection.raceSelectedCarId, RaceType.Race);
             RaceSummary won = Race(5000, 2, RaceType.Race, 5000);
             Assert.True(won.isCompletionSuccessful);
             Assert.InRange(won.timeSpent, 1f, 40f);
             Continue();
+            int afterWin = timeLimit();
 
             RaceSummary lost = Race(5000, 2, RaceType.Race, 5000, Held(ctx => true));
             Assert.False(lost.isCompletionSuccessful);
             Assert.Equal(-1, lost.finishRank);
             Continue();
+            Assert.Equal(afterWin + 4, timeLimit());
+
+            Assert.True(Race(5000, 2, RaceType.Race, 5000).isCompletionSuccessful);
+            Continue();
+            Assert.True(timeLimit() < afterWin + 4);
+        }
+
+        // An rpm booster bought on the preview (made active at the race's start) raises the car's torque and rev limiter: at the
+        // same moment of the race the car is faster than without it.
+        [Fact]
+        public void TheRpmBoosterMakesTheCarFaster()
+        {
+            Func<bool, float> speed = boosted =>
+            {
+                var rpm = DependencyInjector.Resolve<BaseModel>().Get<BoosterMetaMivatro>(b => b.type == DB.Enums.BoosterType.RPM);
+                DependencyInjector.Resolve<BoostersManager>().SelectBooster(rpm, boosted);
+                float at150 = 0f;
+                int frames = 0;
+                Race(5000, 2, RaceType.Race, 5000, ctx => { if (++frames == 150) at150 = ctx.playerCar.baseCar.state.speedMPS; });
+                Continue();
+                return at150;
+            };
+            float without = speed(false);
+            Assert.True(speed(true) > without + 0.5f, without.ToString());
         }
 
         // A clean ride allows no touch: a car that hits an obstacle has failed at once; one that meets none wins in time.
