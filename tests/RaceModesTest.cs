@@ -37,6 +37,8 @@ namespace Tests
                     case "frames": Engine.RunFrames(int.Parse(words[1])); break;
                     case "key": Engine.PressKey(words[1]); Engine.Frame(); break;
                     case "click": Example.Launch.Click(words.Skip(1).ToArray()); break;
+                    case "press": Example.Launch.Press(words[1], true); break;
+                    case "release": Example.Launch.Press(words[1], false); break;
                 }
             }
         }
@@ -164,6 +166,11 @@ namespace Tests
             };
         }
 
+        private static StageMetaMivatro Stage(int chainId, int order)
+        {
+            return DependencyInjector.Resolve<BaseModel>().Get<StageMetaMivatro>(s => s.raceChainId == chainId && s.order == order);
+        }
+
         private static void Continue()
         {
             GameLaunch.Input("frames 200", "click UIRaceResultsDetailed.OnTapToContinue", "frames 100");
@@ -265,19 +272,79 @@ namespace Tests
             }
         }
 
+        // A drift is scored while the car slides: steered hard at speed, left and right in turn (a steering button held for a
+        // moment), it scores drift points; driven straight it scores none and has no rank.
+        [Fact]
+        public void DriftIsScoredWhileTheCarSlidesAndNotDrivenStraight()
+        {
+            Races.DriftRace drift = null;
+            RaceSummary straight = Race(5000, 4, RaceType.Race, 5000, ctx => drift = (Races.DriftRace)ctx.raceManager.currentRace);
+            Assert.Equal(0f, drift.currentTotalDriftPoints);
+            Assert.False(straight.isCompletionSuccessful);
+            Continue();
+
+            // each second the player flicks the car's nose back across the road's line (toward the oncoming lanes' middle)
+            int frame = 0;
+            string side = null;
+            Race(5000, 4, RaceType.Race, 5000, ctx =>
+            {
+                drift = (Races.DriftRace)ctx.raceManager.currentRace;
+                PositionOnTrack road = ctx.playerCar.baseCar.positionOnTrack;
+                if (frame % 33 == 0)
+                {
+                    float drifting = Vector3.Dot(ctx.playerCar.baseCar.state.velocity, road.basisRight) + 0.5f * (road.acrossTrackSpline + 4f);
+                    side = drifting > 0f ? "leftSteeringJoystick" : "rightSteeringJoystick";
+                    GameLaunch.Input("press " + side);
+                }
+                if (frame % 33 == 3) GameLaunch.Input("release " + side);
+                frame++;
+            });
+            Assert.InRange(drift.currentTotalDriftPoints, 500f, Stage(5000, 4).driftScoreSetup.GetMaxScore());
+            Assert.Equal(-1, straight.finishRank);
+            Continue();
+        }
+
         // A solo race is won by finishing within its time limit (the stage's gold time); when the time runs out the race ends lost.
+        // The difficulty compensation gives the next try 4 s more after a loss, and a win takes them back.
         [Fact]
         public void SoloRaceIsLostWhenItsTimeRunsOut()
         {
+            StageMetaMivatro stage = Stage(5000, 2);
+            Func<int> timeLimit = () => stage.GetGoldTimeWithExtra(CarSelection.raceSelectedCarId, RaceType.Race);
             RaceSummary won = Race(5000, 2, RaceType.Race, 5000);
             Assert.True(won.isCompletionSuccessful);
             Assert.InRange(won.timeSpent, 1f, 40f);
             Continue();
+            int afterWin = timeLimit();
 
             RaceSummary lost = Race(5000, 2, RaceType.Race, 5000, Held(ctx => true));
             Assert.False(lost.isCompletionSuccessful);
             Assert.Equal(-1, lost.finishRank);
             Continue();
+            Assert.Equal(afterWin + 4, timeLimit());
+
+            Assert.True(Race(5000, 2, RaceType.Race, 5000).isCompletionSuccessful);
+            Continue();
+            Assert.True(timeLimit() < afterWin + 4);
+        }
+
+        // An rpm booster bought on the preview (made active at the race's start) raises the car's torque and rev limiter: at the
+        // same moment of the race the car is faster than without it.
+        [Fact]
+        public void TheRpmBoosterMakesTheCarFaster()
+        {
+            Func<bool, float> speed = boosted =>
+            {
+                var rpm = DependencyInjector.Resolve<BaseModel>().Get<BoosterMetaMivatro>(b => b.type == DB.Enums.BoosterType.RPM);
+                DependencyInjector.Resolve<BoostersManager>().SelectBooster(rpm, boosted);
+                float at150 = 0f;
+                int frames = 0;
+                Race(5000, 2, RaceType.Race, 5000, ctx => { if (++frames == 150) at150 = ctx.playerCar.baseCar.state.speedMPS; });
+                Continue();
+                return at150;
+            };
+            float without = speed(false);
+            Assert.True(speed(true) > without + 0.5f, without.ToString());
         }
 
         // A clean ride allows no touch: a car that hits an obstacle has failed at once; one that meets none wins in time.
