@@ -71,7 +71,8 @@ namespace Example
                 Console.WriteLine("> picked " + target + " " + dropdown.options[dropdown.value].text);
                 return;
             }
-            GameObject go = Engine.ActiveObjects().FirstOrDefault(g => g.name == target && (g.GetComponent<Button>() != null || g.GetComponent<Toggle>() != null));
+            Func<GameObject, bool> isTarget = Named(target);
+            GameObject go = Engine.ActiveObjects().FirstOrDefault(g => isTarget(g) && (g.GetComponent<Button>() != null || g.GetComponent<Toggle>() != null));
             if (go != null)
             {
                 var handler = (IPointerClickHandler)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
@@ -86,7 +87,8 @@ namespace Example
                 var components = Engine.ActiveObjects().SelectMany(g => g.GetComponents<MonoBehaviour>())
                     .Where(c => c.isActiveAndEnabled && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
                 // a parameterless method's argument names the object that carries the component (one of many cards)
-                MonoBehaviour named = words.Length > 1 ? components.FirstOrDefault(c => c.name == words[1]) : null;
+                Func<GameObject, bool> isNamed = words.Length > 1 ? Named(words[1]) : null;
+                MonoBehaviour named = words.Length > 1 ? components.FirstOrDefault(c => isNamed(c.gameObject)) : null;
                 MonoBehaviour component = named ?? components.FirstOrDefault();
                 if (named != null) words = words.Take(1).ToArray();
                 MethodInfo method = component?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
@@ -100,6 +102,15 @@ namespace Example
                 }
             }
             Console.WriteLine("> nothing to click: " + target);
+        }
+
+        // NAME@N: the N-th active object of that name (the clones of one template share a name), in the order `screen` lists them.
+        static Func<GameObject, bool> Named(string name)
+        {
+            int at = name.LastIndexOf('@');
+            if (at < 0 || !int.TryParse(name.Substring(at + 1), out int n)) return g => g.name == name;
+            GameObject nth = Engine.ActiveObjects().Where(g => g.name == name.Substring(0, at)).ElementAtOrDefault(n - 1);
+            return g => g == nth;
         }
 
         // Text typed into the active input field on the GameObject named NAME.
