@@ -257,7 +257,13 @@ namespace Tests
                 Assert.Equal(Races.CarDroppedOutType.Damaged, Assert.Single(detained).carDroppedOutType);
                 Assert.Equal(100, healths[0]); // the stage's violator health; each ram took some of it
                 Assert.True(healths.Count > 2 && healths.Zip(healths.Skip(1), (a, b) => b < a).All(x => x), string.Join(",", healths));
+                // the first win once this stage (the ads' stage) is won shows the interstitial on the way to the world map
+                var log = new System.Text.StringBuilder();
+                Application.LogCallback onLog = (message, stack, type) => log.AppendLine(message);
+                Application.logMessageReceived += onLog;
                 Continue();
+                Application.logMessageReceived -= onLog;
+                Assert.Contains("[AdMob] interstitial shown", log.ToString());
             }
             finally
             {

@@ -232,6 +232,7 @@ namespace DynamicModels
 			if (raceIsSuccessful)
 			{
 				ChapterManager.instance.OnWinStage(RaceContextData.lastCampaignId, RaceContextData.lastStage.id);
+				DependencyInjector.Resolve<Ads.AdsManager>().ProcessRaceWin();
 
 				var gachaItems = reward.GetInventoryItems(false);
 				if (gachaItems != null)
