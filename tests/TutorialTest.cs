@@ -14,7 +14,8 @@ namespace Tests
         }
 
         // The intro race's end goes to the tutorial: it is marked done and the buy-car tutorial follows; the next launch
-        // goes to the world map and plays no intro.
+        // goes to the world map and plays no intro. There, without a garage visit, chapter 1's second stage (its own point
+        // among the points of one template) lists the player's car in its car choice and starts its race.
         [Fact]
         public void FinishedIntroIsRememberedAfterARestart()
         {
@@ -22,10 +23,17 @@ namespace Tests
             Assert.Contains("action=Tutorial_Finish ID=IntroStageTutorFSM", first);
             Assert.Contains("action=Tutorial_Start ID=BuyCarTutorFSM", first);
 
-            string output = Play("frames 30", "screen");
+            string output = Play("frames 30", "screen", "click UIMapContext.OnCampaignButton", "frames 10",
+                "click UI.SmallComponents.UIRacePoint.OnClick m_racePointTemplate(Clone)@2", "frames 10", "screen",
+                "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "screen", "click startRaceButton", "frames 30");
             Assert.DoesNotContain("ID=IntroStageTutorFSM", output);
-            Assert.DoesNotContain("> loaded scene Race", output);
-            Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UIMapContext "));
+            int start = output.IndexOf("> clicked startRaceButton");
+            Assert.DoesNotContain("> loaded scene Race", output.Substring(0, start));
+            Assert.Contains("> loaded scene Race", output.Substring(start));
+            string[] screens = output.Split("> scene ");
+            Assert.Contains("> screen UIMapContext ", screens[1]);
+            Assert.Contains("/carNameText: Hatch GT", screens[2]);
+            Assert.Contains("/raceNumberText: Race of 2/6", screens[3]);
         }
     }
 }

@@ -34,6 +34,7 @@ namespace DynamicModels
             GlobalEventSystem.GlobalEventSystem<AfterRaceFinishedEvent>.EventHappened += OnAfterRaceFinished;
             GlobalEventSystem.GlobalEventSystem<GarageLoadedEvent>.EventHappened += (x) => OnGarageLoaded(DynamicModel.StartMode.Garage);
             GlobalEventSystem.GlobalEventSystem<ShowroomLoadedEvent>.EventHappened += (x) => OnGarageLoaded(DynamicModel.StartMode.Showroom);
+            OnGarageLoaded(DynamicModel.StartMode.Global);
         }
 
 
