@@ -15,6 +15,8 @@ namespace Example
             Prefabs.Screen<UIContainerOpeningContext>(c => BuildContainerOpening(c.gameObject));
             Prefabs.Screen<UIVIPInfoWindowContext>(c => BuildVipInfo(c.gameObject));
             Prefabs.Screen<UIVIPSelectWindowContext>(c => BuildVipSelect(c.gameObject));
+            // The VIP gift window plays its sound from its own AudioSource.
+            Prefabs.Screen<UIVIPGetWindowContext>(c => c.gameObject.AddComponent<AudioSource>());
             // The top row's fuel carries the time to the next unit while the tank is not full.
             Prefabs.Screen<UITopGarageRowContext>(c => Scenes.Add<FuelTimer>(c.gameObject));
         }

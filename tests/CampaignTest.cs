@@ -98,12 +98,20 @@ namespace Tests
             AssertRaceLoads(output);
         }
 
+        // The survival chain's two races won (the second from its own card, NAME@2) complete its chapter: the reward window
+        // grants what it shows (coins, experience, VIP scores) and its gift, VIP Bronze for 7 days; the level-up and rank windows
+        // queued behind it follow.
         [Fact]
-        public void TheSurvivalChainOpensAfterItsWarningWithItsStagesAndRewardAndStartsItsRace()
+        public void TheSurvivalChainOpensAfterItsWarningWithItsStagesAndRewardAndItsRacesWonGrantTheChapterReward()
         {
             string output = PlayAfterIntro("frames 30", "click UIMapContext.OnSurvivalButton", "frames 5", "click UIModalWindowContext.OnOkButton", "frames 10", "screen",
                 "click UI.Templates.RaceChainTemplate.OnClick", "frames 10", "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10",
-                "click startRaceButton", "frames 30");
+                "click startRaceButton", "frames 2000", "click UIRaceResultsDetailed.OnTapToContinue", "frames 200",
+                "click UI.Templates.RaceChainTemplate.OnClick raceChainTemplate(Clone)@2", "frames 10", "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10",
+                "click startRaceButton", "frames 2000", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 300", "screen",
+                "click UIVIPGetWindowContext.Back", "frames 60", "click UIRewardContext.OkButton", "frames 60", "screen",
+                "click UIRewardContext.OkButton", "frames 60", "screen", "click UIRewardContext.OkButton", "frames 60",
+                "click UITopGarageRowContext.OnVIPButton", "frames 10", "screen");
 
             string[] chain = Screen(output, 0);
             Assert.Contains(chain, l => l.StartsWith("> screen UIRaceChainContext "));
@@ -111,6 +119,31 @@ namespace Tests
             Assert.Equal(new[] { "30", "45" }, chain.Where(l => l.Contains("/raceChainTemplate(Clone)/rating: ")).Select(l => l.Substring(l.LastIndexOf(' ') + 1)));
             Assert.Contains(chain, l => l.EndsWith("/raceChainReward/rewardCoins: 3,000"));
             AssertRaceLoads(output);
+
+            string[] results = Screen(output, 1);
+            Assert.Contains(results, l => l.StartsWith("> screen UIRaceResultsDetailed "));
+            Assert.Contains(results, l => l.EndsWith("/currentLevelLabel: 1"));
+            string[] reward = Screen(output, 2);
+            Assert.Contains(reward, l => l.EndsWith("/UIRewardContext/rewardsTitle: Reward for chapter"));
+            Assert.Contains(reward, l => l.EndsWith("/currencyRewardCard/softText: 3,000"));
+            Assert.Contains(reward, l => l.EndsWith("/experienceRewardCard/expValue: 50"));
+            Assert.Contains(reward, l => l.EndsWith("/vipRewardCard/expValue: 2"));
+            Assert.Equal(Coins(results) + 3000, Coins(reward));
+            Assert.Contains(reward, l => l.EndsWith("/currentLevelLabel: 2"));
+            Assert.Contains(reward, l => l.EndsWith("/UIVIPGetWindowContext/whatGet: Vip you got for7days"));
+            Assert.Contains(Screen(output, 3), l => l.EndsWith("/UIRewardContext/rewardsTitle: Reward for level"));
+            Assert.Contains(Screen(output, 4), l => l.EndsWith("/UIRewardContext/rewardsTitle: Reward for rank"));
+            // the VIP scores: a stage's 1 for each race and the chapter's 2
+            string[] vip = Screen(output, 5);
+            Assert.Contains(vip, l => l.EndsWith("/UIVIPInfoWindowContext/vipLevelName: Vip level name bronze"));
+            Assert.Contains(vip, l => l.EndsWith("/UIVIPInfoWindowContext/vipScore: 4"));
+            Assert.Contains(vip, l => l.EndsWith("/levelTime: 6d 23h"));
+        }
+
+        private static int Coins(string[] screen)
+        {
+            string line = screen.First(l => l.Contains("/currentCoinsText: "));
+            return int.Parse(line.Substring(line.LastIndexOf(' ') + 1), System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         [Fact]

@@ -67,6 +67,18 @@ public class GameEvent_ChapterComplete : GameNotifyEvent
                     Custom.ChapterManager chapManager = DependencyInjector.Resolve<Custom.ChapterManager>();
                     chapManager.ClaimRewardForChapterAndClose(campaignId, m_chapterId);
 
+                    // and grant it, as a level's reward is granted
+                    var money = DependencyInjector.Resolve<MoneyManager>();
+                    money.AddMoney(reward.dropReward.actualCoins);
+                    money.AddGold(reward.dropReward.actualGold);
+                    DependencyInjector.Resolve<PlayerManager>().AddExperience(reward.dropReward.actualExperience);
+                    var items = reward.dropReward.GetInventoryItems(false);
+                    if (items != null && items.Count > 0)
+                    {
+                        Inventory.instance.AddItems(items);
+                    }
+                    DependencyInjector.Resolve<VIPService>().OnChapterComplete(m_chapterId);
+
                     return true;
                 }
             }
