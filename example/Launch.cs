@@ -118,7 +118,7 @@ namespace Example
             return System.Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        // The renderer's stand-in: the active screens, and each active text with its path.
+        // The renderer's stand-in: the active screens (and the loading screen), and each active text with its path.
         static void Screen()
         {
             Console.WriteLine("> scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -135,7 +135,7 @@ namespace Example
 
         static bool IsScreen(Type type)
         {
-            for (Type t = type; t != null; t = t.BaseType) if (t.Name == "BaseContext") return true;
+            for (Type t = type; t != null; t = t.BaseType) if (t.Name == "BaseContext" || t.Name == "LoadingScreen") return true;
             return false;
         }
 

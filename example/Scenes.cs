@@ -22,6 +22,8 @@ namespace Example
             Engine.RegisterScene(First, BuildFirst);
             Engine.RegisterScene("Start", BuildStart);
             Engine.RegisterScene("Race", BuildRace);
+            // The world map's and the garage's scene: their screens are in the persistent core, it holds nothing of its own.
+            Engine.RegisterScene("Menu", () => { });
             Engine.RegisterPrefab(TrackSegmentList.g_prefabDirectory + "Road", BuildRoadSeason);
             Engine.RegisterPrefab("TrackRender", () =>
             {
@@ -121,8 +123,8 @@ namespace Example
             var states = new GameObject("States");
             states.transform.SetParent(keepAlive.transform, false);
             AddState<StartState>(states, "Start");
-            AddState<WorldMapState>(states, "WorldMap");
-            AddState<GarageGUIState>(states, "Garage");
+            Field(AddState<WorldMapState>(states, "WorldMap"), "m_sceneName", "Menu");
+            Field(AddState<GarageGUIState>(states, "Garage"), "m_sceneName", "Menu");
             AddState<MovieState>(states, "Movie");
             AddState<LoadRaceState>(AddState<LoadSceneState>(states, "LoadScene").gameObject, "LoadRace");
             GameObject race = AddState<RaceRootState>(states, "Race").gameObject;

@@ -39,6 +39,7 @@ namespace Races
 
 		public override void Cleanup()
 		{
+			base.Cleanup();
 		}
 
 		public override void OnCheckpointCarReached( RacerCarRaceInfo raceInfo )

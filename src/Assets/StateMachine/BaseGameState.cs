@@ -1,8 +1,11 @@
 using DI;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 public abstract class BaseGameState : BaseState
 {
+	// The scene the state is shown in (none: any scene): entered from another scene, it loads in place of that one.
+	[SerializeField] protected string m_sceneName;
 	private ContextOwner m_contextOwner;
 
 	public ContextOwner contextOwner
@@ -28,6 +31,8 @@ public abstract class BaseGameState : BaseState
 	public override void OnEnter()
 	{
 		base.OnEnter();
+		if (!string.IsNullOrEmpty(m_sceneName) && SceneManager.GetActiveScene().name != m_sceneName)
+			States.State<LoadSceneState>().LoadScene(m_sceneName, LoadingScreen.Hide);
 		SetContextOwnerActive(true);
 		contextOwner.Release();
 	}

@@ -29,8 +29,6 @@ public class LoadSceneState : BaseState
 
 	private IEnumerator LoadSceneProcess(string sceneName, Action onLoaded)
 	{
-		yield return null; // loading screen is shown first
-
 		AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName);
 		if (operation != null)
 		{
