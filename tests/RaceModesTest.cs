@@ -100,19 +100,25 @@ namespace Tests
         }
     }
 
-    // From the start: a story stage left from the in-game menu, back to the world map (the stage counted as left).
+    // From the start: a story stage restarted from the in-game menu, then left from it, back to the world map (the stage counted
+    // as left); the Race scene goes with its objects each time (the world map's scene takes its place), so nothing of it throws.
     public class RaceExitTest : GameTest
     {
         [Fact]
-        public void ARaceIsLeftFromTheInGameMenuToTheWorldMap()
+        public void ARaceIsRestartedAndLeftFromTheInGameMenuToTheWorldMap()
         {
             string output = PlayAfterIntro("frames 30", "click UIMapContext.OnCampaignButton", "frames 10", "click UI.SmallComponents.UIRacePoint.OnClick",
                 "frames 10", "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "click startRaceButton", "frames 300",
-                "click UIRaceWindowContext.OnClickPauseButton", "frames 30", "click UIInGameMenuWindowContext.OnClickExit", "frames 10", "screen");
+                "click UIRaceWindowContext.OnClickPauseButton", "frames 30", "click UIInGameMenuWindowContext.OnClickRestart", "frames 10", "click startRaceButton",
+                "frames 300", "click UIRaceWindowContext.OnClickPauseButton", "frames 30", "click UIInGameMenuWindowContext.OnClickExit", "frames 100", "screen");
 
             Assert.Contains("[RACE] stage:500001 result:Left", output);
             Assert.DoesNotContain("#finish_first", output);
-            Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UIMapContext "));
+            Assert.Equal(3, output.Split("> loaded scene Race").Length - 1); // the intro's, the stage's and its restart's
+            Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("> called UIInGameMenuWindowContext.OnClickRestart")));
+            string[] map = LastScreen(output);
+            Assert.Equal("> scene Menu", map[0]);
+            Assert.Contains(map, l => l.StartsWith("> screen UIMapContext "));
         }
     }
 

@@ -32,7 +32,8 @@ namespace Tests
         }
 
         // Auto acceleration drives the car through the nitro tip to the finish line: the race is won, its results show, and
-        // their "tap to continue" hands the race's end to the tutorial, whose buy-car step opens the garage on the car to buy.
+        // their "tap to continue" hands the race's end to the tutorial, whose buy-car step opens the garage on the car to buy (in the
+        // world map's scene, which takes the Race scene's place).
         [Fact]
         public void IntroRaceReachesItsFinishItsResultsAndTheBuyCarGarage()
         {
@@ -47,6 +48,7 @@ namespace Tests
             string results = output.Substring(output.IndexOf("> called UITutorFadeContext.OnCloseFader"));
             Assert.Contains("> screen UIRaceResultsDetailed KEEP ALIVE/States/RaceResult/", results);
             string[] garage = LastScreen(output);
+            Assert.Equal("> scene Menu", garage[0]);
             Assert.Contains(garage, l => l.StartsWith("> screen UISelectCarContext KEEP ALIVE/States/Garage/"));
             Assert.Contains(garage, l => l.EndsWith("/carInfoSetter/carNameText: Coupe RS"));
         }

@@ -7,7 +7,7 @@ namespace Tests
 {
     // From the start, past the intro race: a stage with traffic (the first X race) started through the start-stage cheat
     // runs to its result without an exception, its traffic generated from the stage's traffic sectors (no sectors: an error),
-    // with a police car from the stage's police spawn point.
+    // with a police car from the stage's police spawn point; its results show without an exception (the race's cleanup stops the traffic).
     public class TrafficTest : GameTest
     {
         [Fact]
@@ -24,7 +24,8 @@ namespace Tests
             Assert.Contains(pursued, l => l.Contains("/UIRaceWindowContext/policeRadarPrefab(Clone)/"));
             Assert.Contains(pursued, l => l.EndsWith("/messageText: #tut_Meet_police"));
             Assert.DoesNotContain("Incorrect Traffic Sectors", output);
-            Assert.DoesNotContain("Exception", race.Substring(0, race.IndexOf("[RACE] stage:100101 result:Win")));
+            Assert.Contains("[RACE] stage:100101 result:Win", race);
+            Assert.DoesNotContain("Exception", race);
             Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UIRaceResultsDetailed "));
         }
     }

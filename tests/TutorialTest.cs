@@ -14,7 +14,7 @@ namespace Tests
         }
 
         // The intro race's end goes to the tutorial: it is marked done and the buy-car tutorial follows; the next launch
-        // goes to the world map and plays no intro.
+        // goes to the world map and plays no intro; the loading screen of the start hides there.
         [Fact]
         public void FinishedIntroIsRememberedAfterARestart()
         {
@@ -26,6 +26,7 @@ namespace Tests
             Assert.DoesNotContain("ID=IntroStageTutorFSM", output);
             Assert.DoesNotContain("> loaded scene Race", output);
             Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UIMapContext "));
+            Assert.DoesNotContain(LastScreen(output), l => l.StartsWith("> screen LoadingScreen "));
         }
     }
 }
