@@ -16,7 +16,8 @@ namespace Tests
 
         // The intro's nitro tip shows its text; the intro race's end goes to the tutorial: it is marked done and the buy-car
         // tutorial follows; the next launch goes to the world map and plays no intro. There, without a garage visit, chapter 1's
-        // second stage (its own point among the points of one template) lists the player's car in its car choice and starts its race.
+        // second stage (its own point among the points of one template) lists the player's car in its car choice and starts its
+        // race. The start's loading screen hides on the world map.
         [Fact]
         public void FinishedIntroIsRememberedAfterARestart()
         {
@@ -36,6 +37,7 @@ namespace Tests
             Assert.Contains("> screen UIMapContext ", screens[1]);
             Assert.Contains("/carNameText: Hatch GT", screens[2]);
             Assert.Contains("/raceNumberText: Race of 2/6", screens[3]);
+            Assert.DoesNotContain("> screen LoadingScreen ", screens[1]);
         }
     }
 }
