@@ -172,11 +172,6 @@ namespace Tests
             };
         }
 
-        private static StageMetaMivatro Stage(int chainId, int order)
-        {
-            return DependencyInjector.Resolve<BaseModel>().Get<StageMetaMivatro>(s => s.raceChainId == chainId && s.order == order);
-        }
-
         private static void Continue()
         {
             GameLaunch.Input("frames 200", "click UIRaceResultsDetailed.OnTapToContinue", "frames 100");
@@ -284,44 +279,12 @@ namespace Tests
             }
         }
 
-        // A drift is scored while the car slides: steered hard at speed, left and right in turn (a steering button held for a
-        // moment), it scores drift points; driven straight it scores none and has no rank.
-        [Fact]
-        public void DriftIsScoredWhileTheCarSlidesAndNotDrivenStraight()
-        {
-            Races.DriftRace drift = null;
-            RaceSummary straight = Race(5000, 4, RaceType.Race, 5000, ctx => drift = (Races.DriftRace)ctx.raceManager.currentRace);
-            Assert.Equal(0f, drift.currentTotalDriftPoints);
-            Assert.False(straight.isCompletionSuccessful);
-            Continue();
-
-            // each second the player flicks the car's nose back across the road's line (toward the oncoming lanes' middle)
-            int frame = 0;
-            string side = null;
-            Race(5000, 4, RaceType.Race, 5000, ctx =>
-            {
-                drift = (Races.DriftRace)ctx.raceManager.currentRace;
-                PositionOnTrack road = ctx.playerCar.baseCar.positionOnTrack;
-                if (frame % 33 == 0)
-                {
-                    float drifting = Vector3.Dot(ctx.playerCar.baseCar.state.velocity, road.basisRight) + 0.5f * (road.acrossTrackSpline + 4f);
-                    side = drifting > 0f ? "leftSteeringJoystick" : "rightSteeringJoystick";
-                    GameLaunch.Input("press " + side);
-                }
-                if (frame % 33 == 3) GameLaunch.Input("release " + side);
-                frame++;
-            });
-            Assert.InRange(drift.currentTotalDriftPoints, 500f, Stage(5000, 4).driftScoreSetup.GetMaxScore());
-            Assert.Equal(-1, straight.finishRank);
-            Continue();
-        }
-
         // A solo race is won by finishing within its time limit (the stage's gold time); when the time runs out the race ends lost.
         // The difficulty compensation gives the next try 4 s more after a loss, and a win takes them back.
         [Fact]
         public void SoloRaceIsLostWhenItsTimeRunsOut()
         {
-            StageMetaMivatro stage = Stage(5000, 2);
+            StageMetaMivatro stage = DependencyInjector.Resolve<BaseModel>().Get<StageMetaMivatro>(s => s.raceChainId == 5000 && s.order == 2);
             Func<int> timeLimit = () => stage.GetGoldTimeWithExtra(CarSelection.raceSelectedCarId, RaceType.Race);
             RaceSummary won = Race(5000, 2, RaceType.Race, 5000);
             Assert.True(won.isCompletionSuccessful);

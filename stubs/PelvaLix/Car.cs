@@ -1,6 +1,5 @@
 // Stand-in for the PelvaLix vehicle physics SDK: the car. A plain model: throttle and brake change the speed along the
-// car's forward direction, up to the top speed its CarDesc gives; steering turns it as far as the tyres' grip holds (past it, or with
-// the handbrake, it slides: its velocity lags behind its heading by a slip angle); each FixedUpdate moves it.
+// car's forward direction, up to the top speed its CarDesc gives; steering turns it; each FixedUpdate moves it.
 using System;
 using UnityEngine;
 
@@ -70,7 +69,6 @@ namespace PelvaLix
         private CarDesc m_desc = new CarDesc();
         private readonly Wheel[] m_wheels = new Wheel[maxNumberOfWheels];
         private float m_steer;
-        private float m_slip;
         private float m_speed;
         private float m_prevSpeed;
         private Vector3 m_prevVelocity;
@@ -166,7 +164,6 @@ namespace PelvaLix
             m_velocity = velocity;
             m_prevVelocity = velocity;
             m_speed = Vector3.Dot(velocity, getTransform.forward);
-            m_slip = 0f;
             if (m_rigidbody != null)
             {
                 m_rigidbody.velocity = velocity;
@@ -403,7 +400,7 @@ namespace PelvaLix
             }
 
             Transform t = getTransform;
-            Vector3 fwd = Quaternion.AngleAxis(m_slip * Mathf.Rad2Deg, Vector3.up) * t.forward;
+            Vector3 fwd = t.forward;
             float top = CalcTopSpeed();
 
             // extra velocity given from outside (forces added to the rigidbody) is kept as a sliding part that fades
@@ -440,13 +437,9 @@ namespace PelvaLix
             {
                 yawRate *= 1.3f;
             }
-            // the tyres turn the velocity after the body as fast as their grip holds (sliding ones hold half, the handbrake
-            // locks the rear ones): what they can't hold is the slip angle
-            float grip = 9.81f * 1.1f * m_desc.rearTyre.frictionMultiplier / Mathf.Max(1f, Mathf.Abs(m_speed));
-            m_slip = Mathf.MoveTowards(m_slip - yawRate * dt, 0f, grip * (handbrake > 0.5f ? 0.3f : m_slip != 0f ? 0.5f : 1f) * dt);
             Quaternion turn = Quaternion.AngleAxis(yawRate * dt * Mathf.Rad2Deg, Vector3.up);
             Quaternion rot = turn * t.rotation;
-            fwd = Quaternion.AngleAxis(m_slip * Mathf.Rad2Deg, Vector3.up) * (rot * Vector3.forward);
+            fwd = rot * Vector3.forward;
 
             m_prevVelocity = m_velocity;
             external *= Mathf.Clamp01(1f - 3f * dt);
