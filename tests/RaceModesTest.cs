@@ -312,11 +312,11 @@ namespace Tests
             {
                 var rpm = DependencyInjector.Resolve<BaseModel>().Get<BoosterMetaMivatro>(b => b.type == DB.Enums.BoosterType.RPM);
                 DependencyInjector.Resolve<BoostersManager>().SelectBooster(rpm, boosted);
-                float at150 = 0f;
+                float at90 = 0f;
                 int frames = 0;
-                Race(5000, 2, RaceType.Race, 5000, ctx => { if (++frames == 150) at150 = ctx.playerCar.baseCar.state.speedMPS; });
+                Race(5000, 2, RaceType.Race, 5000, ctx => { if (++frames == 90) at90 = ctx.playerCar.baseCar.state.speedMPS; });
                 Continue();
-                return at150;
+                return at90;
             };
             float without = speed(false);
             Assert.True(speed(true) > without + 0.5f, without.ToString());
