@@ -35,7 +35,7 @@ namespace Tests
         }
 
         // The objects of the last test are gone; so are their subscriptions to the game's events, as in a new launch.
-        private static void ForgetEventSubscribers()
+        internal static void ForgetEventSubscribers()
         {
             foreach (Type e in typeof(GameManager).Assembly.GetTypes())
                 if (e.IsValueType && e.Namespace == "Utils.CustomEvents")

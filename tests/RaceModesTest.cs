@@ -23,6 +23,7 @@ namespace Tests
         {
             System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", m_dataPath);
             Engine.Reset();
+            EngineTest.ForgetEventSubscribers();
             Example.Launch.StartGame();
             Input(Lines.IntroRaceLines);
         }
