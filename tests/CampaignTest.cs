@@ -137,7 +137,7 @@ namespace Tests
             string[] vip = Screen(output, 5);
             Assert.Contains(vip, l => l.EndsWith("/UIVIPInfoWindowContext/vipLevelName: Vip level name bronze"));
             Assert.Contains(vip, l => l.EndsWith("/UIVIPInfoWindowContext/vipScore: 4"));
-            Assert.Contains(vip, l => l.EndsWith("/levelTime: 6d 23h"));
+            Assert.Contains(vip, l => l.EndsWith("/levelTime: 6d 23h") || l.EndsWith("/levelTime: 7d 0h")); // within its first second: 7d 0h
         }
 
         private static int Coins(string[] screen)
