@@ -164,9 +164,9 @@ namespace PelvaLix
             m_velocity = velocity;
             m_prevVelocity = velocity;
             m_speed = Vector3.Dot(velocity, getTransform.forward);
-            if (getRigidbody != null)
+            if (m_rigidbody != null)
             {
-                getRigidbody.velocity = velocity;
+                m_rigidbody.velocity = velocity;
             }
         }
 
@@ -405,10 +405,9 @@ namespace PelvaLix
 
             // extra velocity given from outside (forces added to the rigidbody) is kept as a sliding part that fades
             Vector3 external = Vector3.zero;
-            Rigidbody body = getRigidbody; // the car's Rigidbody may be added after Awake
-            if (body != null && !body.isKinematic)
+            if (m_rigidbody != null && !m_rigidbody.isKinematic)
             {
-                external = body.velocity - fwd * m_speed;
+                external = m_rigidbody.velocity - fwd * m_speed;
                 m_speed += Vector3.Dot(external, fwd);
                 external -= fwd * Vector3.Dot(external, fwd);
             }
@@ -446,11 +445,11 @@ namespace PelvaLix
             external *= Mathf.Clamp01(1f - 3f * dt);
             m_velocity = fwd * m_speed + external;
 
-            if (body != null && !body.isKinematic)
+            if (m_rigidbody != null && !m_rigidbody.isKinematic)
             {
                 t.rotation = rot;
-                body.velocity = m_velocity;
-                body.angularVelocity = Vector3.zero;
+                m_rigidbody.velocity = m_velocity;
+                m_rigidbody.angularVelocity = Vector3.zero;
             }
             else
             {
@@ -474,10 +473,8 @@ namespace PelvaLix
             int count = gears != null ? gears.Length : 0;
             if (count > 0 && gearShifting != GearShiftType.Manual && gear > 0)
             {
-                float range = Mathf.Abs(m_speed) / top * count;
-                int wanted = Mathf.Clamp(1 + (int)range, 1, count);
-                // a downshift only well under the gear's range, so that the speed lost in an upshift doesn't shift back
-                if (wanted != gear && !isShifting && (wanted > gear || range < gear - 1.2f))
+                int wanted = Mathf.Clamp(1 + (int)(Mathf.Abs(m_speed) / top * count), 1, count);
+                if (wanted != gear && !isShifting)
                 {
                     gear = wanted;
                     m_shiftTimer = gearShiftingDelay * 0.5f;
