@@ -42,7 +42,7 @@ namespace Tests
         protected static readonly string[] IntroRace =
         {
             "frames 300", "click UIInputSchemeTutor.OnArrowsSteering", "frames 200", "click UITutorFadeContext.OnCloseFader",
-            "frames 300", "click UITutorFadeContext.OnCloseFader", "frames 900", "click UIRaceResultsDetailed.OnTapToContinue",
+            "frames 300", "click UITutorFadeContext.OnCloseFader", "frames 1300", "click UIRaceResultsDetailed.OnTapToContinue",
             "frames 200", "key escape", "frames 100", "click UITutorMonologuePanelContext.OnTap", "frames 200", "click UITutorMonologuePanelContext.OnTap",
             "frames 100", "click btnCarTiles", "frames 100", "key escape", "frames 30", "key escape", "frames 30", "key escape",
         };

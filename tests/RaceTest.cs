@@ -38,7 +38,7 @@ namespace Tests
         public void IntroRaceReachesItsFinishItsResultsAndTheBuyCarGarage()
         {
             string output = Play("frames 300", "click UIInputSchemeTutor.OnArrowsSteering", "frames 200", "click UITutorFadeContext.OnCloseFader",
-                "frames 300", "click UITutorFadeContext.OnCloseFader", "frames 900", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 5", "screen");
+                "frames 300", "click UITutorFadeContext.OnCloseFader", "frames 1300", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 5", "screen");
 
             Assert.Contains("action=Stage_End ", output);
             Assert.Contains("Result=Win", output);

@@ -164,9 +164,9 @@ namespace PelvaLix
             m_velocity = velocity;
             m_prevVelocity = velocity;
             m_speed = Vector3.Dot(velocity, getTransform.forward);
-            if (m_rigidbody != null)
+            if (getRigidbody != null)
             {
-                m_rigidbody.velocity = velocity;
+                getRigidbody.velocity = velocity;
             }
         }
 
@@ -405,9 +405,10 @@ namespace PelvaLix
 
             // extra velocity given from outside (forces added to the rigidbody) is kept as a sliding part that fades
             Vector3 external = Vector3.zero;
-            if (m_rigidbody != null && !m_rigidbody.isKinematic)
+            Rigidbody body = getRigidbody; // the car's Rigidbody may be added after Awake
+            if (body != null && !body.isKinematic)
             {
-                external = m_rigidbody.velocity - fwd * m_speed;
+                external = body.velocity - fwd * m_speed;
                 m_speed += Vector3.Dot(external, fwd);
                 external -= fwd * Vector3.Dot(external, fwd);
             }
@@ -445,11 +446,11 @@ namespace PelvaLix
             external *= Mathf.Clamp01(1f - 3f * dt);
             m_velocity = fwd * m_speed + external;
 
-            if (m_rigidbody != null && !m_rigidbody.isKinematic)
+            if (body != null && !body.isKinematic)
             {
                 t.rotation = rot;
-                m_rigidbody.velocity = m_velocity;
-                m_rigidbody.angularVelocity = Vector3.zero;
+                body.velocity = m_velocity;
+                body.angularVelocity = Vector3.zero;
             }
             else
             {
@@ -473,8 +474,10 @@ namespace PelvaLix
             int count = gears != null ? gears.Length : 0;
             if (count > 0 && gearShifting != GearShiftType.Manual && gear > 0)
             {
-                int wanted = Mathf.Clamp(1 + (int)(Mathf.Abs(m_speed) / top * count), 1, count);
-                if (wanted != gear && !isShifting)
+                float range = Mathf.Abs(m_speed) / top * count;
+                int wanted = Mathf.Clamp(1 + (int)range, 1, count);
+                // a downshift only well under the gear's range, so that the speed lost in an upshift doesn't shift back
+                if (wanted != gear && !isShifting && (wanted > gear || range < gear - 1.2f))
                 {
                     gear = wanted;
                     m_shiftTimer = gearShiftingDelay * 0.5f;
