@@ -151,8 +151,8 @@ namespace Tests
         public void TheFreeRaceListLeadsToTheCarChoiceThePreviewWithItsCheckpointsAndStartsItsRace()
         {
             string output = PlayFromMap(new[] { "click UIMapContext.OnFreeRaceButton", "frames 10", "screen", "click FreeCampaignCardTemplate.OnClick", "frames 10", "screen",
-                "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "screen", "click startRaceButton", "frames 400" }
-                .Concat(Enumerable.Repeat(new[] { "frames 60", "screen" }, 6).SelectMany(l => l)).ToArray());
+                "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "screen", "click startRaceButton", "frames 600" }
+                .Concat(Enumerable.Repeat(new[] { "frames 30", "screen" }, 12).SelectMany(l => l)).ToArray());
 
             Assert.Contains(Screen(output, 0), l => l.EndsWith("/cardPanel/nameText: #ui_free_race_name_free_race_1"));
             string[] cars = Screen(output, 1);

@@ -289,11 +289,11 @@ namespace Tests
             Func<int> timeLimit = () => stage.GetGoldTimeWithExtra(CarSelection.raceSelectedCarId, RaceType.Race);
             RaceSummary won = Race(5000, 2, RaceType.Race, 5000);
             Assert.True(won.isCompletionSuccessful);
-            Assert.InRange(won.timeSpent, 1f, 40f);
+            Assert.InRange(won.timeSpent, 1f, 50f);
             Continue();
             int afterWin = timeLimit();
 
-            RaceSummary lost = Race(5000, 2, RaceType.Race, 5000, Held(ctx => true));
+            RaceSummary lost = Race(5000, 2, RaceType.Race, 5000, Held(ctx => ctx.playerCar.baseCar.state.speedMPS > 10f)); // too slow (a car left standing is reset)
             Assert.False(lost.isCompletionSuccessful);
             Assert.Equal(-1, lost.finishRank);
             Continue();

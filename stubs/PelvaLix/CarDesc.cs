@@ -9,7 +9,7 @@ namespace PelvaLix
         [Serializable]
         public class Engine
         {
-            public float maxTorque = 400f;
+            public float maxTorque = 260f;
             public float rpmAtMaxTorque = 4500f;
             public float revLimiter = 7000f;
             public float idleRPM = 900f;
