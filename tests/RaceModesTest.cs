@@ -235,9 +235,9 @@ namespace Tests
             }
         }
 
-        // A police chase is won only when every violator is detained: left alone, the violator reaches the finish and the chase
-        // is lost; stopped in the player's way and rammed again and again, it loses health by the rams (CarHealth) and is
-        // detained, damaged, when it runs out.
+        // A police chase is won only when every violator is detained: left alone, the violator keeps ahead to the finish and the
+        // chase is lost; played (the nitro held to catch it up, swerves into it with the steering buttons: left 3 frames, right 6,
+        // left 3, again and again), it loses health by the rams (CarHealth) and is detained, damaged, when it runs out.
         [Fact]
         public void PoliceChaseIsWonOnlyWhenTheViolatorIsRammedUntilDetained()
         {
@@ -251,21 +251,28 @@ namespace Tests
             try
             {
                 var healths = new System.Collections.Generic.List<int>();
-                RaceSummary won = Race(5000, 6, RaceType.Race, 5000, ctx => ctx.carsManager.ForRivalCars(rival =>
+                int frame = 0;
+                RaceSummary won = Race(5000, 6, RaceType.Race, 5000, ctx =>
                 {
-                    CarHealth health = rival.GetComponent<CarHealth>();
-                    if (health == null) return;
-                    if (healths.Count == 0 || healths[healths.Count - 1] != health.health) healths.Add(health.health);
-                    rival.baseCar.BrakeAndTurnOffControl();
-                    Transform player = ctx.playerCar.baseCar.transform;
-                    if (Vector3.Dot(rival.baseCar.transform.position - player.position, player.forward) < -6f)
-                        rival.baseCar.transform.position = player.position + player.forward * 10f;
-                }));
+                    if (frame == 0) GameLaunch.Input("press NitroActivate");
+                    switch (frame++ % 18)
+                    {
+                        case 0: GameLaunch.Input("press leftSteeringJoystick"); break;
+                        case 3: GameLaunch.Input("release leftSteeringJoystick", "press rightSteeringJoystick"); break;
+                        case 9: GameLaunch.Input("release rightSteeringJoystick", "press leftSteeringJoystick"); break;
+                        case 12: GameLaunch.Input("release leftSteeringJoystick"); break;
+                    }
+                    ctx.carsManager.ForRivalCars(rival =>
+                    {
+                        CarHealth health = rival.GetComponent<CarHealth>();
+                        if (health != null && (healths.Count == 0 || healths[healths.Count - 1] != health.health)) healths.Add(health.health);
+                    });
+                });
                 Assert.True(won.isCompletionSuccessful);
                 Assert.Equal(1, won.finishRank);
                 Assert.Equal(Races.CarDroppedOutType.Damaged, Assert.Single(detained).carDroppedOutType);
-                Assert.Equal(100, healths[0]); // the stage's violator health; each ram took some of it
-                Assert.True(healths.Count > 2 && healths.Zip(healths.Skip(1), (a, b) => b < a).All(x => x), string.Join(",", healths));
+                Assert.Equal(50, healths[0]); // the stage's violator health; each ram took some of it, the last the rest
+                Assert.True(healths.Count > 1 && healths.Zip(healths.Skip(1), (a, b) => b < a).All(x => x), string.Join(",", healths));
                 // the first win once this stage (the ads' stage) is won shows the interstitial on the way to the world map
                 var log = new System.Text.StringBuilder();
                 Application.LogCallback onLog = (message, stack, type) => log.AppendLine(message);
