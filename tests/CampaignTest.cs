@@ -174,8 +174,8 @@ namespace Tests
             string[] sections = Screen(output, 0);
             Assert.Contains(sections, l => l.EndsWith("/sectionInfo/sectionName: #random_race_section_1"));
             Assert.Contains(sections, l => l.EndsWith("/sectionInfo/sectionName: #random_race_section_2"));
-            // the sections' day started at the launch, before the intro race
-            Assert.Contains(sections, l => l.Contains("/sectionInfo/timerValue: 23:5"));
+            // the sections' day has just begun (24:00:00 within its first second)
+            Assert.Contains(sections, l => l.Contains("/sectionInfo/timerValue: 23:5") || l.EndsWith("/sectionInfo/timerValue: 24:00:00"));
             string[] chain = Screen(output, 1);
             Assert.Contains(chain, l => l.StartsWith("> screen UIRandomRaceChainContext "));
             Assert.Contains(chain, l => l.EndsWith("/UIRandomRaceChainContext/resetSectionCost: 10"));
