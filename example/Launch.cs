@@ -29,6 +29,7 @@ namespace Example
                         case "type": Type(words[1], words.Length > 2 ? words[2] : ""); break;
                         case "press": Press(words[1], true); break;
                         case "release": Press(words[1], false); break;
+                        case "tilt": Input.acceleration = new Vector3(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), 0f, 0f); break;
                         case "key": Engine.PressKey(words.Length > 1 ? words[1] : ""); Engine.Frame(); break;
                         case "wait": System.Threading.Thread.Sleep(int.Parse(words[1]) * 1000); Engine.Frame(); break;
                         case "screen": Screen(); break;

@@ -22,6 +22,7 @@ namespace Tests
             string[] running = race.Split('\n').SkipWhile(l => !l.StartsWith("> scene ")).TakeWhile(l => l.StartsWith("> ")).ToArray();
             Assert.Contains(running, l => l.Contains("/UIRaceWindowContext/countdownTimer/timerText: 01:"));
             Assert.Contains(LastScreen(output), l => l.StartsWith("> screen UIRaceResultsDetailed "));
+            Assert.Contains("[RACE] stage:500004 result:Lose", race); // driven straight: no drift points
         }
     }
 }

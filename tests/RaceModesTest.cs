@@ -40,6 +40,7 @@ namespace Tests
                     case "click": Example.Launch.Click(words.Skip(1).ToArray()); break;
                     case "press": Example.Launch.Press(words[1], true); break;
                     case "release": Example.Launch.Press(words[1], false); break;
+                    case "tilt": UnityEngine.Input.acceleration = new Vector3(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), 0f, 0f); break;
                 }
             }
         }
@@ -216,7 +217,7 @@ namespace Tests
             try
             {
                 RaceSummary won = Race(5000, 5, RaceType.Race, 5000);
-                Assert.True(won.isCompletionSuccessful);
+            Assert.True(won.isCompletionSuccessful);
                 Assert.Equal(4, dropped[0].position);
                 Assert.DoesNotContain(dropped, e => e.isPlayerCar);
                 Continue();
@@ -261,7 +262,7 @@ namespace Tests
                     if (Vector3.Dot(rival.baseCar.transform.position - player.position, player.forward) < -6f)
                         rival.baseCar.transform.position = player.position + player.forward * 10f;
                 }));
-                Assert.True(won.isCompletionSuccessful);
+            Assert.True(won.isCompletionSuccessful);
                 Assert.Equal(1, won.finishRank);
                 Assert.Equal(Races.CarDroppedOutType.Damaged, Assert.Single(detained).carDroppedOutType);
                 Assert.Equal(100, healths[0]); // the stage's violator health; each ram took some of it
@@ -278,6 +279,54 @@ namespace Tests
             {
                 GlobalEventSystem.GlobalEventSystem<ViolatorCarDroppedOutEvent>.EventHappened -= detained.Add;
             }
+        }
+
+        // A drift race driven as a player drifts (tilt steering, chosen in the controls settings with the auto brake off, shows the
+        // handbrake): the handbrake pulled with the device tilted left swings the car's nose 35 degrees left of its way, pulled
+        // again whenever the slide has eased under 20 degrees; between the pulls the tilt steers the car's way along the oncoming
+        // lanes' middle. The car slides, its drift points pass the gold score and it drives on to the finish: the stage is won,
+        // and nothing throws after it (the settings are then set back). Driven straight it is lost (RaceModes2Test).
+        [Fact]
+        public void DriftRaceDrivenWithSteeringAndHandbrakeIsWon()
+        {
+            GameLaunch.Input("click UITopGarageRowContext.OnSettingsButton", "click UISettingsMenuContext.OnControlsClick",
+                "click UISettingsMenuControlsContext.OnToggleSteeringTilt True", "click UISettingsMenuControlsContext.OnToggleAutoBrake False", "key escape", "key escape");
+            float gold = DependencyInjector.Resolve<BaseModel>().Get<StageMetaMivatro>(s => s.raceChainId == 5000 && s.order == 4).driftScoreSetup.GetMaxScore();
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            Races.DriftRace drift = null;
+            int pulled = 0;
+            RaceSummary won = Race(5000, 4, RaceType.Race, 5000, ctx =>
+            {
+                drift = (Races.DriftRace)ctx.raceManager.currentRace;
+                BaseCar car = ctx.playerCar.baseCar;
+                PositionOnTrack road = car.positionOnTrack;
+                float way = Vector3.SignedAngle(road.basisFront, car.state.velocity, Vector3.up);
+                float slide = way - Vector3.SignedAngle(road.basisFront, car.state.front, Vector3.up);
+                if (pulled == 0 && slide < 20f && car.state.speedMPS > 20f && drift.currentTotalDriftPoints < gold)
+                {
+                    pulled = 1;
+                    GameLaunch.Input("tilt -0.4", "press handbrake");
+                }
+                else if (pulled > 0 && (slide >= 35f || ++pulled > 10))
+                {
+                    pulled = 0;
+                    GameLaunch.Input("release handbrake");
+                }
+                if (pulled == 0)
+                {
+                    float aim = Mathf.Clamp(-1.5f * (road.acrossTrackSpline + 4f), -15f, 15f);
+                    GameLaunch.Input("tilt " + Mathf.Clamp(0.01f * (aim - way), -0.2f, 0.2f).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                }
+            });
+            Continue();
+            Console.SetOut(console);
+            GameLaunch.Input("click UITopGarageRowContext.OnSettingsButton", "click UISettingsMenuContext.OnControlsClick",
+                "click UISettingsMenuControlsContext.OnToggleSteeringButtons True", "click UISettingsMenuControlsContext.OnToggleAutoBrake True", "key escape", "key escape");
+            Assert.True(won.isCompletionSuccessful);
+            Assert.True(drift.currentTotalDriftPoints >= gold, drift.currentTotalDriftPoints.ToString());
+            Assert.DoesNotContain("Exception", output.ToString());
         }
 
         // A solo race is won by finishing within its time limit (the stage's gold time); when the time runs out the race ends lost.

@@ -1,5 +1,6 @@
 // Stand-in for the PelvaLix vehicle physics SDK: the car. A plain model: throttle and brake change the speed along the
-// car's forward direction, up to the top speed its CarDesc gives; steering turns it; each FixedUpdate moves it.
+// car's forward direction, up to the top speed its CarDesc gives; steering turns it (with the handbrake at speed it slides: its
+// velocity lags behind its heading by a slip angle); each FixedUpdate moves it.
 using System;
 using UnityEngine;
 
@@ -69,6 +70,7 @@ namespace PelvaLix
         private CarDesc m_desc = new CarDesc();
         private readonly Wheel[] m_wheels = new Wheel[maxNumberOfWheels];
         private float m_steer;
+        private float m_slip;
         private float m_speed;
         private float m_prevSpeed;
         private Vector3 m_prevVelocity;
@@ -164,6 +166,7 @@ namespace PelvaLix
             m_velocity = velocity;
             m_prevVelocity = velocity;
             m_speed = Vector3.Dot(velocity, getTransform.forward);
+            m_slip = 0f;
             if (getRigidbody != null)
             {
                 getRigidbody.velocity = velocity;
@@ -400,7 +403,7 @@ namespace PelvaLix
             }
 
             Transform t = getTransform;
-            Vector3 fwd = t.forward;
+            Vector3 fwd = Quaternion.AngleAxis(m_slip * Mathf.Rad2Deg, Vector3.up) * t.forward;
             float top = CalcTopSpeed();
 
             // extra velocity given from outside (forces added to the rigidbody) is kept as a sliding part that fades
@@ -438,9 +441,14 @@ namespace PelvaLix
             {
                 yawRate *= 1.3f;
             }
+            // the handbrake at speed makes the rear tyres slide: the velocity follows the heading only as fast as their reduced
+            // grip turns it (the slip angle); without it the tyres turn the velocity back to the heading within their grip
+            bool sliding = handbrake > 0.5f && Mathf.Abs(m_speed) > 5f;
+            float grip = 9.81f * 1.1f * m_desc.rearTyre.frictionMultiplier / Mathf.Max(1f, Mathf.Abs(m_speed));
+            m_slip = Mathf.MoveTowards(m_slip - (sliding ? yawRate * dt : 0f), 0f, grip * (sliding ? 0.3f : 1f) * dt);
             Quaternion turn = Quaternion.AngleAxis(yawRate * dt * Mathf.Rad2Deg, Vector3.up);
             Quaternion rot = turn * t.rotation;
-            fwd = rot * Vector3.forward;
+            fwd = Quaternion.AngleAxis(m_slip * Mathf.Rad2Deg, Vector3.up) * (rot * Vector3.forward);
 
             m_prevVelocity = m_velocity;
             external *= Mathf.Clamp01(1f - 3f * dt);

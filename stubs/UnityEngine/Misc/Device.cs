@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input, Screen, SystemInfo, Handheld, Cursor and TouchScreenKeyboard: a 1920x1080 device on which nothing is pressed or touched.
+// Stand-in for Unity's Input, Screen, SystemInfo, Handheld, Cursor and TouchScreenKeyboard: a 1920x1080 device on which nothing is pressed or touched, tilted as the start sets it.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -105,7 +105,7 @@ namespace UnityEngine
         public static bool stylusTouchSupported { get { return false; } }
         public static bool multiTouchEnabled { get; set; } = true;
         public static bool simulateMouseWithTouches { get; set; } = true;
-        public static Vector3 acceleration { get { return Vector3.zero; } }
+        public static Vector3 acceleration { get; set; }
         public static int accelerationEventCount { get { return 0; } }
         public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.LandscapeLeft; } }
         public static Gyroscope gyro { get { return s_gyro; } }
