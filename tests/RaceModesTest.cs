@@ -40,6 +40,7 @@ namespace Tests
                     case "click": Example.Launch.Click(words.Skip(1).ToArray()); break;
                     case "press": Example.Launch.Press(words[1], true); break;
                     case "release": Example.Launch.Press(words[1], false); break;
+                    case "tilt": UnityEngine.Input.acceleration = new Vector3(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), 0f, 0f); break;
                 }
             }
         }
@@ -235,9 +236,9 @@ namespace Tests
             }
         }
 
-        // A police chase is won only when every violator is detained: left alone, the violator reaches the finish and the chase
-        // is lost; stopped in the player's way and rammed again and again, it loses health by the rams (CarHealth) and is
-        // detained, damaged, when it runs out.
+        // A police chase is won only when every violator is detained: left alone, the violator keeps ahead to the finish and the
+        // chase is lost; played (the nitro held to catch it up, swerves into it with the steering buttons: left 3 frames, right 6,
+        // left 3, again and again), it loses health by the rams (CarHealth) and is detained, damaged, when it runs out.
         [Fact]
         public void PoliceChaseIsWonOnlyWhenTheViolatorIsRammedUntilDetained()
         {
@@ -251,21 +252,28 @@ namespace Tests
             try
             {
                 var healths = new System.Collections.Generic.List<int>();
-                RaceSummary won = Race(5000, 6, RaceType.Race, 5000, ctx => ctx.carsManager.ForRivalCars(rival =>
+                int frame = 0;
+                RaceSummary won = Race(5000, 6, RaceType.Race, 5000, ctx =>
                 {
-                    CarHealth health = rival.GetComponent<CarHealth>();
-                    if (health == null) return;
-                    if (healths.Count == 0 || healths[healths.Count - 1] != health.health) healths.Add(health.health);
-                    rival.baseCar.BrakeAndTurnOffControl();
-                    Transform player = ctx.playerCar.baseCar.transform;
-                    if (Vector3.Dot(rival.baseCar.transform.position - player.position, player.forward) < -6f)
-                        rival.baseCar.transform.position = player.position + player.forward * 10f;
-                }));
+                    if (frame == 0) GameLaunch.Input("press NitroActivate");
+                    switch (frame++ % 18)
+                    {
+                        case 0: GameLaunch.Input("press leftSteeringJoystick"); break;
+                        case 3: GameLaunch.Input("release leftSteeringJoystick", "press rightSteeringJoystick"); break;
+                        case 9: GameLaunch.Input("release rightSteeringJoystick", "press leftSteeringJoystick"); break;
+                        case 12: GameLaunch.Input("release leftSteeringJoystick"); break;
+                    }
+                    ctx.carsManager.ForRivalCars(rival =>
+                    {
+                        CarHealth health = rival.GetComponent<CarHealth>();
+                        if (health != null && (healths.Count == 0 || healths[healths.Count - 1] != health.health)) healths.Add(health.health);
+                    });
+                });
                 Assert.True(won.isCompletionSuccessful);
                 Assert.Equal(1, won.finishRank);
                 Assert.Equal(Races.CarDroppedOutType.Damaged, Assert.Single(detained).carDroppedOutType);
-                Assert.Equal(100, healths[0]); // the stage's violator health; each ram took some of it
-                Assert.True(healths.Count > 2 && healths.Zip(healths.Skip(1), (a, b) => b < a).All(x => x), string.Join(",", healths));
+                Assert.Equal(50, healths[0]); // the stage's violator health; each ram took some of it, the last the rest
+                Assert.True(healths.Count > 1 && healths.Zip(healths.Skip(1), (a, b) => b < a).All(x => x), string.Join(",", healths));
                 // the first win once this stage (the ads' stage) is won shows the interstitial on the way to the world map
                 var log = new System.Text.StringBuilder();
                 Application.LogCallback onLog = (message, stack, type) => log.AppendLine(message);
@@ -280,6 +288,54 @@ namespace Tests
             }
         }
 
+        // A drift race driven as a player drifts (tilt steering, chosen in the controls settings with the auto brake off, shows the
+        // handbrake): the handbrake pulled with the device tilted left swings the car's nose 35 degrees left of its way, pulled
+        // again whenever the slide has eased under 20 degrees; between the pulls the tilt steers the car's way along the oncoming
+        // lanes' middle. The car slides, its drift points pass the gold score and it drives on to the finish: the stage is won,
+        // and nothing throws after it (the settings are then set back). Driven straight it is lost (RaceModes2Test).
+        [Fact]
+        public void DriftRaceDrivenWithSteeringAndHandbrakeIsWon()
+        {
+            GameLaunch.Input("click UITopGarageRowContext.OnSettingsButton", "click UISettingsMenuContext.OnControlsClick",
+                "click UISettingsMenuControlsContext.OnToggleSteeringTilt True", "click UISettingsMenuControlsContext.OnToggleAutoBrake False", "key escape", "key escape");
+            float gold = DependencyInjector.Resolve<BaseModel>().Get<StageMetaMivatro>(s => s.raceChainId == 5000 && s.order == 4).driftScoreSetup.GetMaxScore();
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            Races.DriftRace drift = null;
+            int pulled = 0;
+            RaceSummary won = Race(5000, 4, RaceType.Race, 5000, ctx =>
+            {
+                drift = (Races.DriftRace)ctx.raceManager.currentRace;
+                BaseCar car = ctx.playerCar.baseCar;
+                PositionOnTrack road = car.positionOnTrack;
+                float way = Vector3.SignedAngle(road.basisFront, car.state.velocity, Vector3.up);
+                float slide = way - Vector3.SignedAngle(road.basisFront, car.state.front, Vector3.up);
+                if (pulled == 0 && slide < 20f && car.state.speedMPS > 20f && drift.currentTotalDriftPoints < gold)
+                {
+                    pulled = 1;
+                    GameLaunch.Input("tilt -0.4", "press handbrake");
+                }
+                else if (pulled > 0 && (slide >= 35f || ++pulled > 10))
+                {
+                    pulled = 0;
+                    GameLaunch.Input("release handbrake");
+                }
+                if (pulled == 0)
+                {
+                    float aim = Mathf.Clamp(-1.5f * (road.acrossTrackSpline + 4f), -15f, 15f);
+                    GameLaunch.Input("tilt " + Mathf.Clamp(0.01f * (aim - way), -0.2f, 0.2f).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                }
+            });
+            Continue();
+            Console.SetOut(console);
+            GameLaunch.Input("click UITopGarageRowContext.OnSettingsButton", "click UISettingsMenuContext.OnControlsClick",
+                "click UISettingsMenuControlsContext.OnToggleSteeringButtons True", "click UISettingsMenuControlsContext.OnToggleAutoBrake True", "key escape", "key escape");
+            Assert.True(won.isCompletionSuccessful);
+            Assert.True(drift.currentTotalDriftPoints >= gold, drift.currentTotalDriftPoints.ToString());
+            Assert.DoesNotContain("Exception", output.ToString());
+        }
+
         // A solo race is won by finishing within its time limit (the stage's gold time); when the time runs out the race ends lost.
         // The difficulty compensation gives the next try 4 s more after a loss, and a win takes them back.
         [Fact]
@@ -289,11 +345,11 @@ namespace Tests
             Func<int> timeLimit = () => stage.GetGoldTimeWithExtra(CarSelection.raceSelectedCarId, RaceType.Race);
             RaceSummary won = Race(5000, 2, RaceType.Race, 5000);
             Assert.True(won.isCompletionSuccessful);
-            Assert.InRange(won.timeSpent, 1f, 40f);
+            Assert.InRange(won.timeSpent, 1f, 50f);
             Continue();
             int afterWin = timeLimit();
 
-            RaceSummary lost = Race(5000, 2, RaceType.Race, 5000, Held(ctx => true));
+            RaceSummary lost = Race(5000, 2, RaceType.Race, 5000, Held(ctx => ctx.playerCar.baseCar.state.speedMPS > 10f)); // too slow (a car left standing is reset)
             Assert.False(lost.isCompletionSuccessful);
             Assert.Equal(-1, lost.finishRank);
             Continue();

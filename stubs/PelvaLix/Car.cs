@@ -1,5 +1,6 @@
 // Stand-in for the PelvaLix vehicle physics SDK: the car. A plain model: throttle and brake change the speed along the
-// car's forward direction, up to the top speed its CarDesc gives; steering turns it; each FixedUpdate moves it.
+// car's forward direction, up to the top speed its CarDesc gives; steering turns it (with the handbrake at speed it slides: its
+// velocity lags behind its heading by a slip angle); each FixedUpdate moves it.
 using System;
 using UnityEngine;
 
@@ -69,6 +70,7 @@ namespace PelvaLix
         private CarDesc m_desc = new CarDesc();
         private readonly Wheel[] m_wheels = new Wheel[maxNumberOfWheels];
         private float m_steer;
+        private float m_slip;
         private float m_speed;
         private float m_prevSpeed;
         private Vector3 m_prevVelocity;
@@ -164,9 +166,10 @@ namespace PelvaLix
             m_velocity = velocity;
             m_prevVelocity = velocity;
             m_speed = Vector3.Dot(velocity, getTransform.forward);
-            if (m_rigidbody != null)
+            m_slip = 0f;
+            if (getRigidbody != null)
             {
-                m_rigidbody.velocity = velocity;
+                getRigidbody.velocity = velocity;
             }
         }
 
@@ -400,14 +403,15 @@ namespace PelvaLix
             }
 
             Transform t = getTransform;
-            Vector3 fwd = t.forward;
+            Vector3 fwd = Quaternion.AngleAxis(m_slip * Mathf.Rad2Deg, Vector3.up) * t.forward;
             float top = CalcTopSpeed();
 
             // extra velocity given from outside (forces added to the rigidbody) is kept as a sliding part that fades
             Vector3 external = Vector3.zero;
-            if (m_rigidbody != null && !m_rigidbody.isKinematic)
+            Rigidbody body = getRigidbody; // the car's Rigidbody may be added after Awake
+            if (body != null && !body.isKinematic)
             {
-                external = m_rigidbody.velocity - fwd * m_speed;
+                external = body.velocity - fwd * m_speed;
                 m_speed += Vector3.Dot(external, fwd);
                 external -= fwd * Vector3.Dot(external, fwd);
             }
@@ -437,19 +441,24 @@ namespace PelvaLix
             {
                 yawRate *= 1.3f;
             }
+            // the handbrake at speed makes the rear tyres slide: the velocity follows the heading only as fast as their reduced
+            // grip turns it (the slip angle); without it the tyres turn the velocity back to the heading within their grip
+            bool sliding = handbrake > 0.5f && Mathf.Abs(m_speed) > 5f;
+            float grip = 9.81f * 1.1f * m_desc.rearTyre.frictionMultiplier / Mathf.Max(1f, Mathf.Abs(m_speed));
+            m_slip = Mathf.MoveTowards(m_slip - (sliding ? yawRate * dt : 0f), 0f, grip * (sliding ? 0.3f : 1f) * dt);
             Quaternion turn = Quaternion.AngleAxis(yawRate * dt * Mathf.Rad2Deg, Vector3.up);
             Quaternion rot = turn * t.rotation;
-            fwd = rot * Vector3.forward;
+            fwd = Quaternion.AngleAxis(m_slip * Mathf.Rad2Deg, Vector3.up) * (rot * Vector3.forward);
 
             m_prevVelocity = m_velocity;
             external *= Mathf.Clamp01(1f - 3f * dt);
             m_velocity = fwd * m_speed + external;
 
-            if (m_rigidbody != null && !m_rigidbody.isKinematic)
+            if (body != null && !body.isKinematic)
             {
                 t.rotation = rot;
-                m_rigidbody.velocity = m_velocity;
-                m_rigidbody.angularVelocity = Vector3.zero;
+                body.velocity = m_velocity;
+                body.angularVelocity = Vector3.zero;
             }
             else
             {
@@ -473,8 +482,10 @@ namespace PelvaLix
             int count = gears != null ? gears.Length : 0;
             if (count > 0 && gearShifting != GearShiftType.Manual && gear > 0)
             {
-                int wanted = Mathf.Clamp(1 + (int)(Mathf.Abs(m_speed) / top * count), 1, count);
-                if (wanted != gear && !isShifting)
+                float range = Mathf.Abs(m_speed) / top * count;
+                int wanted = Mathf.Clamp(1 + (int)range, 1, count);
+                // a downshift only well under the gear's range, so that the speed lost in an upshift doesn't shift back
+                if (wanted != gear && !isShifting && (wanted > gear || range < gear - 1.2f))
                 {
                     gear = wanted;
                     m_shiftTimer = gearShiftingDelay * 0.5f;
