@@ -76,7 +76,7 @@ namespace Tests
                 "frames 10", "click UIMapContext.OnCampaignButton", "frames 10", "click UI.SmallComponents.UIRacePoint.OnClick", "frames 10",
                 "click SmallComponents.CarChoiceCards.RaceCarChoiceCard.OnClick", "frames 10", "click startRaceButton", "frames 300",
                 "click UIRaceWindowContext.OnClickPauseButton", "frames 30", "screen", "key escape", "frames 5", "screen", "frames 90", "screen",
-                "frames 1300", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 100", "screen");
+                "frames 1450", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 100", "screen");
 
             string[] paused = Screen(output, 0);
             Assert.Contains(paused, l => l.StartsWith("> screen UIInGameMenuWindowContext "));

@@ -15,7 +15,7 @@ namespace Tests
         {
             string output = PlayAfterIntro("click UITopGarageRowContext.OnCheatPanel", "frames 5", "click UICheatPanelContext.OnStartStageButton", "frames 5",
                 "click metaChainDropdown 1001", "click metaStageOrderDropdown 1", "click levelXMLFileDropdown Stage 1001-1", "click carDropdown 1",
-                "click UICheatStartStagePanelContext.OnStartRace", "frames 700", "screen", "click UITutorMonologuePanelContext.OnTap", "frames 900", "screen");
+                "click UICheatStartStagePanelContext.OnStartRace", "frames 700", "screen", "click UITutorMonologuePanelContext.OnTap", "frames 1200", "screen");
 
             string race = output.Substring(output.IndexOf("> called UICheatStartStagePanelContext.OnStartRace"));
             Assert.Contains("Stage_Name=Stage 1001-1", race);
