@@ -72,6 +72,11 @@ public sealed class CarCollideEffects : PELVALIXBaseScript
 
 	void DoHandleCollision( Collision collInfo, bool enter )
 	{
+		if ( m_sparksInstance == null )
+		{
+			return;
+		}
+
 		if ( ((1 << collInfo.gameObject.layer) & m_exclude) != 0 )
 		{
 			return;
@@ -160,12 +165,12 @@ public sealed class CarCollideEffects : PELVALIXBaseScript
 
 	void OnCollisionExit( Collision collInfo )
 	{
-		if ( m_sparksInstance.isPlaying )
+		if ( m_sparksInstance != null && m_sparksInstance.isPlaying )
 		{
 			m_sparksInstance.Stop();
 		}
 
-		if ( m_frictionAudioSource.isPlaying )
+		if ( m_frictionAudioSource != null && m_frictionAudioSource.isPlaying )
 		{
 			m_frictionAudioSource.Stop();
 		}
