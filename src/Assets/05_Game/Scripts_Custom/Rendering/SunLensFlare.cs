@@ -93,8 +93,8 @@ namespace Rendering
             var cameraTransform = MainRender.sceneCameraTransform;
             var viewportPos = camera.WorldToViewportPoint(m_sunTransform.forward + cameraTransform.position);
 
-            if (viewportPos.x > 0 && viewportPos.x < camera.pixelWidth
-                && viewportPos.y > 0 && viewportPos.y < camera.pixelHeight
+            if (viewportPos.x > 0 && viewportPos.x < 1
+                && viewportPos.y > 0 && viewportPos.y < 1
                 && viewportPos.z < 0)
             {
                 m_onePixelMat.SetTexture("_MainTex", skyImage);
