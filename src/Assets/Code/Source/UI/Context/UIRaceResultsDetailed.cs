@@ -685,7 +685,8 @@ namespace UI.Context
 
         public void OnTapToContinue()
         {
-            gachaItems.Hide();
+            if (gachaItems != null)
+                gachaItems.Hide();
 
             var stage = RaceContextData.lastStage;
             var sumarry = RaceSummary.current;
