@@ -20,6 +20,7 @@ public class UpgradeLevelBar : MonoBehaviour
 			if (i < activeSegments)
 			{
 				segments[i].sprite = activeUpgradeLevel;
+				segments[i].gameObject.SetActive(true);
 			}
 			else if (i < countSegments)
 			{
