@@ -31,7 +31,7 @@ public sealed class AiObstacle : MonoBehaviour
 		if(boxCol != null)
 		{
 			m_localBounds = new Bounds(boxCol.center, boxCol.size);
-			m_localBounds.center = m_cachedTransform.InverseTransformDirection(m_localBounds.center);
+			m_localBounds.center = m_cachedTransform.localRotation * m_localBounds.center;
 			boxCol.enabled = false;
 		}
 	}
