@@ -320,9 +320,9 @@ namespace Tests
             Assert.False(same < server);
             Assert.True(server < spent);
             Assert.False(spent < server);
-            // each leads in something: neither is less, so neither choice asks
-            Assert.True(fewerCars > server && server > fewerCars);
-            Assert.False(fewerCars < server || server < fewerCars);
+            // ranked by rating, then cars, xp, level and VIP level: fewer cars is less though its xp leads
+            Assert.True(server > fewerCars && !(fewerCars > server));
+            Assert.True(fewerCars < server && !(server < fewerCars));
         }
     }
 }

@@ -74,16 +74,16 @@ public class ProgressEssence
 
   public static bool operator >(ProgressEssence first, ProgressEssence second)
   {
-    if (first.carsRaiting > second.carsRaiting)
-      return true;
-    if (first.cars > second.cars)
-      return true;
-    if (first.xp > second.xp)
-      return true;
-    if (first.level > second.level)
-      return true;
-    if (first.vipLevel > second.vipLevel)
-      return true;
+    if (first.carsRaiting != second.carsRaiting)
+      return first.carsRaiting > second.carsRaiting;
+    if (first.cars != second.cars)
+      return first.cars > second.cars;
+    if (first.xp != second.xp)
+      return first.xp > second.xp;
+    if (first.level != second.level)
+      return first.level > second.level;
+    if (first.vipLevel != second.vipLevel)
+      return first.vipLevel > second.vipLevel;
 
     return false;
   }
