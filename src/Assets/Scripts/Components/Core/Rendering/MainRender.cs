@@ -112,6 +112,8 @@ namespace Rendering
         {
             m_currentSettings = qualitySettings.mainRender ?? new MainRenderSettings();
             Setup(m_currentMode, isPaused);
+            if (isPaused && sceneCamera != null && sceneCamera.targetTexture != null)
+                sceneCamera.Render();
         }
 
         private InjectMode CheckMode()
