@@ -81,7 +81,7 @@ namespace Rendering
 				mode					 = (m_isVisible && m_vibibilityAction == null) ? Mode.Enable : Mode.Disable;
 			}
 
-			if(mode == m_lastMode || (mode == Mode.Func && (m_lastModeFunc == modeFunc || modeFunc == null)))
+			if((mode == m_lastMode && (mode != Mode.Func || m_lastModeFunc == modeFunc)) || (mode == Mode.Func && modeFunc == null))
 			{
 				return;
 			}
