@@ -21,6 +21,15 @@ public class Flare : MonoBehaviour
 		{
 			m_flareData			 = value;
 
+			if(m_meshFilter == null)
+			{
+				Start();
+				if(!enabled)
+				{
+					OnDisable();
+				}
+			}
+
 			if(m_meshFilter != null)
 			{
 				if(m_flareData != null)
