@@ -79,6 +79,7 @@ namespace Rendering
 				UnityEngine.Object.DestroyImmediate(m_imposterMaterial);
 
 				m_releaseRenderTextureAction?.Invoke(m_imposterTexture);
+				m_imposterTexture	 = null;
 
 				isCreated			 = false;
 			}
