@@ -428,6 +428,10 @@ namespace CopBehaviour
                     {
                         ChangeState(pursuit);
                     }
+                    else
+                    {
+                        ChangeState(null);
+                    }
                 }
             }
         }
