@@ -181,7 +181,7 @@ public sealed class CarNitro : MonoBehaviour
 
 	void SetActivatedState(bool activatedState, bool force = false, bool fireEvents = true)
 	{
-		if (!enabled || ((m_activated == activatedState) && !force))
+		if (!force && (!enabled || m_activated == activatedState))
 			return;
 		
 		if (activatedState && !IsReadyToActivate())
