@@ -70,6 +70,7 @@ public sealed class CheckpointManager : MonoBehaviour, ITransientDependency {
             for(int i = 0; i < m_checkpoints.Length; ++i) {
                 if(m_checkpoints[i] != null) {
                     m_checkpoints[i].OnCarEnterEvent -= OnCheckpointCarEnterEvent;
+                    Destroy(m_checkpoints[i].gameObject);
                 }
             }
             m_checkpoints = null;
