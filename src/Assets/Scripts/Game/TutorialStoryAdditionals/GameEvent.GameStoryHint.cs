@@ -29,6 +29,7 @@ public class GameEvent_GameStoryHint : GameNotifyEvent
     private GameStoryHintMeta m_hintMeta;
     private List<GameStoryDialogItem> m_dialog;
     private GameStoryDialogItem m_currentDialogItem;
+    private System.Action m_stateSetupAction;
 
 
     private const string CAR_OWNED_POSTFIX = "_car_owned";
@@ -231,6 +232,7 @@ public class GameEvent_GameStoryHint : GameNotifyEvent
     {
         if (!States.IsCurrent<T>())
         {
+            m_stateSetupAction = (setupAction != null) ? () => setupAction.Invoke(States.current as T) : (System.Action)null;
             GlobalEventSystem.GlobalEventSystem<GameStateViewReadyEvent>.EventHappened += OnGameStateViewReady;
             States.Change<T>();
         }
@@ -395,6 +397,11 @@ public class GameEvent_GameStoryHint : GameNotifyEvent
     private void OnGameStateViewReady(GameStateViewReadyEvent e)
     {
         GlobalEventSystem.GlobalEventSystem<GameStateViewReadyEvent>.EventHappened -= OnGameStateViewReady;
+        if (m_stateSetupAction != null)
+        {
+            m_stateSetupAction.Invoke();
+            m_stateSetupAction = null;
+        }
         ShowStoryHint();
     }
 
@@ -411,7 +418,7 @@ public class GameEvent_GameStoryHint : GameNotifyEvent
 
     private IEnumerator ExecuteInstantActions()
     {
-        for (int i = 0; i < m_hintMeta.actions.Count; ++i)
+        for (int i = 0; (m_hintMeta.actions != null) && (i < m_hintMeta.actions.Count); ++i)
         {
             var action = m_hintMeta.actions[i];
 
