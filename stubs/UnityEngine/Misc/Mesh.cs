@@ -19,6 +19,7 @@ namespace UnityEngine
         public Mesh() { }
 
         public bool isReadable { get { return true; } }
+        public Rendering.IndexFormat indexFormat { get; set; }
         public int vertexCount { get { return m_vertices.Length; } }
         public Bounds bounds { get { return m_bounds; } set { m_bounds = value; } }
         public int subMeshCount

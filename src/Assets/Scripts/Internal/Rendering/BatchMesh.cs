@@ -87,6 +87,7 @@ namespace Rendering
             {
                 if (m_batchedObjects[i] != null)
                 {
+                    m_batchedObjects[i].SetActive(false);
                     Destroy(m_batchedObjects[i]);
                 }
             }
@@ -192,6 +193,10 @@ namespace Rendering
 
             var batched = new Mesh();
             batched.name = "Batch_" + material.name;
+            if (vertices.Count > 65535)
+            {
+                batched.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+            }
             batched.SetVertices(vertices);
             if (info.keepMeshNormals)
             {
