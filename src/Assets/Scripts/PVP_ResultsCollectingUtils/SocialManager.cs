@@ -158,9 +158,9 @@ namespace SocialPlatforms
     
     public void LoginToFacebookPlatform(Action<ServerAuthenticationResponse> successCallback, Action<string> failCallback)
     {
-      if(socialPlatform.socialNetworkType != SocialNetworkType.Facebook)
+      if(socialPlatform == null || socialPlatform.socialNetworkType != SocialNetworkType.Facebook)
       {      
-        socialPlatform.Deinit();
+        if (socialPlatform != null) socialPlatform.Deinit();
         socialPlatform = new FacebookTokenizedSocialPlatform();        
       }
 
