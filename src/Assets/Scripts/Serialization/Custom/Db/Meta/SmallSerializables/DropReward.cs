@@ -63,7 +63,7 @@ namespace DB.Meta.SmallSerializables
                 dropGold = new DropGold { amount = dropGold.amount },
                 dropCoins = new DropCoins { amount = dropCoins.amount },
                 dropExperience = new DropExperience { amount = dropExperience.amount },
-                dropItems = new DropItems { items = dropItems.items },
+                dropItems = dropItems != null ? new DropItems { items = dropItems.items != null ? new List<DropItem>(dropItems.items) : null } : null,
                 specialRaceVIPReward = specialRaceVIPReward,
                 vipScore = vipScore,
                 m_farmingRatio = m_farmingRatio,
