@@ -43,6 +43,10 @@ namespace SocialPlatforms
 				
 				CallSuccessCallback(response.d);
 			}
+			else
+			{
+				CallFailCallback(www.text);
+			}
 		}
 
 		protected void OnErrorLoggingInToPrivateServer(System.Exception exception)
