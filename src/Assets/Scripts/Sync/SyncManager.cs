@@ -94,6 +94,11 @@ public class SyncManager : MonoBehaviour
                 break;
 
             case SyncUserChoice.Server:
+                if (m_conflictSyncData == null)
+                {
+                    resolveFailSideEffect();
+                    break;
+                }
                 ApplyDataToLocalAndSendResolveState(m_conflictSyncData.typedSaveDataDictionary, resolveSuccessSideEffect, resolveFailSideEffect);
                 break;
         }
