@@ -281,6 +281,7 @@ namespace UI.Previews
         {
             if (m_sprite != null)
             {
+                UnityEngine.Object.Destroy(m_sprite.texture);
                 UnityEngine.Object.Destroy(m_sprite);
                 m_sprite = null;
             }
