@@ -52,6 +52,11 @@ public class SoundFxManager : MonoBehaviour
         States.onEnterToNewState += OnEnterToNewState;
     }
 
+    private void OnDestroy()
+    {
+        States.onEnterToNewState -= OnEnterToNewState;
+    }
+
     private void OnEnterToNewState(BaseState state)
     {
         Clear();
