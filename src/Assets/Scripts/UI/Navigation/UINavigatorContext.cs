@@ -145,6 +145,11 @@ public class UINavigatorContext : BaseContext {
             m_upgradeLevel = m_carPartsNavigationInfo.upgradeLevel;
             m_carPart = m_carPartsNavigationInfo.carPartInventoryItem;
         }
+        else
+        {
+            m_carId = 0;
+            m_carPart = null;
+        }
 
         UpdateCarPartsPanel();
     }
