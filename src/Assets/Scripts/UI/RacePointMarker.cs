@@ -61,6 +61,10 @@ public class RacePointMarker : MonoBehaviour
 
     void OnDestroy()
     {
+        GlobalEventSystem.GlobalEventSystem<RaceStartedEvent>.EventHappened -= OnRaceStarted;
+        GlobalEventSystem.GlobalEventSystem<RaceEndedEvent>.EventHappened -= OnRaceEnded;
+        MainRender.onSceneCameraPreCull -= OnPreMainRender;
+
         if (m_rectTransform != null)
         {
             ReparentAndResetAnchorsAndScale(m_rectTransform, transform);
