@@ -79,7 +79,7 @@ public class UIXCampaignsContext : UISpecialCampaignsContextBase
     private void OnLockTimerRemoved(int stageId)
     {
         int campaignIndex = GetStageCampaignIndex(stageId);
-        if (campaignIndex >= 0)
+        if (campaignIndex >= 0 && campaignIndex < m_xCampaigns.Count)
         {
             m_xCampaigns[campaignIndex].timer.SetActive(false);
         }
@@ -88,7 +88,7 @@ public class UIXCampaignsContext : UISpecialCampaignsContextBase
     private void OnLockTimerChanged(int stageId, long estimate)
     {
         int campaignIndex = GetStageCampaignIndex(stageId);
-        if (campaignIndex >= 0)
+        if (campaignIndex >= 0 && campaignIndex < m_xCampaigns.Count)
         {
             m_xCampaigns[campaignIndex].SetTimer(estimate);
         }
