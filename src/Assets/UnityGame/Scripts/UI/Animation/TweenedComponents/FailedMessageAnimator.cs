@@ -44,7 +44,15 @@ namespace UI.Animation.TweenedComponents
 
         public void Kill()
         {
-            DOTween.Kill(this);
+            if (m_sequense != null)
+            {
+                m_sequense.Kill();
+                m_sequense = null;
+            }
+            DOTween.Kill(doubleBg);
+            DOTween.Kill(doubleBg.transform);
+            DOTween.Kill(highlight);
+            DOTween.Kill(mainContents);
             gameObject.SetActive(false);
         }
 
