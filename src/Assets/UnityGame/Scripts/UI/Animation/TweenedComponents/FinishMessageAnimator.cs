@@ -39,6 +39,9 @@ namespace UI.Animation.TweenedComponents
         public void Kill()
         {
             DOTween.Kill(this);
+            DOTween.Kill(doubleBg);
+            DOTween.Kill(mainContents);
+            DOTween.Kill(highlight);
             gameObject.SetActive(false);
         }
 
