@@ -54,6 +54,7 @@ namespace DynamicModels
 
 		private int? m_visibleCarId;
 		private int m_loadingCarId;
+		private int m_carLoadRequest;
 
 		public static int raceSelectedCarId
 		{
@@ -282,6 +283,7 @@ namespace DynamicModels
 
 			m_visibleCarId = null;
 			isVisibleCarCreated = false;
+			int carLoadRequest = ++m_carLoadRequest;
 
 			if (currentCarId == null)
 			{
@@ -289,8 +291,14 @@ namespace DynamicModels
 			}
 
 			m_loadingCarId = currentCarId.Value;
+			int loadingCarId = m_loadingCarId;
 			Action<PlayerCar> callback = car =>
 			{
+				if (car != null && carLoadRequest != m_carLoadRequest)
+				{
+					UnityEngine.Object.Destroy(car.gameObject);
+					return;
+				}
 				if (car != null)
 				{
 					var garageCarPostionMarker = GameObject.Find("CarPositionMarker");
@@ -302,7 +310,7 @@ namespace DynamicModels
 
 					visibleCar = car;
 					isVisibleCarCreated = true;
-					m_visibleCarId = m_loadingCarId;
+					m_visibleCarId = loadingCarId;
 					m_loadingCarId = -1;
 
 					ApplyCarUpgrades();
