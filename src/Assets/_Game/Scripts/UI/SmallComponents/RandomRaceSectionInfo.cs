@@ -63,6 +63,10 @@ namespace UI.SmallComponents
 
             if (subscribeToTimer && timerValue != null)
             {
+                if (m_subscribedToTimer && m_randomRacesSubscription != null)
+                {
+                    m_randomRacesSubscription.SectionTimerChangedEvent -= OnSectionTimerChanged;
+                }
                 m_subscribedToTimer = true;
                 m_randomRacesSubscription = randomRaces;
                 m_randomRacesSubscription.SectionTimerChangedEvent += OnSectionTimerChanged;
