@@ -179,6 +179,12 @@ public class CustomizeCar : MonoBehaviour
     {
         if (m_carBodyGO == null || value == null || value.reference == null) return;
 
+        if (m_flashingLightPrefab != null && (flashingLightData == null || flashingLightData.reference != value.reference))
+        {
+            Destroy(m_flashingLightPrefab);
+            m_flashingLightPrefab = null;
+        }
+
         flashingLightData = value;
 
         if (m_flashingLightPrefab == null)
