@@ -123,7 +123,7 @@ namespace UI.Animation.TweenedComponents
         {
             if(m_moveSeq != null)
             {
-                m_moveSeq.Kill();
+                m_moveSeq.Kill(true);
                 m_moveSeq = null;
             }
 
@@ -164,7 +164,8 @@ namespace UI.Animation.TweenedComponents
                 .Append(alphaFader.DOFade(0, 0).SetDelay(0.25f))
                 .Append(alphaFader.DOFade(1, 0).SetDelay(0.1f))
                 .Append(alphaFader.DOFade(0, 0).SetDelay(0.25f))
-                .Append(alphaFader.DOFade(1, 0).SetDelay(0.1f));
+                .Append(alphaFader.DOFade(1, 0).SetDelay(0.1f))
+                .SetId(this);
 
             if (completeActioin != null)
             {
@@ -211,7 +212,8 @@ namespace UI.Animation.TweenedComponents
                 .Append(alphaFader.DOFade(1, 0).SetDelay(0.1f))
                 .Append(alphaFader.DOFade(0, 0).SetDelay(0.25f))
                 .Append(alphaFader.DOFade(1, 0).SetDelay(0.1f))
-                .OnComplete(Disappear);
+                .OnComplete(Disappear)
+                .SetId(this);
         }
 
         public void Kill()
@@ -223,8 +225,8 @@ namespace UI.Animation.TweenedComponents
         void Disappear()
         {
             float delay = fadeDuration;
-            alphaFader.DOFade(0, fadeDuration).SetDelay(delay * 1.5f).OnComplete(() => { gameObject.SetActive(false); });
-            mainTransform.DOLocalMoveX(400, fadeDuration).SetDelay(delay).SetEase(Ease.InBack);
+            alphaFader.DOFade(0, fadeDuration).SetDelay(delay * 1.5f).SetId(this).OnComplete(() => { gameObject.SetActive(false); });
+            mainTransform.DOLocalMoveX(400, fadeDuration).SetDelay(delay).SetEase(Ease.InBack).SetId(this);
         }
     }
 
