@@ -74,6 +74,7 @@ public class UISettingsMenuSyncContext : BaseSettingsContext
            },
            (str) =>
            {
+               Back();
                UIModalWindowContext.Show(owner, "#something_went_wrong_title", "#something_went_wrong_message", "#ui_ok", null);
            });
     }
