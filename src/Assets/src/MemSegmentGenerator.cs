@@ -237,7 +237,7 @@ public class MemSegmentGenerator : MonoBehaviour, ITrackItemProvider
 
 	static void SafeRecalculateBounds(Mesh mesh)
 	{
-		if(!mesh.isReadable )
+		if(mesh == null || !mesh.isReadable )
 			return;
 
 		mesh.RecalculateBounds();
