@@ -54,11 +54,11 @@ public class CarUpgradesPanel : MonoBehaviour
 
         List<CarServiceUpgradeInfo> processedUpgradesInfo = upgradesInfo.FindAll((target) =>
         {return target.upgradeState == CarUpgradeState.Processed; });
-        AddUpgradeItems(processedUpgradesInfo);
 
         List<CarServiceUpgradeInfo> inProcessUpgradesInfo = upgradesInfo.FindAll((target) =>
         {return target.upgradeState == CarUpgradeState.InProcess; });
-        AddUpgradeItems(inProcessUpgradesInfo);
+        processedUpgradesInfo.AddRange(inProcessUpgradesInfo);
+        AddUpgradeItems(processedUpgradesInfo);
 
         Sort();
     }
