@@ -819,8 +819,11 @@ public class UpgradeService : MonoBehaviour
             foreach (var carServiceModelData in tmp)
             {
                 var curEstTime = GetEstimateTime(carServiceModelData);
-                if (curEstTime >= 0f && curEstTime < estTime)
+                if (curEstTime >= 0f && (estTime < 0f || curEstTime < estTime))
+                {
                     oneNearestUpgradeInfo = carServiceModelData;
+                    estTime = curEstTime;
+                }
             }
         }
 
