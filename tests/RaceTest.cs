@@ -33,13 +33,15 @@ namespace Tests
 
         // Auto acceleration drives the car through the nitro tip to the finish line: the race is won, its results show, and
         // their "tap to continue" hands the race's end to the tutorial, whose buy-car step opens the garage on the car to buy (in the
-        // world map's scene, which takes the Race scene's place).
+        // world map's scene, which takes the Race scene's place). The nitro control that the tip lifted over its fade is back in place.
         [Fact]
         public void IntroRaceReachesItsFinishItsResultsAndTheBuyCarGarage()
         {
             string output = Play("frames 300", "click UIInputSchemeTutor.OnArrowsSteering", "frames 200", "click UITutorFadeContext.OnCloseFader",
-                "frames 300", "click UITutorFadeContext.OnCloseFader", "frames 1300", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 5", "screen");
+                "frames 300", "click UITutorFadeContext.OnCloseFader", "frames 10", "press NitroActivate", "release NitroActivate",
+                "frames 1290", "screen", "click UIRaceResultsDetailed.OnTapToContinue", "frames 5", "screen");
 
+            Assert.Contains("> pressed NitroActivate", output);
             Assert.Contains("action=Stage_End ", output);
             Assert.Contains("Result=Win", output);
             // nothing throws on the way: the world shifts back under the camera as the car drives on (the track, checkpoints and

@@ -226,7 +226,7 @@ namespace Tutors
 				if (m_storedMethods.ContainsKey(button))
 				{
 					PersistentMethodList list = m_storedMethods[button];
-					RestoreButtonClickEvent(button, list);
+					RemoveTargetButtons();
 					list.InvokeAll();
 				}
 				m_storedMethods = new Dictionary<Button, PersistentMethodList>();
@@ -253,6 +253,13 @@ namespace Tutors
 
 		void OnCloseFaderComplete()
 		{
+			if (m_target != null)
+			{
+				m_target.Restore();
+				m_target = null;
+			}
+			RemoveTargetButtons();
+			m_storedMethods = new Dictionary<Button, PersistentMethodList>();
 			owner.UnsafeRemove<UITutorFadeContext>();
 			OnCloseEvent.Call();
 			OnCloseEvent = null;
