@@ -11,6 +11,15 @@ namespace UI.Animation
             if (countUpTime <= 0f)
             {
                 coinsBonusText.text = topCoinsBonusValue.ToString("F0");
+
+                if (additionalBonusInfoText != null)
+                {
+                    additionalBonusInfoText.text = string.Format(additionaBonusValueFormatter, topAdditionalBonusValue);
+                    additionalBonusInfoText.GetComponent<Animator>().SetTrigger(HashIDs.activateTrigger);
+                }
+
+                if (nextCoroutine != null)
+                    behaviour.StartCoroutine(nextCoroutine);
                 yield break;
             }
 
