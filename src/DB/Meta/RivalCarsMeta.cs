@@ -15,7 +15,7 @@ namespace DB.Meta
         public int id
         {
             get { return m_id; }
-            set { m_id = value - 1; }
+            set { m_id = value; }
         }
 
         public string prefabName;
