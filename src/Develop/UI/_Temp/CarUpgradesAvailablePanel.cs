@@ -64,6 +64,8 @@ public class CarUpgradesAvailablePanel : MonoBehaviour, IGarageNotifier
         
         m_upgradeService = m_upgradeService ?? DependencyInjector.Resolve<UpgradeService>();
         
+        SetActive(availableContainer, false);
+        
         if (m_upgradeService.IsUpgradeState(m_carId, m_upgradeType, m_upgradeLevel, CarUpgradeState.Unlocked))
         {
             var upgrade = m_upgradeService.GetUpgradeByLevel<IUpgrade>(m_upgradeType, m_upgradeLevel, m_carId);
