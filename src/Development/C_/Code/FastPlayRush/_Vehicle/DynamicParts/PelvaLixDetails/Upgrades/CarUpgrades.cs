@@ -18,6 +18,8 @@ public class CarUpgrades
     public CarUpgrades Clone()
     {
         CarUpgrades clone = new CarUpgrades();
+        clone.carId = carId;
+        clone.m_inited = m_inited;
         clone.upgrades = new List<CarServiceUpgradeInfo>();
         for (int i = 0, count = upgrades.Count; i < count; i++)
             clone.upgrades.Add(upgrades[i].Clone());
