@@ -40,7 +40,7 @@ public class MusicPlayer : MonoBehaviour
 
     void Update()
     {
-        if (m_currentPlaylist != null && m_trackIndex >= 0 && !m_audioSource.isPlaying && !UserSettings.isCustomMusicEnabled)
+        if (m_currentPlaylist != null && !m_audioSource.isPlaying && !UserSettings.isCustomMusicEnabled)
             PlayNext();
     }
 
