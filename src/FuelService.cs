@@ -55,7 +55,7 @@ public class FuelService : MonoBehaviour
                 if(remainingFuelBatteries > 0)
                 {
                     timeToRestoreFuel +=
-                        Mathf.CeilToInt(remainingFuelBatteries * DB.Globals.GlobalParams.instance.fuelParams.restoreFuelMinutes * 60);
+                        (long)remainingFuelBatteries * GetFuelAddPeriodInSeconds();
                 }
             }
 
