@@ -166,6 +166,7 @@ public class DiscreteProgressBarExt : MonoBehaviour
 
         m_redbar = nogood;
         mainValue = (Mathf.RoundToInt(m_barSegments.Count * ratio));
+        secondaryValue = mainValue;
         if (mainValue > 0)
         {
             secondaryValue = mainValue;
