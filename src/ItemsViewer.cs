@@ -204,6 +204,7 @@ public class ItemsViewer : MonoBehaviour
         if (newCount <= 0)
         {
             ReleaseItem(itemCard);
+            m_items.Remove(itemCard);
         }
     }
 
