@@ -74,6 +74,7 @@ public class CarResetToTrack : MonoBehaviour
         m_racerCar = this.GetExistingComponent<RacerCar>();
         m_params = DB.Globals.GlobalParams.instance.resetParams;
         m_resetTimer = m_params.respawnSuggestionSec;
+        m_standTimer = m_params.standTimeSec;
 
         m_speedThresholdUpdate = new RareUpdate( m_params.speedThresholdTestTime );
         m_sqrMaxAngularMagnitude = m_params.upsideDownMaxAngularMagnitudeForResetTimer * m_params.upsideDownMaxAngularMagnitudeForResetTimer;
