@@ -17,6 +17,7 @@ namespace UI.Context.Rewards.Animations
 
 		private Vector3 m_origin;
 		private bool m_finished;
+		private bool m_hasOrigin;
 
 		public void Release()
 		{
@@ -29,6 +30,7 @@ namespace UI.Context.Rewards.Animations
 			KillAnimations();
 			m_finished = false;
 			m_origin = transform.localPosition;
+			m_hasOrigin = true;
 			gameObject.SetActive(true);
 			foreach (var image in parts)
 			{
@@ -51,7 +53,10 @@ namespace UI.Context.Rewards.Animations
 			{
 				parts[i].DOKill(false);
 			}
-			transform.localPosition = m_origin;
+			if (m_hasOrigin)
+			{
+				transform.localPosition = m_origin;
+			}
 		}
 
 		public void Skip(float timeScale)
