@@ -67,9 +67,14 @@ namespace Assets.Scripts.UI.SmallComponents
 			m_fuelService.FuelStateUpdatedEvent -= OnUpdateFuelState;
 			
 			// restore taken fuel if diable before race start
-			if (m_waitingStartRace && m_needFuel > 0)
+			if (m_waitingStartRace)
 			{
-				m_fuelService.ChangeFuel(m_needFuel, false);
+				m_waitingStartRace = false;
+				global::UI.GameUI.Unlock(m_owner);
+				if (m_needFuel > 0)
+				{
+					m_fuelService.ChangeFuel(m_needFuel, false);
+				}
 			}
 		}
 
