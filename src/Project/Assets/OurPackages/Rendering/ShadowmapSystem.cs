@@ -281,6 +281,7 @@ namespace Rendering
                 m_recievers[i].SetProjectedShadow(null);
             }
             m_currentNode = null;
+            m_depthMapOnwerId = 0;
             m_currentBakerRendererSet = null;
             m_state = State.CheckNodes;
         }
@@ -319,8 +320,8 @@ namespace Rendering
                 bool isReachable = IsReachable(node);
                 if(isReachable && node.shadowmapObject.requireComputing && m_currentNode == null)
                 {
-                    if(i < m_nodes.Count - 2) m_nextNode = m_nodes[i + 1];
-                    if(i > 0) m_prevNode = m_nodes[i - 1];
+                    m_nextNode = i < m_nodes.Count - 1 ? m_nodes[i + 1] : null;
+                    m_prevNode = i > 0 ? m_nodes[i - 1] : null;
                     m_currentNode = node;
                 }
                 else if(isReachable == false && node.shadowmapObject.requireComputing == false)
