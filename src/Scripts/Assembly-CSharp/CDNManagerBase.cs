@@ -139,7 +139,7 @@ public abstract class CDNManagerBase : MonoBehaviour
 		WWWErrorException ex = e as WWWErrorException;
 		if (ex != null)
 		{
-			return !ex.HasResponse || ex.StatusCode == HttpStatusCode.NotFound;
+			return ex.HasResponse && ex.StatusCode == HttpStatusCode.NotFound;
 		}
 		return false;
 	}
