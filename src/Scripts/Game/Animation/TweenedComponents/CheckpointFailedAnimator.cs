@@ -15,9 +15,10 @@ namespace UI.Animation.TweenedComponents {
         }
 
         public void PlaySequence() {
+            DOTween.Kill(this);
             gameObject.SetActive(true);
             mainTransform.localPosition = new Vector3(-400, mainTransform.localPosition.y);
-            DOTween.Sequence()
+            DOTween.Sequence().SetId(this)
                 .Append(alphaFader.DOFade(1f, fadeDuration))
                 .Insert(0, mainTransform.DOLocalMoveX(0, fadeDuration).SetEase(Ease.OutBack))
                 .Append(alphaFader.DOFade(0f, 0f).SetDelay(0.5f))
@@ -37,10 +38,10 @@ namespace UI.Animation.TweenedComponents {
         void Disappear() {
             var time = fadeDuration;
             alphaFader.DOFade(0, fadeDuration)
-                .SetDelay(time * 1.5f)
+                .SetDelay(time * 1.5f).SetId(this)
                 .OnComplete(() => { gameObject.SetActive(false); });
 
-            mainTransform.DOLocalMoveX(400, fadeDuration).SetEase(Ease.InBack).SetDelay(time);
+            mainTransform.DOLocalMoveX(400, fadeDuration).SetEase(Ease.InBack).SetDelay(time).SetId(this);
         }
     }
 }
