@@ -158,7 +158,7 @@ public static class ShopManager
         string title = LocDB.Get("#shop_something_went_wrong_title");
         string message = failMessage != null ? failMessage : LocDB.Get("#shop_something_went_wrong_message");
 
-        if (storeItem.costType == CostType.RealMoney)
+        if (storeItem?.costType == CostType.RealMoney)
         {
             // add details of failure into message
             if (PurchaseService.instance == null)
@@ -174,7 +174,7 @@ public static class ShopManager
             }
         }
 
-        ShowModalDialog(title, message, onFailDialogEnded, storeItem.costType == CostType.RealMoney);
+        ShowModalDialog(title, message, onFailDialogEnded, storeItem?.costType == CostType.RealMoney);
     }
 
     private static void ShowModalDialog(string title, string message, Action endDialogCallback, bool showButReportButton)
