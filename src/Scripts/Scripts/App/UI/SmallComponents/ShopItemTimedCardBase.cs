@@ -60,7 +60,8 @@ namespace UI.SmallComponents
 
         protected void UpdateTimerState()
         {
-            if (!m_storeItem.HasTimeout() ||
+            if (m_storeItem == null ||
+                !m_storeItem.HasTimeout() ||
                 !isActiveAndEnabled)
             {
                 return;
