@@ -20,8 +20,8 @@ namespace Skips
 			if (ptr.Length <= 1)
 				return 0;
 
-			float time0 = 0, time1 = 0;
-			float cost0 = 0, cost1 = 0;
+			float time0 = ptr[ptr.Length - 2].time, time1 = ptr[ptr.Length - 1].time;
+			float cost0 = ptr[ptr.Length - 2].cost, cost1 = ptr[ptr.Length - 1].cost;
 
 			var skipTimeHrs = skipTimeSec;
 			for (int i = 1, n = ptr.Length; i < n; i++)
