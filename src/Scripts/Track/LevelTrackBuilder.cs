@@ -96,7 +96,7 @@ public class LevelBuilderCtx
 			AddPrefab(actw, levelItem, LevelData.SegmentType.U2, levelItem.U2);
 			AddPrefab(actw, levelItem, LevelData.SegmentType.D1, levelItem.D1);
 			AddPrefab(actw, levelItem, LevelData.SegmentType.D2, levelItem.D2);
-			AddPrefab(actw, levelItem, LevelData.SegmentType.Advanced, levelItem.CL1);
+			AddPrefab(actw, levelItem, LevelData.SegmentType.CL1, levelItem.CL1);
 			AddPrefab(actw, levelItem, LevelData.SegmentType.CL2, levelItem.CL2);
 			AddPrefab(actw, levelItem, LevelData.SegmentType.CR1, levelItem.CR1);
 			AddPrefab(actw, levelItem, LevelData.SegmentType.CR2, levelItem.CR2);
@@ -215,7 +215,7 @@ public class LevelBuilderCtx
 
 	public void OnNextSegmentAdded(GeneratedTrack.TrackItemData trackItemData)
 	{
-		while (m_angleDirections.count > m_staticData.maxSeqOneSideAngle + 1)
+		while (m_angleDirections.count > m_staticData.maxOneSideAngleDetectLen - 1)
 			m_angleDirections.PopHead();
 
 		TrackItem prefab = trackItemData.prefab;
