@@ -251,7 +251,10 @@ public class UpgradeStatePanel : MonoBehaviour
 			}
 		}
 
-		SetVisualState(buyView);
+		if (buyView != null)
+		{
+			SetVisualState(buyView);
+		}
 	}
 
 	void UpdateStateProcess()
