@@ -37,8 +37,10 @@ namespace UI.Templates
             if (m_delayCoroutine != null)
                 StopCoroutine(m_delayCoroutine);
             
-            m_delayCoroutine =StartCoroutine(PlayAnimationIn(animationDelay));
-            m_animator.SetTrigger(HashIDs.activateTrigger);
+            if (animationDelay > 0f)
+                m_delayCoroutine =StartCoroutine(PlayAnimationIn(animationDelay));
+            else
+                m_animator.SetTrigger(HashIDs.activateTrigger);
         }
             
         private IEnumerator PlayAnimationIn(float delay)
