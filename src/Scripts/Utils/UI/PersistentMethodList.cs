@@ -23,7 +23,7 @@ namespace Utils.UI
             }
 
             var type = m_target.GetType();
-            var method = type.GetMethod(m_methodName);
+            var method = type.GetMethod(m_methodName, System.Type.EmptyTypes);
             if (method != null)
             {
                 method.Invoke(m_target, new object[]{});
