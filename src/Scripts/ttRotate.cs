@@ -47,9 +47,8 @@ class ttRotate : MonoBehaviour
         if (_speed == 0)
         {
             _speed = speed;
-            _angle = 0.0f;
+            _angle = totalAngle == 0 ? Random.Range(0f, 360f) : 0.0f;
         }
-        _angle = Random.Range(0f, 360f);
     }
 
     public void stop()
