@@ -14,7 +14,7 @@ namespace DB.Meta
         public int id
         {
             get => m_id;
-            set => m_id = value-1;
+            set => m_id = value;
         }
         
         private DatabasesAccessor m_DBAccessorRef = DatabasesAccessor.Instance;
