@@ -64,7 +64,7 @@ namespace Gameplay.Race
                 {
                     if (timer < m_completeTime)
                     {
-                        if ((step < maxSteps - 1) && (timer >= step + 1))
+                        if ((step < maxSteps - 1) && (timer >= (step + 1) * stepTime))
                         {
                             step++;
                             StepChangedEvent.Call(step, max);
