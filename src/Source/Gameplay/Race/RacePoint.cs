@@ -68,7 +68,15 @@ public class RacePoint : FloatingObject
         newObject.transform.localPosition = Vector3.zero;
 
         m_mainParticleSystem = newObject.GetComponentInChildren<ParticleSystem>();
-        m_fadeoutParticleSystem = m_mainParticleSystem.GetComponentInChildren<ParticleSystem>();
+        m_fadeoutParticleSystem = m_mainParticleSystem;
+        foreach (var ps in m_mainParticleSystem.GetComponentsInChildren<ParticleSystem>())
+        {
+            if (ps != m_mainParticleSystem)
+            {
+                m_fadeoutParticleSystem = ps;
+                break;
+            }
+        }
     }
 
     public override void OnChangeWorldOrigin(Vector3 originOffset)
