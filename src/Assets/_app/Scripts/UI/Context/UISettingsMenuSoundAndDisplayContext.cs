@@ -116,13 +116,13 @@ public class UISettingsMenuSoundAndDisplayContext : BaseSettingsContext
 
     // ---------------------------------------------------------------------------
 
-    IEnumerator DoQualityChange(int level)
+    IEnumerator DoQualityChange(int level, bool autoDetection = false)
     {
         UIUtils.SetActive(clockIcon, true);
 
         yield return null;
 
-        QualityManager.SetQualitySettingsLevel(level, false);
+        QualityManager.SetQualitySettingsLevel(level, autoDetection, autoDetection);
 
         yield return null;
 
@@ -134,6 +134,6 @@ public class UISettingsMenuSoundAndDisplayContext : BaseSettingsContext
         int level = QualityManager.GetAutodetectedLevel();
 
         graphicsQualitySlider.value = m_qualityLevelsCount - level;
-        OnQualityLevelHandleUp();
+        StartCoroutine(DoQualityChange(level, true));
     }
 }

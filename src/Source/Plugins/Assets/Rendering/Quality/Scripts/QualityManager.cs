@@ -49,7 +49,7 @@ namespace Rendering
             qualityInfo.autoDetection = autoDetection;
             qualityInfo.currentLevel = currentLevel;
 
-            SetQualitySettingsLevel(currentLevel, true);
+            SetQualitySettingsLevel(currentLevel, true, autoDetection);
             if (sendAnalytics)
             {
                 DI.DependencyInjector.Resolve<PelvaLixAnalyticsEventHandler>().SendQualitySettings(qualityInfo);
