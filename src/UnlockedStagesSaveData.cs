@@ -81,7 +81,7 @@ namespace SaveData
                     int mindex = campaignId - CampaignsIds.MONO_ID_MIN;
                     while(mindex >= monoCampaigns.Count)
                     {
-                        monoCampaigns.Add(new List<StageUnlockData>{StageUnlockData.Create(campaignId) });
+                        monoCampaigns.Add(new List<StageUnlockData>{StageUnlockData.Create(CampaignsIds.MONO_ID_MIN + monoCampaigns.Count) });
                     }
                     return monoCampaigns[mindex];
                 }
