@@ -183,7 +183,7 @@ public class TrackBuilder : MonoBehaviour, ITransientDependency
 
     public TrackItemInfo GetNearestVisibleTrackItem(float positionFromStart, TrackItemInfo startTrackItem)
     {
-        int startIndex = startTrackItem != null ? startTrackItem.data.index : 0;
+        int startIndex = startTrackItem != null && m_visibleItems.count > 0 ? Mathf.Max(0, startTrackItem.data.index - m_visibleItems[0].data.index) : 0;
         for (int i = startIndex, iEnd = m_visibleItems.count; i < iEnd; ++i)
         {
             var trackItem = m_visibleItems[i];
