@@ -41,12 +41,14 @@ public class ShopFuelFromInventory : MonoBehaviour
 
     void OnInventoryItemsChanged(List<InventoryItem> inventoryItem)
     {
-        InventoryItem fuelItem = inventoryItem.Find(target => target.type == DB.Enums.InventoryItemType.Fuel);
-        CheckFuelItem(fuelItem);
+        CheckFuelItem(m_inventory.GetItem("fuel"));
     }
 
     void CheckFuelItem(InventoryItem fuelItem)
     {
+        if (fuelItem != null && fuelItem.type != DB.Enums.InventoryItemType.Fuel)
+            return;
+
         UIUtils.SetActive(restoreFuelFromInventoryCard, false);
 
         if (fuelItem != null && fuelItem.type == DB.Enums.InventoryItemType.Fuel && restoreFuelFromInventoryCard)
