@@ -256,7 +256,9 @@ public class RandomRace : MonoBehaviour {
 					StageMetaMivatro stageMeta = GetStageMetaClone(stageData.stageId);
 					stageData.SetupStage(stageMeta);
 
-					m_stages[sectionId].Add(stageMeta);
+					if (stageMeta != null) {
+						m_stages[sectionId].Add(stageMeta);
+					}
 				}
 			}
 		}
@@ -606,6 +608,7 @@ public class RandomRace : MonoBehaviour {
 		if (IsRandomRaceChain(chapterId)) {
 			Range section = GetSectionRaceChainIdsRangeByRaceChainId(chapterId);
 			ChapterRewardMeta meta = m_model.GetById<ChapterRewardMeta>(section.min);
+			return meta;
 		}
 
 		return null;

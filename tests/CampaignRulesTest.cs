@@ -109,6 +109,23 @@ namespace Tests
             Assert.Equal(0, randomRace.GetCompletedStagesCount(section));
         }
 
+        // A saved stage that the table no longer holds (the server's save, from another table) is left out when the save is applied.
+        [Fact]
+        public void ARandomStageMissingFromTheTableIsLeftOutWhenTheSaveIsApplied()
+        {
+            var randomRace = DependencyInjector.Resolve<RandomRace>();
+            int section = randomRace.GetSectionsIds()[0];
+            m_saves.Get<PlayerCarsSaveData>().SetCarPurchased(2, true);
+            int slots = randomRace.GetStages(section).Count;
+            int fresh = randomRace.GetNewStagesCount();
+
+            m_saves.Get<RandomRacesSaveData>().curStages.Find(s => s.sectionId == section).stageId = 999999;
+            GlobalEventSystem.GlobalEventSystem<Utils.CustomEvents.PlayerDataHasAppliedFromServerEvent>.Raise(new Utils.CustomEvents.PlayerDataHasAppliedFromServerEvent());
+
+            Assert.Equal(slots - 1, randomRace.GetStages(section).Count);
+            Assert.Equal(fresh - 1, randomRace.GetNewStagesCount());
+        }
+
         [Fact]
         public void AFreeRaceThatCostsIsLockedUntilBoughtAndStaysBought()
         {
