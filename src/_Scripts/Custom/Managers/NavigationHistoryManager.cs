@@ -175,7 +175,7 @@ public class NavigationHistoryManager : MonoBehaviour
             BackEvent.Call();
         }
 
-        GoBackAvailabilityChangedEvent.Call(canGoBack);
+        GoBackAvailabilityChangedEvent.Call(CanGoBack());
     }
 
     private void HandleNewState(BaseGameState state)
