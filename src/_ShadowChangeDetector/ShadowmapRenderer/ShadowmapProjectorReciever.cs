@@ -22,7 +22,7 @@ namespace Rendering
                 }
                 
 
-                var material = m_material ?? (m_material = GetComponent<Projector>().material);
+                var material = m_material ?? (m_material = GetComponent<Projector>().material = new Material(GetComponent<Projector>().material));
 
                 if (shadowmapObject != null)
                 {
