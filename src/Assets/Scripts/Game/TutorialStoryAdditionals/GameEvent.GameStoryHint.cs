@@ -232,7 +232,7 @@ public class GameEvent_GameStoryHint : GameNotifyEvent
     {
         if (!States.IsCurrent<T>())
         {
-            m_stateSetupAction = (setupAction != null) ? () => setupAction.Invoke(States.current as T) : (System.Action)null;
+            m_stateSetupAction = (setupAction != null) ? () => setupAction.Invoke(States.current as T) : null;
             GlobalEventSystem.GlobalEventSystem<GameStateViewReadyEvent>.EventHappened += OnGameStateViewReady;
             States.Change<T>();
         }

@@ -193,7 +193,7 @@ namespace Rendering
 
             var batched = new Mesh();
             batched.name = "Batch_" + material.name;
-            if (vertices.Count > 65535)
+            if (vertices.Count > ushort.MaxValue)
             {
                 batched.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
             }
