@@ -219,5 +219,31 @@ namespace Tests
             Assert.False(far.imposterObject.isCreated);
             Assert.True(far.cullingObject.isVisible);
         }
+
+        // A screen that pauses the main render (the settings) shows its frozen frame; a quality change meanwhile makes the image
+        // anew at the new resolution, and it holds the frame again, not a blank.
+        [Fact]
+        public void APausedMainRenderKeepsItsFrameThroughAQualityChange()
+        {
+            var camera = new GameObject("camera").AddComponent<Camera>();
+            camera.gameObject.tag = "MainCamera";
+            camera.clearFlags = CameraClearFlags.SolidColor;
+            camera.backgroundColor = Color.red;
+            ApplyQuality(Quality());
+            new GameObject("render").AddComponent<MainRender>();
+            MainRender.Pause();
+            int width = MainRender.sceneImage.width;
+
+            var lower = Quality();
+            lower.mainRender.resolutionScale = 50;
+            ApplyQuality(lower);
+            RenderTexture.active = MainRender.sceneImage;
+            var pixel = new Texture2D(1, 1);
+            pixel.ReadPixels(new Rect(0, 0, 1, 1), 0, 0);
+            MainRender.Continue();
+
+            Assert.Equal(width / 2, MainRender.sceneImage.width);
+            Assert.Equal(Color.red, pixel.GetPixel(0, 0));
+        }
     }
 }
