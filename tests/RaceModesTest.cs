@@ -439,6 +439,38 @@ namespace Tests
             Continue();
         }
 
+        // The stage's police car comes in ahead of the player, as the spawn line reaches its spawn point, also where the traffic
+        // sector has no cars to generate on the forward side (the first X stage with its first sector's forward density at 0, for
+        // a car of the stage's rating); the first meeting's tutorial is tapped away.
+        [Fact]
+        public void APoliceCarComesInAheadWhereTheSectorHasNoForwardTraffic()
+        {
+            StageMetaMivatro stage = DependencyInjector.Resolve<BaseModel>().Get<StageMetaMivatro>(s => s.raceChainId == 1001 && s.order == 1);
+            float density = stage.trafficSectors[0].forwardSide.trafficDensity;
+            int rating = stage.requiredRating;
+            stage.trafficSectors[0].forwardSide.trafficDensity = 0f;
+            stage.requiredRating = RatingUtility.GetCarRating(DependencyInjector.Resolve<SaveDataProxy>().Get<CarSelectionSaveData>().lastCarSelectedId);
+            float? copLead = null;
+            try
+            {
+                Race(1001, 1, RaceType.Race, 1001, ctx =>
+                {
+                    if (DependencyInjector.Resolve<GameManager>().gamePaused) GameLaunch.Input("click UITutorMonologuePanelContext.OnTap");
+                    ctx.carsManager.ForTrafficCars(car =>
+                    {
+                        if (copLead == null && car.cachedCopCar != null) copLead = car.positionOnTrack.distanceFromStart - ctx.carsManager.GetPlayerDistance();
+                    });
+                });
+            }
+            finally
+            {
+                stage.trafficSectors[0].forwardSide.trafficDensity = density;
+                stage.requiredRating = rating;
+            }
+            Continue();
+            Assert.True(copLead > 0f, $"police car came in {copLead} m ahead");
+        }
+
         // The road's segments go through the track's render systems as the car drives: culling shows those in view and hides
         // the rest, the near ones get their baked shadow map, the far ones an imposter.
         [Fact]

@@ -495,6 +495,10 @@ public class TrafficGenerator
 
     private void GenerateForSide(RoadSideSector sideSector)
     {
+        if (sideSector.isForward && m_policeSpawnPoints.Count > 0)
+        {
+            TrySpawnPolice(sideSector);
+        }
         if (sideSector.hasCars == false)
         {
             if (sideSector.isForward || sideSector.carsToGenerate == 0)
@@ -505,10 +509,6 @@ public class TrafficGenerator
             {
                 sideSector.carsGenerated = 0;
             }
-        }
-        if (sideSector.isForward && m_policeSpawnPoints.Count > 0)
-        {
-            TrySpawnPolice(sideSector);
         }
         if (sideSector.hasCars)
         {
