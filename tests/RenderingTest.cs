@@ -220,6 +220,40 @@ namespace Tests
             Assert.True(far.cullingObject.isVisible);
         }
 
+        // A track item shown while no track render is up is culled only (its renderers hidden as TrackItem does), and is let go.
+        [Fact]
+        public void ATrackItemShownWithoutTheTrackRenderIsCulledOnly()
+        {
+            MeshRenderer item = Item(new Vector3(0f, 0f, 50f));
+            var renderer = new TrackItemRenderer();
+            renderer.Init(new[] { item }, new ObjectRandomView[0]);
+            renderer.cullingObject.SetVisibility(false, false);
+            renderer.Dispose();
+            Assert.False(item.enabled);
+        }
+
+        // A segment's tree mesh is sorted from the triangle farthest from the segment to the nearest, many at the same distance.
+        [Fact]
+        public void TreeTrianglesAreSortedFromTheFarthestToTheNearestOfTheirSegment()
+        {
+            TrackItem segment = new GameObject("segment").AddComponent<TrackItem>();
+            var vertices = new System.Collections.Generic.List<Vector3>();
+            Vector3[] ways = { Vector3.right, Vector3.left, Vector3.forward, Vector3.back };
+            for (int i = 0; i < 20; i++)
+            {
+                Vector3 corner = ways[i % 4] * (10f * (1 + i % 3));
+                vertices.AddRange(new[] { corner, corner, corner });
+            }
+            var tree = new GameObject("tree");
+            tree.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = vertices.ToArray(), triangles = Enumerable.Range(0, 60).ToArray() };
+
+            SegmentTreeSorter.SortMeshForSegment(segment, tree, tree.GetComponentsInChildren<MeshFilter>());
+
+            Mesh sorted = tree.GetComponent<MeshFilter>().mesh;
+            float[] distances = sorted.triangles.Where((v, i) => i % 3 == 0).Select(v => Mathf.Round(sorted.vertices[v].magnitude)).ToArray();
+            Assert.Equal(distances.OrderByDescending(d => d), distances);
+        }
+
         // A screen that pauses the main render (the settings) shows its frozen frame; a quality change meanwhile makes the image
         // anew at the new resolution, and it holds the frame again, not a blank.
         [Fact]

@@ -14,12 +14,13 @@ namespace Rendering
         public void Init(MeshRenderer[] renderers, ObjectRandomView[] randomObjects)
         {
             cullingObject = new CullingObject(renderers, randomObjects);
-            shadowmapObject = new ShadowmapObject(renderers, TrackRender.instance.shadowmapSystem.ReleaseRenderTexture);
-
-            imposterObject = new ImposterObject(TrackRender.instance.imposterSystem.ReleaseRenderTexture);
 
             if (TrackRender.instance != null)
             {
+                shadowmapObject = new ShadowmapObject(renderers, TrackRender.instance.shadowmapSystem.ReleaseRenderTexture);
+
+                imposterObject = new ImposterObject(TrackRender.instance.imposterSystem.ReleaseRenderTexture);
+
                 TrackRender.instance.Register(this);
                 m_isRegistered = true;
             }

@@ -17,10 +17,11 @@ public static class SegmentTreeSorter
             {
                 return 1;
             }
-            else
+            else if (a.distanceSq > b.distanceSq)
             {
                 return -1;
             }
+            return 0;
         };
 
         public static void SortMeshForSegment(TrackItem segment, GameObject treeMesh, MeshFilter[] meshes)
