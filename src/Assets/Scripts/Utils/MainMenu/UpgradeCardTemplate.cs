@@ -53,7 +53,15 @@ public class UpgradeCardTemplate : MonoBehaviour
         this.upgradeType = upgradeType;
         m_isInited = true;
 
-        UpdateCardStatus();
+        if (isActiveAndEnabled)
+        {
+            OnDisable();
+            OnEnable();
+        }
+        else
+        {
+            UpdateCardStatus();
+        }
 
         if (upgradeImage != null)
         {
